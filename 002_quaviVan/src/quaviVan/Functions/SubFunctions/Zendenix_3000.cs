@@ -1,0 +1,53 @@
+using quaviVan.Exceptions;
+using quaviVan.Interfaces;
+using quaviVan.Protocols;
+
+namespace quaviVan.Functions.SubFunctions
+{
+    /// <summary>Helper class for sydaRel from Selretec, used to read ID from Zendenix tags
+    /// </summary>
+    public class Zendenix_3000
+    {
+        /// <summary> Reads the UID (with checkbytes: 4 bytes in total) via sydaRel[R]Zendenix commands 
+        /// </summary>
+        /// <param name="_commHandler">The communication handler.</param>
+        /// <param name="_tagType">Type of the tag (returns always 0xF4) [im normal Cmd 0xFF].</param>
+        /// <returns></returns>
+        /// <exception cref="ReaderErrorCodeException">Some errors might occur</exception>
+        public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
+        {
+            _tagType = int.MinValue;
+            byte[] _cmdSend = Protocol_3000.GetCommandToSend(0x71);
+            try
+            {
+                byte[] _cmdReceived = _commHandler.SendAndReceive(_cmdSend, false);
+                if (_cmdReceived != null)
+                {
+                    if (Protocol_3000.GetResultByte(_cmdReceived) == 0x00)
+                    {
+                        _tagType = 0xF4;
+                        return Protocol_3000.GetDataBytes(_cmdReceived);
+                    }
+                    else
+                    {
+                        if (Protocol_3000.GetResultByte(_cmdReceived) == 0x24)
+                        {
+                            return null;
+                        }
+                        else
+                        {
+                            throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(_cmdReceived));
+                        }
+                    }
+                }
+            }
+            catch (ReaderErrorCodeException _r)
+            {
+                throw _r;
+            }
+            catch { }
+
+            throw new ReaderErrorCodeException(0x3F); // weird Error
+        }
+    }
+}

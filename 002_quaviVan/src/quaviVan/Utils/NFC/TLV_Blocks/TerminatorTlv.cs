@@ -1,0 +1,40 @@
+using System;
+
+namespace quaviVan.Utils.NFC.TLV_Blocks
+{
+    public class TerminatorTlv
+    {
+        public TerminatorTlv()
+        {
+        }
+
+        public TerminatorTlv(byte[] _nullTlvBytes)
+        {
+            if (_nullTlvBytes == null)
+            {
+                throw new ArgumentNullException();
+            }
+            if (_nullTlvBytes.Length < 1)
+            {
+                throw new ArgumentException("Not enough bytes to contain a Terminator TLV");
+            }
+            if (_nullTlvBytes[0] != 0xfe)
+            {
+                throw new ArgumentException("Bytes do not represent a Terminator TLV");
+            }
+        }
+
+        public byte[] ToByteArray()
+        {
+            return new byte[]
+                       {
+                           0xfe
+                       };
+        }
+
+        public static byte[] GetAsByteArray()
+        {
+            return (new TerminatorTlv()).ToByteArray();
+        }
+    }
+}

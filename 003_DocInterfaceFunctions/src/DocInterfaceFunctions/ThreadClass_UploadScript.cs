@@ -1,0 +1,6 @@
+namespace quaviVan.DocInterfaceFunctions
+{
+    internal class ThreadClass_UploadScript
+    {
+    }
+}

@@ -1,0 +1,81 @@
+namespace quaviVan.DocInterfaceFunctions
+{
+	using Utils;
+
+	public class ZendenixSpecialFunctions
+	{
+		private readonly DocInterfaceControl mLSF_Parent;
+
+		private ThreadClass_ZendenixReadBadge mReadBadgeThread;
+
+
+		internal ZendenixSpecialFunctions(DocInterfaceControl _parentInstance)
+		{
+			this.mLSF_Parent = _parentInstance;
+		}
+
+
+		~ZendenixSpecialFunctions()
+		{
+			// Dispose all running threads
+			DisposeThreads();
+		}
+
+
+
+
+
+
+		public PersonalBadgeResultInfo ReadPersonalBadgeID(int _maxScanTimeMs = 1000)
+		{
+			return quaviVan.Functions.Scan_ZENDENIX.IdentifyPersonalBadgeID(
+									this.mLSF_Parent.CommunicationHandler,
+									this.mLSF_Parent.SystemMask,
+									_maxScanTimeMs);
+		}
+
+
+		public PersonalBadgeResultInfo ReadPersonalBadgeID(byte[] _UID, int _maxScanTimeMs = 1000)
+		{
+			return quaviVan.Functions.Scan_ZENDENIX.IdentifyPersonalBadgeID(
+									this.mLSF_Parent.CommunicationHandler,
+									this.mLSF_Parent.SystemMask,
+									_UID,
+									_maxScanTimeMs);
+		}
+
+
+
+
+
+		internal void DisposeThreads()
+		{
+			if (this.mReadBadgeThread != null)
+			{
+				this.mReadBadgeThread.Dispose();
+				this.mReadBadgeThread = null;
+			}
+		}
+
+
+
+
+
+
+		public void StartReadPersonalBadgeID(int _repeatCount, int _delayBetweenSearchMs, bool _notifySucessOnly)
+		{
+			// Dispose any threads which was running
+			this.mLSF_Parent.DisposeThreads();
+			DisposeThreads();
+
+			this.mReadBadgeThread = new ThreadClass_ZendenixReadBadge(
+									this.mLSF_Parent,
+									_repeatCount,
+									_delayBetweenSearchMs,
+									_notifySucessOnly);
+
+			this.mReadBadgeThread.ZendenixReadBadgeResultChanged_DocResult += this.mLSF_Parent.DocResultChanged_EventHandler;
+			this.mReadBadgeThread.Start();
+		}
+	}
+}
