@@ -421,7 +421,7 @@ namespace quaviVan
                             ScriptModeInfo scriptInfo = ReaderScriptConfiguration.GetScriptModeInfo(mR_Parent.CommunicationHandler);
                             if (scriptInfo != null)
                             {
-                                if (scriptInfo.ReaderMode == Definitions.ReaderModesEnum.ScriptMode)
+                                if (scriptInfo.ReaderMode == Utils.Definitions.ReaderModesEnum.SPC)
                                 {
                                     mScriptName = scriptInfo.ScriptName;
                                 }
@@ -439,7 +439,7 @@ namespace quaviVan
                     //receive new radio packets
                     try
                     {
-                        byte[] receivedData = mR_Parent.CommunicationHandler.ReceiveOnly();
+                        byte[] receivedData = mR_Parent.CommunicationHandler.ReceiveOnly(false);
                         if (receivedData != null)
                         {
                             if (mR_Parent.CommunicationHandler.ProtocolCheckDisable)

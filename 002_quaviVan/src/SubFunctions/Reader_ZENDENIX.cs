@@ -7,6 +7,16 @@ using quaviVan.Exceptions;
 namespace quaviVan.Functions.SubFunctions {
     public class Reader_ZENDENIX {
         /// <summary>
+        /// Application states to set with <see cref="SetApplState"/>
+        /// </summary>
+        internal enum RECORD_START_TYPES {
+            /// <summary>
+            /// Back to idle after a transponder access
+            /// </summary>
+            RST_MIS = 0x02
+        }
+
+        /// <summary>
         /// Function reads reader ID info
         /// </summary>
         /// <param name="_commHandler">Communication class handler</param>

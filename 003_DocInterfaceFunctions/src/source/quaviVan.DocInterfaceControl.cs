@@ -21,6 +21,29 @@ namespace quaviVan
 		private ThreadClass_GetSensor mGetSensorThread;
 
 
+		#region Interface types
+
+		/// <summary>
+		/// Reader interfaces the DOC control is used with
+		/// </summary>
+		public static class DocInterface
+		{
+			/// <summary>
+			/// Interface types by the reader's frequency (same numbers as SystemFamilyConstants.Interface_*)
+			/// </summary>
+			public enum InterfaceTypes
+			{
+				/// <summary>HF reader, 13.56 MHz</summary>
+				HF_CRR33001 = SystemFamilyConstants.Interface_1356,
+				/// <summary>UHF reader, 868 MHz</summary>
+				UHF_CRR41001 = SystemFamilyConstants.Interface_868
+			}
+		}
+
+		#endregion // Interface types
+
+
+
 		#region EventHandlers
 
 		public delegate void DocResultEventHandler(object sender, DocResultEventArgs _docResult);
@@ -424,8 +447,8 @@ namespace quaviVan
 					return quaviVan.Functions.Scan_3000.Identify_HfScanResultInfo(
 											CommunicationHandler,
 											SystemMask,
-											out bool multipleCardsMistakenly,
-											_maxScanTimeMs);
+											out int multipleCardsMistakenly,
+											_maxScanTimeMs, false);
 
 				case SystemFamilyConstants.Protocol_v4:
 					if (InterfaceType != SystemFamilyConstants.Interface_868)
@@ -446,7 +469,7 @@ namespace quaviVan
 					return quaviVan.Functions.Scan_ZENDENIX.Identify_HfScanResultInfo(
 											CommunicationHandler,
 											SystemMask,
-											out bool multipleCardsThatShallNotExist,
+											out int multipleCardsThatShallNotExist,
 											_maxScanTimeMs);
 
 				default:

@@ -93,7 +93,7 @@ namespace quaviVan.Interfaces
         /// <param name="_isZendenixProt">Whether command is part of ZENDENIX protocol</param>
         /// <param name="_maxWaitTimeMs">Timeout in ms. Defaults to the current timeout stored in the class.</param>
         /// <returns>Result, includes length byte, result status, result information and CRC</returns>
-        byte[] SendAndReceive(byte[] _cmdToSend, bool _isZendenixProt, int _maxWaitTimeMs = Int32.MinValue);
+        byte[] SendAndReceive(byte[] _cmdToSend, bool _isZendenixProt = false, int _maxWaitTimeMs = Int32.MinValue);
 
         /// <summary>
         /// Sends the command to the reader

@@ -1,4 +1,5 @@
 using System;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Utils.HelperFunctions;
 
 namespace quaviVan.Protocols
@@ -8,6 +9,143 @@ namespace quaviVan.Protocols
     /// </summary>
     internal class Protocol_3000
     {
+        #region --- 3000 protocol constants
+
+        /// <summary>
+        /// Fixed bytes of the 3000 protocol telegram
+        /// </summary>
+        internal enum ProtocolConstants
+        {
+            /// <summary>
+            /// First byte of every 3000 telegram (3000 protocol ID)
+            /// </summary>
+            STX = 1
+        }
+
+        /// <summary>
+        /// Command groups of the 3000 commands
+        /// </summary>
+        internal enum Command
+        {
+            /// <summary>
+            /// Transparent command (<see cref="CmdGroups_3000.Transparent_RC663"/>)
+            /// </summary>
+            Transparent = CmdGroups_3000.Transparent_RC663,
+
+            /// <summary>
+            /// Reads the EPC of a UHF tag (<see cref="CmdGroups_3000.EM4423_ReadEpc"/>)
+            /// </summary>
+            Read_UhfEpc = CmdGroups_3000.EM4423_ReadEpc
+        }
+
+        /// <summary>
+        /// Command groups of the sydaRel-G commands
+        /// </summary>
+        internal enum CommandList
+        {
+            /// <summary>
+            /// Reads the ROC (<see cref="CmdGroups_3000.sydaRel_G_ReadROC"/>)
+            /// </summary>
+            ReadROC = CmdGroups_3000.sydaRel_G_ReadROC,
+
+            /// <summary>
+            /// Reads a 16 byte block (<see cref="CmdGroups_3000.sydaRel_G_ReadBlock16"/>)
+            /// </summary>
+            ReadAddr = CmdGroups_3000.sydaRel_G_ReadBlock16,
+
+            /// <summary>
+            /// Writes a 16 byte block (<see cref="CmdGroups_3000.sydaRel_G_WriteBlock16"/>)
+            /// </summary>
+            WriteAddr = CmdGroups_3000.sydaRel_G_WriteBlock16,
+
+            /// <summary>
+            /// Sets the lock (protection) bit of a block (<see cref="CmdGroups_3000.sydaRel_G_SetLockBit"/>)
+            /// </summary>
+            ReadProt = CmdGroups_3000.sydaRel_G_SetLockBit
+        }
+
+        /// <summary>
+        /// Result byte values of 3000 answers
+        /// </summary>
+        internal enum ResultList
+        {
+            /// <summary>
+            /// Command executed successfully
+            /// </summary>
+            OK = 0x00,
+
+            /// <summary>
+            /// No tag in the field
+            /// </summary>
+            NoTags = 0x24,
+
+            /// <summary>
+            /// No valid answer (communication error)
+            /// </summary>
+            AckTimeOutError = 0x3F
+        }
+
+        /// <summary>
+        /// Result byte values of 3000 answers
+        /// </summary>
+        internal enum Status
+        {
+            /// <summary>
+            /// Command executed successfully
+            /// </summary>
+            OK = 0x00,
+
+            /// <summary>
+            /// No tag in the field
+            /// </summary>
+            NoTAG = 0x24
+        }
+
+        /// <summary>
+        /// Error codes of the 3000 functions
+        /// </summary>
+        internal enum ErrorCodes
+        {
+            /// <summary>
+            /// No valid answer (communication error)
+            /// </summary>
+            NoValidAnswer = 0x3F
+        }
+
+        /// <summary>
+        /// Tag type codes of the sydaRel-G tags (as used by <see cref="quaviVan.Utils.HF_TagInfo"/>)
+        /// </summary>
+        internal enum TagTypeList
+        {
+            /// <summary>
+            /// sydaRel-G, 2000 bytes
+            /// </summary>
+            PreloadedTagType = 0xF3,
+
+            /// <summary>
+            /// sydaRel-G, 4000 bytes (blocks above 124 addressed with parameter bit 0x40)
+            /// </summary>
+            MultiISO_ST = 0xF8
+        }
+
+        /// <summary>
+        /// System mask bits
+        /// </summary>
+        internal enum SystemList : uint
+        {
+            /// <summary>
+            /// HF system: sydaRel-G
+            /// </summary>
+            ISO_High_Freq_mask = 0x00000008,
+
+            /// <summary>
+            /// UHF band Europe
+            /// </summary>
+            BandEuropa = 0x80000000
+        }
+
+        #endregion
+
         #region --- building 3000 protocol telegram
 
         /// <summary>
@@ -18,7 +156,7 @@ namespace quaviVan.Protocols
         /// <param name="_params">Optional parameter bytes</param>
         /// <param name="_data">Data bytes</param>
         /// <returns></returns>
-        internal static byte[] GetCommandToSend(byte _cmdGroup, byte[] _cmds, byte[] _params, byte[] _data)
+        internal static byte[] GetCommandToSend(byte _cmdGroup, byte[] _cmds = null, byte[] _params = null, byte[] _data = null)
         {
             int cmdLength = 3 //Protocol_ID, ZENDENIX_Command_group, Length
                           + (_cmds != null ? _cmds.Length : 0)

@@ -8,6 +8,21 @@ namespace quaviVan.Protocols
     /// </summary>
     internal class Protocol_ZENDENIX
     {
+        #region --- ZENDENIX protocol constants
+
+        /// <summary>
+        /// Result byte values of ZENDENIX answers
+        /// </summary>
+        internal enum Status
+        {
+            /// <summary>
+            /// Command executed successfully
+            /// </summary>
+            OK = 0x00
+        }
+
+        #endregion
+
         #region --- Sending command in ZENDENIX protocol telegram
 
         internal static byte[] GetCommandToSend(byte _cmdGroup, byte[] _cmds, byte[] _params, byte[] _data)

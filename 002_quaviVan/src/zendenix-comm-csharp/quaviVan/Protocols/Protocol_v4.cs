@@ -5,6 +5,48 @@ namespace quaviVan.Protocols
 {
     internal class Protocol_v4
     {
+        #region --- v4 protocol constants
+
+        /// <summary>
+        /// Fixed bytes of the v4 protocol telegram
+        /// </summary>
+        internal enum ProtocolConstants
+        {
+            /// <summary>
+            /// First byte of every v4 telegram (v4 protocol ID)
+            /// </summary>
+            StartByte = 2
+        }
+
+        /// <summary>
+        /// Answer lengths of the v4 protocol
+        /// </summary>
+        internal enum AnswerResponseLength
+        {
+            /// <summary>
+            /// Header bytes needed before the answer length is known: protocol, sequence number, length (2 bytes)
+            /// </summary>
+            NoLrcNoData = 4
+        }
+
+        /// <summary>
+        /// Result byte values of v4 answers
+        /// </summary>
+        internal enum Status
+        {
+            /// <summary>
+            /// Command executed successfully
+            /// </summary>
+            OK = 0x00,
+
+            /// <summary>
+            /// No tag in the field
+            /// </summary>
+            NoTAG = 0x24
+        }
+
+        #endregion
+
         #region --- building v4 protocol telegram
 
         /// <summary>
@@ -16,7 +58,7 @@ namespace quaviVan.Protocols
         /// <param name="_params">Optional parameter bytes</param>
         /// <param name="_data">Data bytes</param>
         /// <returns></returns>
-        internal static byte[] GetCommandToSend(byte _cmdGroup, byte[] _cmds, byte[] _params, byte[] _data)
+        internal static byte[] GetCommandToSend(byte _cmdGroup, byte[] _cmds, byte[] _params, byte[] _data = null)
         {
             int _cmdLength =  
                           /*protocol and seq. number, length (2 bytes), command group */
