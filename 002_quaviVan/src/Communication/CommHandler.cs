@@ -281,7 +281,8 @@ namespace quaviVan.Communication
                 mC_ThreadObject = new Thread(() => ThreadFunction_Communication())
                 {
                     Priority = ThreadPriority.Normal,
-                    Name = "Communication Thread"
+                    Name = "Communication Thread",
+                    IsBackground = true
                 };
                 mC_ThreadObject.Start();
             }

@@ -1,0 +1,143 @@
+// Stand-in for the reader hardware: console program that answers like a reader on one end of a pseudo-terminal pair.
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+
+namespace ReaderSimulator
+{
+    /// <summary>
+    /// Reader stand-in. Start a pseudo-terminal pair first:
+    /// socat pty,raw,echo=0,link=/tmp/iid-reader pty,raw,echo=0,link=/tmp/iid-sim
+    /// then run this program on /tmp/iid-sim and let the service use /tmp/iid-reader as its serial port.
+    /// </summary>
+    internal class Program
+    {
+        private const string DEFAULT_PORT = "/tmp/iid-sim";
+        private const int BAUDRATE = 57600;
+
+        /// <summary>
+        /// Reads the command line, opens the port and answers requests until the program is stopped
+        /// </summary>
+        /// <param name="_args">Command line arguments</param>
+        /// <returns>Exit code: 1 if the port cannot be opened, 2 on wrong arguments</returns>
+        private static int Main(string[] _args)
+        {
+            string readerName = null;
+            string portPath = DEFAULT_PORT;
+            bool noTags = false;
+
+            for (int i = 0; i < _args.Length; i++)
+            {
+                if (_args[i] == "--reader" && i + 1 < _args.Length)
+                {
+                    readerName = _args[++i];
+                }
+                else if (_args[i] == "--port" && i + 1 < _args.Length)
+                {
+                    portPath = _args[++i];
+                }
+                else if (_args[i] == "--no-tags")
+                {
+                    noTags = true;
+                }
+                else
+                {
+                    return Usage();
+                }
+            }
+
+            IReaderStandIn reader = CreateReader(readerName, noTags);
+            if (reader == null)
+            {
+                return Usage();
+            }
+
+            using (SerialPort port = new SerialPort(portPath, BAUDRATE, Parity.None, 8, StopBits.One))
+            {
+                port.ReadTimeout = 50;
+                try
+                {
+                    port.Open();
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("Cannot open " + portPath + " (" + e.Message + "). Start the socat pseudo-terminal pair first.");
+                    return 1;
+                }
+                Console.WriteLine("Reader stand-in '" + readerName + "' on " + portPath + (noTags ? ", no tags in the field" : ""));
+                RunPortLoop(port, reader);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Creates the simulated reader named on the command line. New reader modes are added here.
+        /// </summary>
+        /// <param name="_readerName">Name given with --reader</param>
+        /// <param name="_noTags">True for an empty field</param>
+        /// <returns>The reader, null for an unknown name</returns>
+        private static IReaderStandIn CreateReader(string _readerName, bool _noTags)
+        {
+            switch (_readerName)
+            {
+                case "hf":
+                    return new Reader3000(_noTags ? null : Iso15693Tag.CreateDefault());
+                case "uhf":
+                    return new ReaderV4(_noTags ? new List<EpcTag>() : EpcTag.CreateDefaults());
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads from the port, hands the bytes to the reader and writes its answers back.
+        /// Bytes of an incomplete request are dropped when nothing more arrives for one read timeout.
+        /// </summary>
+        /// <param name="_port">Open port</param>
+        /// <param name="_reader">Simulated reader</param>
+        private static void RunPortLoop(SerialPort _port, IReaderStandIn _reader)
+        {
+            List<byte> received = new List<byte>();
+            byte[] buffer = new byte[4096];
+            while (true)
+            {
+                int count = 0;
+                try
+                {
+                    count = _port.Read(buffer, 0, buffer.Length);
+                }
+                catch (TimeoutException)
+                {
+                }
+                for (int i = 0; i < count; i++)
+                {
+                    received.Add(buffer[i]);
+                }
+
+                byte[] answer = _reader.Process(received);
+                if (answer.Length > 0)
+                {
+                    _port.Write(answer, 0, answer.Length);
+                }
+                if (count == 0)
+                {
+                    received.Clear();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Prints how to call the program
+        /// </summary>
+        /// <returns>Exit code 2</returns>
+        private static int Usage()
+        {
+            Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf [--port PATH] [--no-tags]");
+            Console.Error.WriteLine("  --reader hf   HF reader, 3000 protocol (InterfaceType 1356), one ISO15693 tag in the field");
+            Console.Error.WriteLine("  --reader uhf  UHF reader, v4 protocol (InterfaceType 868), three EPC tags in the field");
+            Console.Error.WriteLine("  --port PATH   serial port to answer on (default " + DEFAULT_PORT + ")");
+            Console.Error.WriteLine("  --no-tags     no tag in the field");
+            return 2;
+        }
+    }
+}

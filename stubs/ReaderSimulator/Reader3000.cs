@@ -1,0 +1,236 @@
+// Stand-in for the reader hardware: HF reader speaking the 3000 protocol (InterfaceType 1356).
+using System;
+using System.Collections.Generic;
+
+namespace ReaderSimulator
+{
+    /// <summary>
+    /// Simulated HF reader (3000 protocol) with at most one ISO15693 tag in its field.
+    /// Answers what the library's DOC path sends (Reader_3000, Scan_3000, ISO15693_3000, ReadWrite_3000)
+    /// and the v4 hardware-information request that DocInterfaceControl also sends to a 3000 reader.
+    /// Requests it does not simulate get no answer.
+    /// </summary>
+    internal class Reader3000 : IReaderStandIn
+    {
+        #region --- status bytes and command groups (3000 protocol)
+
+        private const byte STATUS_OK = 0x00;
+
+        /// <summary>
+        /// "No tag": ISO15693_3000, iIDL_3000, PICO_3000, ISO14443A/B_3000 return null on it
+        /// </summary>
+        private const byte STATUS_NO_TAG = 0x24;
+
+        private const byte CMD_ISO15693_UID = 0x20;
+        private const byte CMD_SET_OPTION = 0x21;
+        private const byte CMD_ISO15693_READ_BLOCK = 0x41;
+        private const byte CMD_ISO15693_WRITE_BLOCK = 0x61;
+        private const byte CMD_ISO15693_RW_BLOCKS = 0x64;
+        private const byte CMD_TRANSPARENT = 0x7D;
+        private const byte CMD_READ_READER_ID = 0xF6;
+
+        /// <summary>
+        /// UID commands of the other tag systems the HF identify loop tries (system mask 0xDEF):
+        /// sydaRel-L ReadROC, MIFARE (ISO14443A) ReadUID, PICO ReadUID, ISO14443B ReadUID. No such tag is in the field.
+        /// </summary>
+        private static readonly byte[] OTHER_UID_COMMANDS = { 0xA1, 0xC8, 0xB1, 0xCB };
+
+        #endregion
+
+        #region --- ISO15693 tag commands inside the transparent command
+
+        private const byte ISO_FLAG_ADDRESSED = 0x20;
+        private const byte ISO_READ_SINGLE_BLOCK = 0x20;
+        private const byte ISO_WRITE_SINGLE_BLOCK = 0x21;
+        private const byte ISO_READ_MULTIPLE_BLOCKS = 0x23;
+
+        /// <summary>
+        /// Tag answer flags: 0 = ok; error answer: flag 0x01 and error code 0x10 (block not available)
+        /// </summary>
+        private static readonly byte[] ISO_ERROR_BLOCK_NOT_AVAILABLE = { 0x01, 0x10 };
+
+        #endregion
+
+        /// <summary>
+        /// Reader ID answer (ReaderIDInfo): ID 123456 (3 bytes, low first; reserved byte 0x80 marks the 3 byte ID),
+        /// hardware 33.01, firmware 03.21
+        /// </summary>
+        private static readonly byte[] READER_ID = { 0x40, 0xE2, 0x01, 0x33, 0x01, 0x03, 0x21, 0x80 };
+
+        /// <summary>
+        /// Hardware information answer (HardwareInfo): device type 33 01, hardware 33.01, firmware 03.21.05,
+        /// protocols 3000 and 4.1, one ASIC (ASICInfo: index 0, 13.56 MHz, ASIC 3 = HF, chip version 10 01)
+        /// </summary>
+        internal static readonly byte[] HARDWARE_INFO = { 0x33, 0x01, 0x33, 0x01, 0x03, 0x21, 0x05, 0x06, 0x01, 0x05, 0x00, 0x02, 0x03, 0x10, 0x01 };
+
+        private readonly Iso15693Tag mTag;
+
+        /// <summary>
+        /// Creates the reader
+        /// </summary>
+        /// <param name="_tag">Tag in the field, null for none</param>
+        internal Reader3000(Iso15693Tag _tag)
+        {
+            mTag = _tag;
+        }
+
+        /// <summary>
+        /// Answers all complete requests
+        /// </summary>
+        /// <param name="_received">Bytes received and not yet used</param>
+        /// <returns>Answer bytes</returns>
+        public byte[] Process(List<byte> _received)
+        {
+            return Frames.AnswerAll(_received, Answer);
+        }
+
+        /// <summary>
+        /// Answer to one request
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <returns>Answer telegram, null if not simulated</returns>
+        private byte[] Answer(byte[] _request)
+        {
+            if (_request[0] == Frames.START_V4)
+            {
+                return ReaderV4.AnswerHardwareInfo(_request, HARDWARE_INFO);
+            }
+
+            byte[] payload = Frames.GetPayload(_request);
+            switch (_request[1])
+            {
+                case CMD_READ_READER_ID:
+                    return Frames.Answer3000(STATUS_OK, READER_ID);
+
+                case CMD_SET_OPTION:
+                    return Frames.Answer3000(STATUS_OK, null);
+
+                case CMD_ISO15693_UID:
+                    return mTag != null ? Frames.Answer3000(STATUS_OK, mTag.Uid) : NoTag();
+
+                case CMD_ISO15693_READ_BLOCK:
+                    return AnswerData(mTag != null ? mTag.Read(payload[0], mTag.BlockSize) : null);
+
+                case CMD_ISO15693_WRITE_BLOCK:
+                    return AnswerDone(mTag != null && mTag.Write(payload[0], payload, 1, payload.Length - 1));
+
+                case CMD_ISO15693_RW_BLOCKS:
+                    return AnswerRwBlocks(payload);
+
+                case CMD_TRANSPARENT:
+                    return AnswerTransparent(payload);
+
+                default:
+                    if (Array.IndexOf(OTHER_UID_COMMANDS, _request[1]) >= 0)
+                    {
+                        return NoTag();
+                    }
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Read or write of several blocks (ISO15693_3000.ReadBlocks/WriteBlocks). Parameters:
+        /// 0 = read / 1 = write, flags, block size, first block, UID length (0 or 8), UID;
+        /// then for a read the number of bytes, for a write the number of bytes and the bytes
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram</returns>
+        private byte[] AnswerRwBlocks(byte[] _payload)
+        {
+            int uidLength = _payload[4];
+            int next = 5 + uidLength;
+            if (mTag == null || (uidLength > 0 && !mTag.HasUid(_payload, 5)))
+            {
+                return NoTag();
+            }
+            if (_payload[0] == 0)
+            {
+                return AnswerData(mTag.Read(_payload[3], _payload[next]));
+            }
+            return AnswerDone(mTag.Write(_payload[3], _payload, next + 1, _payload[next]));
+        }
+
+        /// <summary>
+        /// Transparent command (Transparent_3000.Execute): 8 control bytes, then an ISO15693 tag command
+        /// (flags, command, UID if addressed, block, ...). The data of the answer is the tag's answer: flags, then the block bytes.
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for tag commands not simulated</returns>
+        private byte[] AnswerTransparent(byte[] _payload)
+        {
+            int index = 8;
+            if (_payload.Length < index + 2)
+            {
+                return null;
+            }
+            byte flags = _payload[index];
+            byte command = _payload[index + 1];
+            index += 2;
+            if (mTag == null || ((flags & ISO_FLAG_ADDRESSED) != 0 && !mTag.HasUid(_payload, index)))
+            {
+                return NoTag();
+            }
+            if ((flags & ISO_FLAG_ADDRESSED) != 0)
+            {
+                index += mTag.Uid.Length;
+            }
+
+            byte[] tagAnswer;
+            switch (command)
+            {
+                case ISO_READ_SINGLE_BLOCK:
+                case ISO_READ_MULTIPLE_BLOCKS:
+                    int blockCount = command == ISO_READ_MULTIPLE_BLOCKS ? _payload[index + 1] + 1 : 1;
+                    byte[] blocks = mTag.Read(_payload[index], blockCount * mTag.BlockSize);
+                    if (blocks == null)
+                    {
+                        tagAnswer = ISO_ERROR_BLOCK_NOT_AVAILABLE;
+                    }
+                    else
+                    {
+                        tagAnswer = new byte[1 + blocks.Length];
+                        Array.Copy(blocks, 0, tagAnswer, 1, blocks.Length);
+                    }
+                    break;
+
+                case ISO_WRITE_SINGLE_BLOCK:
+                    tagAnswer = mTag.Write(_payload[index], _payload, index + 1, _payload.Length - index - 1) ? new byte[] { 0x00 } : ISO_ERROR_BLOCK_NOT_AVAILABLE;
+                    break;
+
+                default:
+                    return null;
+            }
+            return Frames.Answer3000(STATUS_OK, tagAnswer);
+        }
+
+        /// <summary>
+        /// Answer with data, or "no tag" if there is none
+        /// </summary>
+        /// <param name="_data">Data, null if the tag did not deliver it</param>
+        /// <returns>Answer telegram</returns>
+        private static byte[] AnswerData(byte[] _data)
+        {
+            return _data != null ? Frames.Answer3000(STATUS_OK, _data) : NoTag();
+        }
+
+        /// <summary>
+        /// Answer to a write: ok, or "no tag" if it was not done
+        /// </summary>
+        /// <param name="_done">True if written</param>
+        /// <returns>Answer telegram</returns>
+        private static byte[] AnswerDone(bool _done)
+        {
+            return _done ? Frames.Answer3000(STATUS_OK, null) : NoTag();
+        }
+
+        /// <summary>
+        /// "No tag" answer
+        /// </summary>
+        /// <returns>Answer telegram</returns>
+        private static byte[] NoTag()
+        {
+            return Frames.Answer3000(STATUS_NO_TAG, null);
+        }
+    }
+}

@@ -1,0 +1,262 @@
+// Stand-in for the reader hardware: UHF reader speaking the v4 protocol (InterfaceType 868).
+using System;
+using System.Collections.Generic;
+
+namespace ReaderSimulator
+{
+    /// <summary>
+    /// Simulated UHF reader (v4 protocol) with EPC tags in its field.
+    /// Answers what the library's DOC path sends (Reader_v4, Scan_v4, ISO18000_6_v4, ReadWrite_v4).
+    /// Requests it does not simulate get no answer.
+    /// </summary>
+    internal class ReaderV4 : IReaderStandIn
+    {
+        #region --- status bytes, command groups and commands (v4 protocol)
+
+        private const byte STATUS_OK = 0x00;
+
+        /// <summary>
+        /// No tag in range (ResultCodeList_v4.NO_MEMORY_TAG_IN_RANGE__SELECT_GENERAL_GET_SESSION_OK):
+        /// ISO18000_6_v4 returns null / false on it
+        /// </summary>
+        private const byte STATUS_NO_TAG = 0x24;
+
+        private const byte GROUP_READER = 0x10;
+        private const byte GROUP_UHF = 0x30;
+
+        private const byte CMD_READER_INFORMATION = 0x10;
+        private const byte CMD_READER_Q = 0x1A;
+        private const byte CMD_READER_ANTENNA = 0x22;
+        private const byte CMD_READER_HARDWARE_INFORMATION = 0x28;
+
+        private const byte CMD_UHF_READ_EPC = 0x10;
+        private const byte CMD_UHF_READ_WORDS = 0x12;
+        private const byte CMD_UHF_WRITE_WORD = 0x14;
+
+        /// <summary>
+        /// Parameter "get"
+        /// </summary>
+        private const byte PARAM_GET = 0x01;
+
+        /// <summary>
+        /// Read EPC: first parameter byte asking for the antenna number in each record
+        /// </summary>
+        private const byte READ_EPC_ANTENNA = 0x09;
+
+        /// <summary>
+        /// Read EPC option bits: PC in each record, RSSI in each record, select filter follows
+        /// </summary>
+        private const byte READ_EPC_PC = 0x01, READ_EPC_RSSI = 0x04, READ_EPC_FILTER = 0x08;
+
+        #endregion
+
+        /// <summary>
+        /// Reader information answer (ReaderIDInfo): ID 654321 (3 bytes, low first; reserved byte 0x80 marks the 3 byte ID),
+        /// hardware 41.01, firmware 04.12
+        /// </summary>
+        private static readonly byte[] READER_ID = { 0xF1, 0xFB, 0x09, 0x41, 0x01, 0x04, 0x12, 0x80 };
+
+        /// <summary>
+        /// Hardware information answer (HardwareInfo): device type 41 01, hardware 41.01, firmware 04.12.03,
+        /// protocol 4.1, one ASIC (ASICInfo: index 0, frequency bytes 84 01 = UHF, 868 MHz EU; ASIC 1 = UHF; chip version 10 02)
+        /// </summary>
+        private static readonly byte[] HARDWARE_INFO = { 0x41, 0x01, 0x41, 0x01, 0x04, 0x12, 0x03, 0x04, 0x01, 0x06, 0x00, 0x84, 0x01, 0x01, 0x10, 0x02 };
+
+        /// <summary>
+        /// Q value of the inventory
+        /// </summary>
+        private const byte Q_VALUE = 4;
+
+        /// <summary>
+        /// Antenna information answer (SelectedAntennaInfo): 2 antennas, antennas 0 and 1 selected (mask low byte, high byte)
+        /// </summary>
+        private static readonly byte[] ANTENNA_INFO = { 0x02, 0x03, 0x00 };
+
+        private readonly List<EpcTag> mTags;
+
+        /// <summary>
+        /// Creates the reader
+        /// </summary>
+        /// <param name="_tags">Tags in the field (may be empty)</param>
+        internal ReaderV4(List<EpcTag> _tags)
+        {
+            mTags = _tags;
+        }
+
+        /// <summary>
+        /// Answers all complete requests
+        /// </summary>
+        /// <param name="_received">Bytes received and not yet used</param>
+        /// <returns>Answer bytes</returns>
+        public byte[] Process(List<byte> _received)
+        {
+            return Frames.AnswerAll(_received, Answer);
+        }
+
+        /// <summary>
+        /// Answer to the v4 hardware-information request (Reader_v4.GetHardwareInformation); also used by the HF reader
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_hardwareInfo">Hardware information of the reader</param>
+        /// <returns>Answer telegram, null if the request is a different one</returns>
+        internal static byte[] AnswerHardwareInfo(byte[] _request, byte[] _hardwareInfo)
+        {
+            byte[] payload = Frames.GetPayload(_request);
+            if (_request[0] == Frames.START_V4 && _request[4] == GROUP_READER && payload[0] == CMD_READER_HARDWARE_INFORMATION)
+            {
+                return Frames.AnswerV4(_request, STATUS_OK, _hardwareInfo);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Answer to one request. v4 commands: command byte, 0xFF, parameters, data.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <returns>Answer telegram, null if not simulated</returns>
+        private byte[] Answer(byte[] _request)
+        {
+            if (_request[0] != Frames.START_V4)
+            {
+                return null;
+            }
+            byte[] payload = Frames.GetPayload(_request);
+
+            if (_request[4] == GROUP_READER)
+            {
+                switch (payload[0])
+                {
+                    case CMD_READER_INFORMATION:
+                        return Frames.AnswerV4(_request, STATUS_OK, READER_ID);
+                    case CMD_READER_HARDWARE_INFORMATION:
+                        return AnswerHardwareInfo(_request, HARDWARE_INFO);
+                    case CMD_READER_Q:
+                        return payload[2] == PARAM_GET ? Frames.AnswerV4(_request, STATUS_OK, new byte[] { Q_VALUE }) : null;
+                    case CMD_READER_ANTENNA:
+                        return payload[2] == PARAM_GET ? Frames.AnswerV4(_request, STATUS_OK, ANTENNA_INFO) : null;
+                }
+            }
+            else if (_request[4] == GROUP_UHF)
+            {
+                switch (payload[0])
+                {
+                    case CMD_UHF_READ_EPC:
+                        return AnswerReadEpc(_request, payload);
+                    case CMD_UHF_READ_WORDS:
+                        return AnswerReadWords(_request, payload);
+                    case CMD_UHF_WRITE_WORD:
+                        return AnswerWriteWord(_request, payload);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Inventory (ISO18000_6_v4.ReadEPCCodes_Bytes, ReadEpc_PcEpc_Bytes, ReadEpc_AntennaPcEpc_Bytes, ReadEpc_AntennaPcEpcRssi_Bytes).
+        /// Parameters: [0x09 for antenna numbers,] 0x01 (get)[, option bits]. Answer data: number of tags, then per tag
+        /// record length | [antenna] | [PC (2)] | EPC | [RSSI (signed dBm)].
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for a filtered inventory (not simulated)</returns>
+        private byte[] AnswerReadEpc(byte[] _request, byte[] _payload)
+        {
+            int index = 2;
+            bool withAntenna = _payload[index] == READ_EPC_ANTENNA;
+            if (withAntenna)
+            {
+                index++;
+            }
+            index++;
+            byte options = index < _payload.Length ? _payload[index] : (byte)0;
+            if ((options & READ_EPC_FILTER) != 0)
+            {
+                return null;
+            }
+            if (mTags.Count == 0)
+            {
+                return Frames.AnswerV4(_request, STATUS_NO_TAG, null);
+            }
+
+            List<byte> data = new List<byte> { (byte)mTags.Count };
+            foreach (EpcTag tag in mTags)
+            {
+                List<byte> record = new List<byte>();
+                if (withAntenna)
+                {
+                    record.Add(tag.Antenna);
+                }
+                if ((options & READ_EPC_PC) != 0)
+                {
+                    record.AddRange(tag.GetPc());
+                }
+                record.AddRange(tag.GetEpc());
+                if ((options & READ_EPC_RSSI) != 0)
+                {
+                    record.Add((byte)tag.Rssi);
+                }
+                data.Add((byte)record.Count);
+                data.AddRange(record);
+            }
+            return Frames.AnswerV4(_request, STATUS_OK, data.ToArray());
+        }
+
+        /// <summary>
+        /// Read words (ISO18000_6_v4.ReadWords). Parameters: session, bank, word address (3 bytes, high first), number of words;
+        /// data: EPC of the tag. Answer data: the words.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram</returns>
+        private byte[] AnswerReadWords(byte[] _request, byte[] _payload)
+        {
+            EpcTag tag = FindTag(_payload, 8);
+            byte[] words = tag != null ? tag.ReadWords(_payload[3], GetWordAddress(_payload), _payload[7]) : null;
+            return Frames.AnswerV4(_request, words != null ? STATUS_OK : STATUS_NO_TAG, words);
+        }
+
+        /// <summary>
+        /// Write word (ISO18000_6_v4.WriteWord). Parameters: session, bank, word address (3 bytes, high first), high byte, low byte;
+        /// data: EPC of the tag.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram</returns>
+        private byte[] AnswerWriteWord(byte[] _request, byte[] _payload)
+        {
+            EpcTag tag = FindTag(_payload, 9);
+            bool written = tag != null && tag.WriteWord(_payload[3], GetWordAddress(_payload), _payload[7], _payload[8]);
+            return Frames.AnswerV4(_request, written ? STATUS_OK : STATUS_NO_TAG, null);
+        }
+
+        /// <summary>
+        /// Word address of a read or write request (3 bytes after session and bank)
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Word address</returns>
+        private static int GetWordAddress(byte[] _payload)
+        {
+            return (_payload[4] << 16) + (_payload[5] << 8) + _payload[6];
+        }
+
+        /// <summary>
+        /// Finds the tag whose EPC is at the end of the request payload; without an EPC the first tag
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <param name="_epcIndex">Index of the EPC in the payload</param>
+        /// <returns>The tag, null if none</returns>
+        private EpcTag FindTag(byte[] _payload, int _epcIndex)
+        {
+            byte[] epc = new byte[_payload.Length - _epcIndex];
+            Array.Copy(_payload, _epcIndex, epc, 0, epc.Length);
+            foreach (EpcTag tag in mTags)
+            {
+                if (epc.Length == 0 || tag.HasEpc(epc))
+                {
+                    return tag;
+                }
+            }
+            return null;
+        }
+    }
+}
