@@ -24,7 +24,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -52,7 +52,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -80,7 +80,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -114,7 +114,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -148,7 +148,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -185,7 +185,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -222,7 +222,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -250,7 +250,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -278,7 +278,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -310,7 +310,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -342,7 +342,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -377,7 +377,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -412,7 +412,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -438,7 +438,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -469,7 +469,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -500,7 +500,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -528,7 +528,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -557,7 +557,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -583,7 +583,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -616,7 +616,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -649,7 +649,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -677,7 +677,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -711,7 +711,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -737,7 +737,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -763,7 +763,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -789,7 +789,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -817,7 +817,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -843,7 +843,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -869,7 +869,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -897,7 +897,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -923,7 +923,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -955,7 +955,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -983,7 +983,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1027,7 +1027,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1065,7 +1065,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1091,7 +1091,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1119,7 +1119,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1147,7 +1147,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1173,7 +1173,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1231,7 +1231,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1260,7 +1260,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
@@ -1291,7 +1291,7 @@ namespace quaviVan.Functions.SubFunctions
             // Send Command
             try
             {
-                byte[] recData = _commHandler.SendAndReceive(sendData);
+                byte[] recData = _commHandler.SendAndReceive(sendData, true);
                 if (recData != null)
                 {
                     return recData;
