@@ -84,6 +84,9 @@ namespace ReaderSimulator
                     return new Reader3000(_noTags ? null : Iso15693Tag.CreateDefault());
                 case "uhf":
                     return new ReaderV4(_noTags ? new List<EpcTag>() : EpcTag.CreateDefaults());
+                case "spc":
+                case "spc-mss":
+                    return new ReaderSpc(_readerName == "spc-mss", _noTags ? null : Iso15693Tag.CreateDefault());
                 case "zendenix":
                     return new ReaderZendenix(!_noTags);
                 default:
@@ -134,10 +137,11 @@ namespace ReaderSimulator
         /// <returns>Exit code 2</returns>
         private static int Usage()
         {
-            Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf|zendenix [--port PATH] [--no-tags]");
+            Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf|spc|spc-mss|zendenix [--port PATH] [--no-tags]");
             Console.Error.WriteLine("  --reader hf   HF reader, 3000 protocol (InterfaceType 1356), one ISO15693 tag in the field");
             Console.Error.WriteLine("  --reader uhf  UHF reader, v4 protocol (InterfaceType 868), three EPC tags in the field");
             Console.Error.WriteLine("  --reader zendenix  HF reader of the ZENDENIX family, ZENDENIX protocol (InterfaceType 1356, ProtocolType 5), 115200 baud, one ISO15693 tag with a personal badge segment");
+            Console.Error.WriteLine("  --reader spc|spc-mss  reader running a script: heartbeat every second, data on a trigger (':' and '@' around the text); spc-mss in v4 frames (UseMssProtocol)");
             Console.Error.WriteLine("  --port PATH   serial port to answer on (default " + DEFAULT_PORT + ")");
             Console.Error.WriteLine("  --no-tags     no tag in the field");
             return 2;
