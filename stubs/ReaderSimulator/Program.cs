@@ -25,6 +25,7 @@ namespace ReaderSimulator
             string readerName = null;
             string portPath = DEFAULT_PORT;
             bool noTags = false;
+            TelidSensorTag sensorTag = null;
 
             for (int i = 0; i < _args.Length; i++)
             {
@@ -40,13 +41,17 @@ namespace ReaderSimulator
                 {
                     noTags = true;
                 }
+                else if (_args[i] == "--temperature" && i + 1 < _args.Length)
+                {
+                    sensorTag = new TelidSensorTag(double.Parse(_args[++i], System.Globalization.CultureInfo.InvariantCulture));
+                }
                 else
                 {
                     return Usage();
                 }
             }
 
-            IReaderStandIn reader = CreateReader(readerName, noTags);
+            IReaderStandIn reader = CreateReader(readerName, noTags, sensorTag);
             if (reader == null)
             {
                 return Usage();
@@ -75,15 +80,16 @@ namespace ReaderSimulator
         /// </summary>
         /// <param name="_readerName">Name given with --reader</param>
         /// <param name="_noTags">True for an empty field</param>
+        /// <param name="_sensorTag">TELID sensor tag in the field of the hf and uhf readers, null for none</param>
         /// <returns>The reader, null for an unknown name</returns>
-        private static IReaderStandIn CreateReader(string _readerName, bool _noTags)
+        private static IReaderStandIn CreateReader(string _readerName, bool _noTags, TelidSensorTag _sensorTag)
         {
             switch (_readerName)
             {
                 case "hf":
-                    return new Reader3000(_noTags ? null : Iso15693Tag.CreateDefault());
+                    return new Reader3000(_noTags ? null : Iso15693Tag.CreateDefault(), _sensorTag);
                 case "uhf":
-                    return new ReaderV4(_noTags ? new List<EpcTag>() : EpcTag.CreateDefaults());
+                    return new ReaderV4(_noTags ? new List<EpcTag>() : EpcTag.CreateDefaults(), _sensorTag);
                 case "spc":
                 case "spc-mss":
                     return new ReaderSpc(_readerName == "spc-mss", _noTags ? null : Iso15693Tag.CreateDefault());
@@ -137,13 +143,14 @@ namespace ReaderSimulator
         /// <returns>Exit code 2</returns>
         private static int Usage()
         {
-            Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf|spc|spc-mss|zendenix [--port PATH] [--no-tags]");
+            Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf|spc|spc-mss|zendenix [--port PATH] [--no-tags] [--temperature DEGREES]");
             Console.Error.WriteLine("  --reader hf   HF reader, 3000 protocol (InterfaceType 1356), one ISO15693 tag in the field");
             Console.Error.WriteLine("  --reader uhf  UHF reader, v4 protocol (InterfaceType 868), three EPC tags in the field");
             Console.Error.WriteLine("  --reader zendenix  HF reader of the ZENDENIX family, ZENDENIX protocol (InterfaceType 1356, ProtocolType 5), 115200 baud, one ISO15693 tag with a personal badge segment");
             Console.Error.WriteLine("  --reader spc|spc-mss  reader running a script: heartbeat every second, data on a trigger (':' and '@' around the text); spc-mss in v4 frames (UseMssProtocol)");
             Console.Error.WriteLine("  --port PATH   serial port to answer on (default " + DEFAULT_PORT + ")");
             Console.Error.WriteLine("  --no-tags     no tag in the field");
+            Console.Error.WriteLine("  --temperature DEGREES  hf|uhf: a TELID temperature sensor tag measuring DEGREES (e.g. 23.5) is in the field too");
             return 2;
         }
     }

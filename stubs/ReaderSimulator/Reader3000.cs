@@ -8,6 +8,7 @@ namespace ReaderSimulator
     /// Simulated HF reader (3000 protocol) with at most one ISO15693 tag in its field.
     /// Answers what the library's DOC path sends (Reader_3000, Scan_3000, ISO15693_3000, ReadWrite_3000)
     /// and the v4 hardware-information request that DocInterfaceControl also sends to a 3000 reader.
+    /// Its configuration EEPROM (ReaderConfigMemory) answers the requests of DocInterfaceControl.ReaderFunctions.
     /// Requests it does not simulate get no answer.
     /// </summary>
     internal class Reader3000 : IReaderStandIn
@@ -28,6 +29,7 @@ namespace ReaderSimulator
         private const byte CMD_ISO15693_RW_BLOCKS = 0x64;
         private const byte CMD_TRANSPARENT = 0x7D;
         private const byte CMD_READ_READER_ID = 0xF6;
+        private const byte CMD_TELID_SENSOR = 0xBD;
 
         /// <summary>
         /// UID commands of the other tag systems the HF identify loop tries (system mask 0xDEF):
@@ -63,15 +65,19 @@ namespace ReaderSimulator
         /// </summary>
         internal static readonly byte[] HARDWARE_INFO = { 0x33, 0x01, 0x33, 0x01, 0x03, 0x21, 0x05, 0x06, 0x01, 0x05, 0x00, 0x02, 0x03, 0x10, 0x01 };
 
+        private readonly ReaderConfigMemory mConfigMemory = new ReaderConfigMemory();
         private readonly Iso15693Tag mTag;
+        private readonly TelidSensorTag mSensorTag;
 
         /// <summary>
         /// Creates the reader
         /// </summary>
         /// <param name="_tag">Tag in the field, null for none</param>
-        internal Reader3000(Iso15693Tag _tag)
+        /// <param name="_sensorTag">TELID sensor tag in the field, null for none</param>
+        internal Reader3000(Iso15693Tag _tag, TelidSensorTag _sensorTag = null)
         {
             mTag = _tag;
+            mSensorTag = _sensorTag;
         }
 
         /// <summary>
@@ -91,6 +97,10 @@ namespace ReaderSimulator
         /// <returns>Answer telegram, null if not simulated</returns>
         private byte[] Answer(byte[] _request)
         {
+            if (mConfigMemory.Answer(_request) is byte[] configAnswer)
+            {
+                return configAnswer;
+            }
             if (_request[0] == Frames.START_V4)
             {
                 return ReaderV4.AnswerHardwareInfo(_request, HARDWARE_INFO);
@@ -119,6 +129,9 @@ namespace ReaderSimulator
 
                 case CMD_TRANSPARENT:
                     return AnswerTransparent(payload);
+
+                case CMD_TELID_SENSOR:
+                    return AnswerTelidSensor(payload);
 
                 default:
                     if (Array.IndexOf(OTHER_UID_COMMANDS, _request[1]) >= 0)
@@ -202,6 +215,25 @@ namespace ReaderSimulator
                     return null;
             }
             return Frames.Answer3000(STATUS_OK, tagAnswer);
+        }
+
+        /// <summary>
+        /// TELID sensor command (iIDL_3000.GetSensor), parameters: sensor type, 0 -> info bytes; 0xFF, 0 -> measurement bytes.
+        /// The sensor in the field needs no calibration, so the calibration requests (serial number, 1 / 0xFF, 0, 1) are not simulated.
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for the calibration requests</returns>
+        private byte[] AnswerTelidSensor(byte[] _payload)
+        {
+            if (mSensorTag == null)
+            {
+                return NoTag();
+            }
+            if (_payload.Length != 2)
+            {
+                return null;
+            }
+            return Frames.Answer3000(STATUS_OK, _payload[0] == 0xFF ? mSensorTag.GetHfMeasurement() : mSensorTag.GetHfInfo());
         }
 
         /// <summary>

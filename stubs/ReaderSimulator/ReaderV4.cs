@@ -7,6 +7,7 @@ namespace ReaderSimulator
     /// <summary>
     /// Simulated UHF reader (v4 protocol) with EPC tags in its field.
     /// Answers what the library's DOC path sends (Reader_v4, Scan_v4, ISO18000_6_v4, ReadWrite_v4).
+    /// Its configuration EEPROM (ReaderConfigMemory) answers the requests of DocInterfaceControl.ReaderFunctions.
     /// Requests it does not simulate get no answer.
     /// </summary>
     internal class ReaderV4 : IReaderStandIn
@@ -32,6 +33,7 @@ namespace ReaderSimulator
         private const byte CMD_UHF_READ_EPC = 0x10;
         private const byte CMD_UHF_READ_WORDS = 0x12;
         private const byte CMD_UHF_WRITE_WORD = 0x14;
+        private const byte CMD_UHF_READ_TEMPERATURE = 0xB0;
 
         /// <summary>
         /// Parameter "get"
@@ -72,15 +74,23 @@ namespace ReaderSimulator
         /// </summary>
         private static readonly byte[] ANTENNA_INFO = { 0x02, 0x03, 0x00 };
 
+        private readonly ReaderConfigMemory mConfigMemory = new ReaderConfigMemory();
         private readonly List<EpcTag> mTags;
+        private readonly TelidSensorTag mSensorTag;
 
         /// <summary>
         /// Creates the reader
         /// </summary>
         /// <param name="_tags">Tags in the field (may be empty)</param>
-        internal ReaderV4(List<EpcTag> _tags)
+        /// <param name="_sensorTag">TELID sensor tag, added to the tags in the field; null for none</param>
+        internal ReaderV4(List<EpcTag> _tags, TelidSensorTag _sensorTag = null)
         {
             mTags = _tags;
+            mSensorTag = _sensorTag;
+            if (_sensorTag != null)
+            {
+                mTags.Add(_sensorTag.UhfTag);
+            }
         }
 
         /// <summary>
@@ -116,6 +126,10 @@ namespace ReaderSimulator
         /// <returns>Answer telegram, null if not simulated</returns>
         private byte[] Answer(byte[] _request)
         {
+            if (mConfigMemory.Answer(_request) is byte[] configAnswer)
+            {
+                return configAnswer;
+            }
             if (_request[0] != Frames.START_V4)
             {
                 return null;
@@ -146,6 +160,8 @@ namespace ReaderSimulator
                         return AnswerReadWords(_request, payload);
                     case CMD_UHF_WRITE_WORD:
                         return AnswerWriteWord(_request, payload);
+                    case CMD_UHF_READ_TEMPERATURE:
+                        return AnswerReadTemperature(_request, payload);
                 }
             }
             return null;
@@ -227,6 +243,21 @@ namespace ReaderSimulator
             EpcTag tag = FindTag(_payload, 9);
             bool written = tag != null && tag.WriteWord(_payload[3], GetWordAddress(_payload), _payload[7], _payload[8]);
             return Frames.AnswerV4(_request, written ? STATUS_OK : STATUS_NO_TAG, null);
+        }
+
+        /// <summary>
+        /// Read temperature (ISO18000_6_v4.ReadTemperature). Parameters: 0x01, temperature sensor type (1..4), 0x00 for types 2 and 4;
+        /// data: EPC of the tag. Answer data: the raw temperature (2 bytes) of the TELID sensor tag.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram</returns>
+        private byte[] AnswerReadTemperature(byte[] _request, byte[] _payload)
+        {
+            int type = _payload[3];
+            EpcTag tag = FindTag(_payload, type == 2 || type == 4 ? 5 : 4);
+            byte[] raw = mSensorTag != null && tag == mSensorTag.UhfTag ? mSensorTag.GetUhfMeasurement(type) : null;
+            return Frames.AnswerV4(_request, raw != null ? STATUS_OK : STATUS_NO_TAG, raw);
         }
 
         /// <summary>

@@ -162,7 +162,7 @@ namespace iIDservice.ReaderInterfaces
                 try
                 {
                     var commSettings = InterfaceCommunicationSettings.GetForSerialDevice(PortType, PortPath, 57600);
-                    mDocInstance = new DocInterfaceControl(commSettings, InterfaceType, (int)ReaderConnectionXML.ReaderConnectionParams["ProtocolType"]);
+                    mDocInstance = new DocInterfaceControl(commSettings, InterfaceType, InterfaceParameters.ProtocolType);
                     if (!await mDocInstance.InitializeAsync())
                     {
                         mDocInstance = null;

@@ -20,9 +20,9 @@ namespace quaviVan.Utils
             }
             DataIdentifier = _uidQC.DataIdentifier;
             IssuingAgencyCode = _uidQC.IssuingAgencyCode;
-            if (_uidQC.CompanyID != "TELNEFEN")
+            if (_uidQC.CompanyID != "TELN")
             {
-                throw new ArgumentException("CompanyID MUST be \"TELNEFEN\". Use \"UHF_UID class instead\"");
+                throw new ArgumentException("CompanyID MUST be \"TELN\". Use \"UHF_UID class instead\"");
             }
             CompanyID = _uidQC.CompanyID;
             ProductGroup = _uidQC.CompanyProductInfo[0];

@@ -1,0 +1,145 @@
+using System;
+using System.Text;
+using quaviVan;
+using quaviVan.Functions.SubFunctions;
+using quaviVan.Utils;
+using quaviVan.Utils.Definitions;
+using quaviVan.Utils.DeviceParameters;
+using Xunit;
+
+namespace iIDservice.Tests
+{
+    /// <summary>
+    /// Calls of DocInterfaceControl that no route of the service makes, directly against the reader stand-in:
+    /// identify with tag details and the ReaderFunctions (reader mode, script, custom memory, general and Bluetooth parameters)
+    /// </summary>
+    [Collection("service")]
+    public class DocInterfaceControlTests
+    {
+        private static DocInterfaceControl Connect(ReaderStandIn _standIn, int _interfaceType)
+        {
+            var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, _standIn.ReaderPort, 57600), _interfaceType);
+            Assert.True(control.Initialize());
+            return control;
+        }
+
+        /// <summary>
+        /// Script memory as ScriptModeInfo takes it: CRC16 (preset 0xFFFF, polynomial 0x8408, low byte first) of bytes 2..639, name in bytes 624..639
+        /// </summary>
+        private static ScriptModeInfo CreateScript(string _name)
+        {
+            byte[] memory = new byte[640];
+            Encoding.ASCII.GetBytes(_name, 0, _name.Length, memory, 624);
+            int crc = 0xFFFF;
+            for (int i = 2; i < memory.Length; i++)
+            {
+                crc ^= memory[i];
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0x8408 : crc >> 1;
+                }
+            }
+            memory[0] = (byte)crc;
+            memory[1] = (byte)(crc >> 8);
+            return new ScriptModeInfo(memory);
+        }
+
+        [Fact]
+        public void IdentifyAndTagDetails_Hf_ReturnsTagIdAndType()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+
+            HF_TagInfo tag = control.IdentifyAndTagDetails();
+            control.Terminate();
+
+            Assert.Equal("78563412000104E0", Convert.ToHexString(tag.UID));
+            Assert.Equal("I-Code™ SLI", tag.Name);
+            Assert.Equal(112, tag._imaxlength);
+        }
+
+        [Fact]
+        public void UploadScriptModeInfo_ThenGetScriptModeInfo_ReturnsScriptInSpcMode()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+
+            Assert.Equal("", control.ReaderFunctions.GetScriptModeInfo().ScriptName);
+            Assert.True(control.ReaderFunctions.UploadScriptModeInfo(CreateScript("DemoScript")));
+            ScriptModeInfo info = control.ReaderFunctions.GetScriptModeInfo();
+            control.Terminate();
+
+            Assert.Equal("DemoScript", info.ScriptName);
+            Assert.Equal(ReaderModesEnum.SPC, info.ReaderMode);
+        }
+
+        [Fact]
+        public void SetReaderMode_ThenGetReaderMode_ReturnsMode()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+
+            Assert.Equal(ReaderModesEnum.DOC, control.ReaderFunctions.GetReaderMode());
+            Assert.False(control.ReaderFunctions.SetReaderMode(ReaderModesEnum.SPC)); // no script in the reader yet
+            Assert.True(control.ReaderFunctions.UploadScriptModeInfo(CreateScript("DemoScript")));
+            Assert.True(control.ReaderFunctions.SetReaderMode(ReaderModesEnum.DOC));
+            ReaderModesEnum afterDoc = control.ReaderFunctions.GetReaderMode();
+            Assert.True(control.ReaderFunctions.SetReaderMode(ReaderModesEnum.SPC, true));
+            ReaderModesEnum afterSpc = control.ReaderFunctions.GetReaderMode();
+            control.Terminate();
+
+            Assert.Equal(ReaderModesEnum.DOC, afterDoc);
+            Assert.Equal(ReaderModesEnum.SPC, afterSpc);
+        }
+
+        [Theory]
+        [InlineData("hf", 1356)]
+        [InlineData("uhf", 868)]
+        public void WriteCustomMemory_ThenReadCustomMemory_ReturnsBytes(string _reader, int _interfaceType)
+        {
+            using var standIn = new ReaderStandIn("--reader", _reader);
+            DocInterfaceControl control = Connect(standIn, _interfaceType);
+            byte[] custom = { 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88 };
+
+            Assert.Empty(control.ReaderFunctions.ReadCustomMemory());
+            Assert.True(control.ReaderFunctions.WriteCustomMemory(custom));
+            byte[] read = control.ReaderFunctions.ReadCustomMemory();
+            control.Terminate();
+
+            Assert.Equal(custom, read);
+        }
+
+        [Fact]
+        public void WriteGeneralParameters_WritesBackTheParametersRead()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+            Assert.True(control.ReaderFunctions.UploadScriptModeInfo(CreateScript("DemoScript")));
+
+            GeneralParameters spcParameters = control.ReaderFunctions.ReadGeneralParameters(); // reader mode byte 0x1E = SPC
+            Assert.True(control.ReaderFunctions.SetReaderMode(ReaderModesEnum.DOC));
+            Assert.True(control.ReaderFunctions.WriteGeneralParameters(spcParameters));
+            ReaderModesEnum mode = control.ReaderFunctions.GetReaderMode();
+            control.Terminate();
+
+            Assert.Equal(ReaderModesEnum.SPC, mode);
+        }
+
+        [Fact]
+        public void WriteBluetoothParameters_WritesBackTheParametersRead()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+            byte[] name = Encoding.ASCII.GetBytes("iID-READER");
+            Assert.True(Reader_3000.WriteBytesEEPROM(control.CommunicationHandler, 0x40, name));
+
+            BluetoothParameters parameters = control.ReaderFunctions.ReadBluetoothParameters();
+            Assert.True(Reader_3000.WriteBytesEEPROM(control.CommunicationHandler, 0x40, new byte[name.Length]));
+            Assert.True(control.ReaderFunctions.WriteBluetoothParameters(parameters));
+            byte[] area = Reader_3000.ReadBytesEEPROM(control.CommunicationHandler, 0x40, name.Length);
+            control.Terminate();
+
+            Assert.Equal(name, area);
+        }
+    }
+}

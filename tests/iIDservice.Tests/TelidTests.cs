@@ -1,0 +1,73 @@
+using System.Net;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace iIDservice.Tests
+{
+    /// <summary>
+    /// TELID sensor jobs through the service and the reader stand-in with a TELID temperature sensor tag:
+    /// HF (1356, protocol 3000, command 0xBD) and UHF (868, protocol v4, QC/MICS UII and ReadTemperature)
+    /// </summary>
+    [Collection("service")]
+    public class TelidTests
+    {
+        private const string PATH = "/api/iidservice/doc/TelidTransponder/";
+
+        private readonly ServiceFixture mService;
+
+        public TelidTests(ServiceFixture _service)
+        {
+            mService = _service;
+        }
+
+        private async Task<ReaderStandIn> StartAndInitialize(int _interfaceType, params string[] _simulatorArgs)
+        {
+            ReaderStandIn standIn = new ReaderStandIn(_simulatorArgs);
+            standIn.ConnectDocInterface(_interfaceType);
+            await mService.Client.PostAsync("/api/iidservice/doc/Initialize", null);
+            return standIn;
+        }
+
+        [Theory]
+        [InlineData("hf", 1356, "-8.5", -8.5)]
+        [InlineData("uhf", 868, "21.25", 21.25)]
+        public async Task GetSensorData_ReturnsStandInTemperature(string _reader, int _interfaceType, string _temperature, double _expected)
+        {
+            using ReaderStandIn standIn = await StartAndInitialize(_interfaceType, "--reader", _reader, "--temperature", _temperature);
+
+            using JsonDocument result = JsonDocument.Parse(await mService.Client.GetStringAsync(PATH + "GetSensorData"));
+
+            JsonElement value = result.RootElement.GetProperty("measurement").GetProperty("values")[0];
+            Assert.Equal(_expected, value.GetProperty("magnitude").GetDouble());
+            Assert.Equal("°C", value.GetProperty("unit").GetString());
+        }
+
+        [Theory]
+        [InlineData("hf", 1356)]
+        [InlineData("uhf", 868)]
+        public async Task GetSensorDataCycle_TwoEventsThenCompleted(string _reader, int _interfaceType)
+        {
+            using ReaderStandIn standIn = await StartAndInitialize(_interfaceType, "--reader", _reader, "--temperature", "30.5");
+
+            string stream = await mService.Client.GetStringAsync(PATH + "GetSensorDataCycle?NumTries=2&IntervalMs=100");
+
+            Assert.Equal(2, stream.Split("data:{").Length - 1);
+            Assert.Equal(2, stream.Split("\"magnitude\":30.5").Length - 1);
+            Assert.EndsWith("event: completed\ndata:\n\n", stream);
+        }
+
+        [Theory]
+        [InlineData("hf", 1356)]
+        [InlineData("uhf", 868)]
+        public async Task GetSensorData_NoSensorTagInField_NotFound(string _reader, int _interfaceType)
+        {
+            using ReaderStandIn standIn = await StartAndInitialize(_interfaceType, "--reader", _reader);
+
+            HttpResponseMessage response = await mService.Client.GetAsync(PATH + "GetSensorData");
+
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        }
+    }
+}
