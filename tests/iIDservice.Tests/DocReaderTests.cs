@@ -23,17 +23,6 @@ namespace iIDservice.Tests
             mService = _service;
         }
 
-        private async Task<string> Post(string _path)
-        {
-            HttpResponseMessage response = await mService.Client.PostAsync("/api/iidservice/doc/" + _path, null);
-            return await response.Content.ReadAsStringAsync();
-        }
-
-        private Task<string> Get(string _path)
-        {
-            return mService.Client.GetStringAsync("/api/iidservice/doc/" + _path);
-        }
-
         [Theory]
         [InlineData("hf", 1356, 123456, "33.01")]
         [InlineData("uhf", 868, 654321, "41.01")]
@@ -42,13 +31,13 @@ namespace iIDservice.Tests
             using var standIn = new ReaderStandIn("--reader", _reader);
             standIn.ConnectDocInterface(_interfaceType);
 
-            Assert.Equal("true", await Post("Initialize"));
-            Assert.Equal("true", await Get("IsConnected"));
-            using JsonDocument info = JsonDocument.Parse(await Get("ReaderInfo"));
+            Assert.Equal("true", await mService.PostDoc("Initialize"));
+            Assert.Equal("true", await mService.GetDoc("IsConnected"));
+            using JsonDocument info = JsonDocument.Parse(await mService.GetDoc("ReaderInfo"));
             Assert.Equal(_readerID, info.RootElement.GetProperty("readerID").GetInt32());
             Assert.Equal(_hardware, info.RootElement.GetProperty("hwInfoDetails").GetProperty("hwInfo").GetString());
-            Assert.Equal("true", await Post("Terminate"));
-            Assert.Equal("false", await Get("IsConnected"));
+            Assert.Equal("true", await mService.PostDoc("Terminate"));
+            Assert.Equal("false", await mService.GetDoc("IsConnected"));
         }
 
         [Fact]
@@ -56,9 +45,9 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", "hf");
             standIn.ConnectDocInterface(1356);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
-            using JsonDocument result = JsonDocument.Parse(await Get("Identify"));
+            using JsonDocument result = JsonDocument.Parse(await mService.GetDoc("Identify"));
 
             Assert.Equal(HF_TAG, result.RootElement.GetProperty("scanResult").GetProperty("TagID").GetString());
         }
@@ -68,9 +57,9 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", "uhf");
             standIn.ConnectDocInterface(868);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
-            using JsonDocument result = JsonDocument.Parse(await Get("Identify"));
+            using JsonDocument result = JsonDocument.Parse(await mService.GetDoc("Identify"));
 
             var tags = result.RootElement.GetProperty("scanResult").EnumerateArray().ToList();
             Assert.Equal(new[] { -48.0, -55.0, -61.0 }, tags.Select(t => t.GetProperty("RSSI").GetDouble()));
@@ -84,7 +73,7 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", "uhf", "--no-tags");
             standIn.ConnectDocInterface(868);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
             HttpResponseMessage response = await mService.Client.GetAsync("/api/iidservice/doc/Identify");
 
@@ -96,9 +85,9 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", "hf");
             standIn.ConnectDocInterface(1356);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
-            string stream = await Get("IdentifyCycle?NumTries=3&IntervalMs=100");
+            string stream = await mService.GetDoc("IdentifyCycle?NumTries=3&IntervalMs=100");
 
             Assert.Equal(3, stream.Split("data:{").Length - 1);
             Assert.Contains(HF_TAG, stream);
@@ -112,10 +101,10 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", _reader);
             standIn.ConnectDocInterface(_interfaceType);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
             HttpResponseMessage write = await mService.Client.PostAsync($"/api/iidservice/doc/WriteBytes?TagID={_tagID}&PageNum={_page}&FromByte=4&Data={_data}", null);
-            using JsonDocument read = JsonDocument.Parse(await Get($"ReadBytes?TagID={_tagID}&PageNum={_page}&FromByte=4&LengthBytes=4"));
+            using JsonDocument read = JsonDocument.Parse(await mService.GetDoc($"ReadBytes?TagID={_tagID}&PageNum={_page}&FromByte=4&LengthBytes=4"));
 
             Assert.Equal(HttpStatusCode.OK, write.StatusCode);
             Assert.Equal(_data, read.RootElement.GetProperty("data").GetString());
@@ -126,12 +115,12 @@ namespace iIDservice.Tests
         {
             using var standIn = new ReaderStandIn("--reader", "hf");
             standIn.ConnectDocInterface(1356);
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
             HttpResponseMessage read = await mService.Client.GetAsync("/api/iidservice/doc/ReadBytes?TagID=XYZ&PageNum=0&FromByte=0&LengthBytes=4");
 
             Assert.Equal(HttpStatusCode.NotFound, read.StatusCode);
-            Assert.Equal("true", await Get("IsConnected"));
+            Assert.Equal("true", await mService.GetDoc("IsConnected"));
         }
     }
 }

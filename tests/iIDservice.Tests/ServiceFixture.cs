@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -30,6 +31,25 @@ namespace iIDservice.Tests
             ApiKey = mFactory.Services.GetRequiredService<IConfiguration>()["ApiKey"];
             Client = mFactory.CreateClient();
             Client.DefaultRequestHeaders.Add("ApiKey", ApiKey);
+        }
+
+        /// <summary>
+        /// POSTs to a DOC route (api/iidservice/doc/...) with the key
+        /// </summary>
+        /// <returns>The answer's body</returns>
+        public async Task<string> PostDoc(string _path)
+        {
+            HttpResponseMessage response = await Client.PostAsync("/api/iidservice/doc/" + _path, null);
+            return await response.Content.ReadAsStringAsync();
+        }
+
+        /// <summary>
+        /// GETs a DOC route (api/iidservice/doc/...) with the key; throws unless it succeeds
+        /// </summary>
+        /// <returns>The answer's body</returns>
+        public Task<string> GetDoc(string _path)
+        {
+            return Client.GetStringAsync("/api/iidservice/doc/" + _path);
         }
 
         public HttpClient CreateClientWithoutKey()

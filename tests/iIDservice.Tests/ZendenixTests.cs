@@ -28,17 +28,6 @@ namespace iIDservice.Tests
             mService = _service;
         }
 
-        private async Task<string> Post(string _path)
-        {
-            HttpResponseMessage response = await mService.Client.PostAsync("/api/iidservice/doc/" + _path, null);
-            return await response.Content.ReadAsStringAsync();
-        }
-
-        private Task<string> Get(string _path)
-        {
-            return mService.Client.GetStringAsync("/api/iidservice/doc/" + _path);
-        }
-
         private static ReaderStandIn StartStandIn()
         {
             var standIn = new ReaderStandIn("--reader", "zendenix");
@@ -58,8 +47,8 @@ namespace iIDservice.Tests
         {
             using ReaderStandIn standIn = StartStandIn();
 
-            Assert.Equal("true", await Post("Initialize"));
-            using JsonDocument info = JsonDocument.Parse(await Get("ReaderInfo"));
+            Assert.Equal("true", await mService.PostDoc("Initialize"));
+            using JsonDocument info = JsonDocument.Parse(await mService.GetDoc("ReaderInfo"));
 
             Assert.Equal(234567, info.RootElement.GetProperty("readerID").GetInt32());
             Assert.Equal("36.01", info.RootElement.GetProperty("hwInfo").GetString());
@@ -69,9 +58,9 @@ namespace iIDservice.Tests
         public async Task Identify_ReturnsTagID()
         {
             using ReaderStandIn standIn = StartStandIn();
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
-            using JsonDocument result = JsonDocument.Parse(await Get("Identify"));
+            using JsonDocument result = JsonDocument.Parse(await mService.GetDoc("Identify"));
 
             Assert.Equal(HF_TAG, result.RootElement.GetProperty("scanResult").GetProperty("TagID").GetString());
         }
@@ -80,10 +69,10 @@ namespace iIDservice.Tests
         public async Task WriteBytes_ThenReadBytes_ReturnsWrittenBytes()
         {
             using ReaderStandIn standIn = StartStandIn();
-            await Post("Initialize");
+            await mService.PostDoc("Initialize");
 
             HttpResponseMessage write = await mService.Client.PostAsync($"/api/iidservice/doc/WriteBytes?TagID={HF_TAG}&PageNum=0&FromByte=10&Data=CAFEBABE", null);
-            using JsonDocument read = JsonDocument.Parse(await Get($"ReadBytes?TagID={HF_TAG}&PageNum=0&FromByte=10&LengthBytes=4"));
+            using JsonDocument read = JsonDocument.Parse(await mService.GetDoc($"ReadBytes?TagID={HF_TAG}&PageNum=0&FromByte=10&LengthBytes=4"));
 
             Assert.Equal(HttpStatusCode.OK, write.StatusCode);
             Assert.Equal("CAFEBABE", read.RootElement.GetProperty("data").GetString());
