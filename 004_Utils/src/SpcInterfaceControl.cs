@@ -381,7 +381,7 @@ namespace quaviVan
                 {
                     ThreadFunction_Receive();
                 })
-                { Priority = ThreadPriority.Normal, Name = "Receive Thread" };
+                { Priority = ThreadPriority.Normal, Name = "Receive Thread", IsBackground = true };
                 mR_ThreadObject.Start();
             }
 

@@ -26,8 +26,6 @@ namespace ReaderSimulator
         private const byte CMD_SET_OPTION = 0x21;
         private const byte CMD_ISO15693_READ_BLOCK = 0x41;
         private const byte CMD_ISO15693_WRITE_BLOCK = 0x61;
-        private const byte CMD_ISO15693_RW_BLOCKS = 0x64;
-        private const byte CMD_TRANSPARENT = 0x7D;
         private const byte CMD_READ_READER_ID = 0xF6;
         private const byte CMD_TELID_SENSOR = 0xBD;
 
@@ -36,20 +34,6 @@ namespace ReaderSimulator
         /// sydaRel-L ReadROC, MIFARE (ISO14443A) ReadUID, PICO ReadUID, ISO14443B ReadUID. No such tag is in the field.
         /// </summary>
         private static readonly byte[] OTHER_UID_COMMANDS = { 0xA1, 0xC8, 0xB1, 0xCB };
-
-        #endregion
-
-        #region --- ISO15693 tag commands inside the transparent command
-
-        private const byte ISO_FLAG_ADDRESSED = 0x20;
-        private const byte ISO_READ_SINGLE_BLOCK = 0x20;
-        private const byte ISO_WRITE_SINGLE_BLOCK = 0x21;
-        private const byte ISO_READ_MULTIPLE_BLOCKS = 0x23;
-
-        /// <summary>
-        /// Tag answer flags: 0 = ok; error answer: flag 0x01 and error code 0x10 (block not available)
-        /// </summary>
-        private static readonly byte[] ISO_ERROR_BLOCK_NOT_AVAILABLE = { 0x01, 0x10 };
 
         #endregion
 
@@ -124,12 +108,6 @@ namespace ReaderSimulator
                 case CMD_ISO15693_WRITE_BLOCK:
                     return AnswerDone(mTag != null && mTag.Write(payload[0], payload, 1, payload.Length - 1));
 
-                case CMD_ISO15693_RW_BLOCKS:
-                    return AnswerRwBlocks(payload);
-
-                case CMD_TRANSPARENT:
-                    return AnswerTransparent(payload);
-
                 case CMD_TELID_SENSOR:
                     return AnswerTelidSensor(payload);
 
@@ -140,81 +118,6 @@ namespace ReaderSimulator
                     }
                     return null;
             }
-        }
-
-        /// <summary>
-        /// Read or write of several blocks (ISO15693_3000.ReadBlocks/WriteBlocks). Parameters:
-        /// 0 = read / 1 = write, flags, block size, first block, UID length (0 or 8), UID;
-        /// then for a read the number of bytes, for a write the number of bytes and the bytes
-        /// </summary>
-        /// <param name="_payload">Request payload</param>
-        /// <returns>Answer telegram</returns>
-        private byte[] AnswerRwBlocks(byte[] _payload)
-        {
-            int uidLength = _payload[4];
-            int next = 5 + uidLength;
-            if (mTag == null || (uidLength > 0 && !mTag.HasUid(_payload, 5)))
-            {
-                return NoTag();
-            }
-            if (_payload[0] == 0)
-            {
-                return AnswerData(mTag.Read(_payload[3], _payload[next]));
-            }
-            return AnswerDone(mTag.Write(_payload[3], _payload, next + 1, _payload[next]));
-        }
-
-        /// <summary>
-        /// Transparent command (Transparent_3000.Execute): 8 control bytes, then an ISO15693 tag command
-        /// (flags, command, UID if addressed, block, ...). The data of the answer is the tag's answer: flags, then the block bytes.
-        /// </summary>
-        /// <param name="_payload">Request payload</param>
-        /// <returns>Answer telegram, null for tag commands not simulated</returns>
-        private byte[] AnswerTransparent(byte[] _payload)
-        {
-            int index = 8;
-            if (_payload.Length < index + 2)
-            {
-                return null;
-            }
-            byte flags = _payload[index];
-            byte command = _payload[index + 1];
-            index += 2;
-            if (mTag == null || ((flags & ISO_FLAG_ADDRESSED) != 0 && !mTag.HasUid(_payload, index)))
-            {
-                return NoTag();
-            }
-            if ((flags & ISO_FLAG_ADDRESSED) != 0)
-            {
-                index += mTag.Uid.Length;
-            }
-
-            byte[] tagAnswer;
-            switch (command)
-            {
-                case ISO_READ_SINGLE_BLOCK:
-                case ISO_READ_MULTIPLE_BLOCKS:
-                    int blockCount = command == ISO_READ_MULTIPLE_BLOCKS ? _payload[index + 1] + 1 : 1;
-                    byte[] blocks = mTag.Read(_payload[index], blockCount * mTag.BlockSize);
-                    if (blocks == null)
-                    {
-                        tagAnswer = ISO_ERROR_BLOCK_NOT_AVAILABLE;
-                    }
-                    else
-                    {
-                        tagAnswer = new byte[1 + blocks.Length];
-                        Array.Copy(blocks, 0, tagAnswer, 1, blocks.Length);
-                    }
-                    break;
-
-                case ISO_WRITE_SINGLE_BLOCK:
-                    tagAnswer = mTag.Write(_payload[index], _payload, index + 1, _payload.Length - index - 1) ? new byte[] { 0x00 } : ISO_ERROR_BLOCK_NOT_AVAILABLE;
-                    break;
-
-                default:
-                    return null;
-            }
-            return Frames.Answer3000(STATUS_OK, tagAnswer);
         }
 
         /// <summary>

@@ -49,28 +49,6 @@ namespace ReaderSimulator
         }
 
         /// <summary>
-        /// Checks whether 8 bytes in a request are this tag's UID
-        /// </summary>
-        /// <param name="_bytes">Request bytes</param>
-        /// <param name="_offset">Index of the UID in the request bytes</param>
-        /// <returns>True if they are</returns>
-        internal bool HasUid(byte[] _bytes, int _offset)
-        {
-            if (_bytes.Length < _offset + Uid.Length)
-            {
-                return false;
-            }
-            for (int i = 0; i < Uid.Length; i++)
-            {
-                if (_bytes[_offset + i] != Uid[i])
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        /// <summary>
         /// Reads bytes starting at a block
         /// </summary>
         /// <param name="_block">First block</param>

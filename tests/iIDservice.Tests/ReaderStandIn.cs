@@ -17,6 +17,7 @@ namespace iIDservice.Tests
 
         private readonly Process mSocat;
         private readonly Process mSimulator;
+        private readonly string mSimPort;
 
         /// <summary>
         /// Path of the pseudo-terminal the service uses as its serial port
@@ -27,22 +28,23 @@ namespace iIDservice.Tests
         {
             string name = Path.Combine(Path.GetTempPath(), "iid-" + Environment.ProcessId + "-" + Interlocked.Increment(ref mCount));
             ReaderPort = name + "-reader";
-            string simPort = name + "-sim";
-            mSocat = Process.Start("socat", "pty,raw,echo=0,link=" + ReaderPort + " pty,raw,echo=0,link=" + simPort);
-            for (int i = 0; i < 100 && !(File.Exists(ReaderPort) && File.Exists(simPort)); i++)
+            mSimPort = name + "-sim";
+            mSocat = Process.Start("socat", "pty,raw,echo=0,link=" + ReaderPort + " pty,raw,echo=0,link=" + mSimPort);
+            for (int i = 0; i < 100 && !(File.Exists(ReaderPort) && File.Exists(mSimPort)); i++)
             {
                 Thread.Sleep(50);
             }
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ReaderSimulator.dll"));
             start.ArgumentList.Add("--port");
-            start.ArgumentList.Add(simPort);
+            start.ArgumentList.Add(mSimPort);
             foreach (string arg in _simulatorArgs)
             {
                 start.ArgumentList.Add(arg);
             }
             mSimulator = Process.Start(start);
             mSimulator.StandardOutput.ReadLine(); // the stand-in's start line: its port is open
+            _ = mSimulator.StandardOutput.BaseStream.CopyToAsync(Stream.Null); // the frames it prints after it, so its output never blocks
         }
 
         /// <summary>
@@ -82,6 +84,8 @@ namespace iIDservice.Tests
             mSocat.Kill();
             mSimulator.WaitForExit();
             mSocat.WaitForExit();
+            File.Delete(ReaderPort);
+            File.Delete(mSimPort);
         }
     }
 }

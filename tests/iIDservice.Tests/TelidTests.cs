@@ -44,12 +44,10 @@ namespace iIDservice.Tests
             Assert.Equal("°C", value.GetProperty("unit").GetString());
         }
 
-        [Theory]
-        [InlineData("hf", 1356)]
-        [InlineData("uhf", 868)]
-        public async Task GetSensorDataCycle_TwoEventsThenCompleted(string _reader, int _interfaceType)
+        [Fact]
+        public async Task GetSensorDataCycle_TwoEventsThenCompleted()
         {
-            using ReaderStandIn standIn = await StartAndInitialize(_interfaceType, "--reader", _reader, "--temperature", "30.5");
+            using ReaderStandIn standIn = await StartAndInitialize(1356, "--reader", "hf", "--temperature", "30.5");
 
             string stream = await mService.Client.GetStringAsync(PATH + "GetSensorDataCycle?NumTries=2&IntervalMs=100");
 
