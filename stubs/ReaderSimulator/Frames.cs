@@ -70,12 +70,14 @@ namespace ReaderSimulator
         /// </summary>
         /// <param name="_received">Bytes received and not yet used</param>
         /// <param name="_answer">Gives the answer telegram to a request, null for none</param>
+        /// <param name="_take">Takes the next request off the received bytes; null for 3000 and v4 telegrams (Take)</param>
         /// <returns>All answer bytes</returns>
-        internal static byte[] AnswerAll(List<byte> _received, Func<byte[], byte[]> _answer)
+        internal static byte[] AnswerAll(List<byte> _received, Func<byte[], byte[]> _answer, Func<List<byte>, byte[]> _take = null)
         {
+            _take ??= Take;
             List<byte> answers = new List<byte>();
             byte[] request;
-            while ((request = Take(_received)) != null)
+            while ((request = _take(_received)) != null)
             {
                 byte[] answer = null;
                 try

@@ -99,27 +99,7 @@ namespace ReaderSimulator
         /// <returns>Answer bytes</returns>
         public byte[] Process(List<byte> _received)
         {
-            List<byte> answers = new List<byte>();
-            byte[] request;
-            while ((request = Take(_received)) != null)
-            {
-                byte[] answer = null;
-                try
-                {
-                    answer = Answer(request);
-                }
-                catch (IndexOutOfRangeException)
-                {
-                    // request shorter than its command needs: no answer
-                }
-                Console.WriteLine("<- " + Frames.ToHex(request) + (answer == null ? "  (not simulated, no answer)" : ""));
-                if (answer != null)
-                {
-                    Console.WriteLine("-> " + Frames.ToHex(answer));
-                    answers.AddRange(answer);
-                }
-            }
-            return answers.ToArray();
+            return Frames.AnswerAll(_received, Answer, Take);
         }
 
         /// <summary>
