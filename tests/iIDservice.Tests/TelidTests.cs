@@ -1,14 +1,18 @@
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
+using quaviVan.Utils;
 using Xunit;
 
 namespace iIDservice.Tests
 {
     /// <summary>
     /// TELID sensor jobs through the service and the reader stand-in with a TELID temperature sensor tag:
-    /// HF (1356, protocol 3000, command 0xBD) and UHF (868, protocol v4, QC/MICS UII and ReadTemperature)
+    /// HF (1356, protocol 3000, command 0xBD) and UHF (868, protocol v4, QC/MICS UII and ReadTemperature);
+    /// HF measurement answers the stand-in's tag does not give, parsed by the library's own parsing
     /// </summary>
     [Collection("service")]
     public class TelidTests
@@ -42,6 +46,31 @@ namespace iIDservice.Tests
             JsonElement value = result.RootElement.GetProperty("measurement").GetProperty("values")[0];
             Assert.Equal(_expected, value.GetProperty("magnitude").GetDouble());
             Assert.Equal("°C", value.GetProperty("unit").GetString());
+        }
+
+        /// <summary>
+        /// Magnitudes the library computes from an HF measurement answer (SensorMeasurement.ParseFrom_Telid2xx, as iIDL_3000.GetSensor calls it)
+        /// of a sensor with product code 0x20 and no calibration
+        /// </summary>
+        private static double[] ParseHfMeasurement(byte _versionCode, params byte[] _answer)
+        {
+            MethodInfo parse = typeof(SensorMeasurement).GetMethod("ParseFrom_Telid2xx", BindingFlags.Static | BindingFlags.NonPublic);
+            SensorMeasurement measurement = (SensorMeasurement)parse.Invoke(null, new object[] { (byte)0x20, _versionCode, (byte)0, (byte)0, 'T', '1', _answer, null });
+            return measurement.Values.Select(_v => _v.Magnitude).ToArray();
+        }
+
+        [Fact]
+        public void HfMeasurement_SecondTemperatureSensorBelowZero()
+        {
+            // analog port, sensor D1: -8.5 °C = -68 steps of 0.125 °C, 12 bit two's complement shifted left by 4
+            Assert.Equal(new[] { -8.5 }, ParseHfMeasurement(0x10, 0x01, 0x01, 0xFB, 0xC0));
+        }
+
+        [Fact]
+        public void HfMeasurement_DigitalPortVersion5_SecondInputHigh()
+        {
+            // digital port, version 0x05: input 1 low (bit 0), input 2 high (bit 1)
+            Assert.Equal(new[] { 0.0, 1.0 }, ParseHfMeasurement(0x05, 0x00, 0x00, 0x02));
         }
 
         [Fact]

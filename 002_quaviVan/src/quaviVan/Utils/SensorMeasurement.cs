@@ -89,7 +89,7 @@ namespace quaviVan.Utils
                             mValues =
                             {
                                 new SensorValue(SensorPhysicalSizes.IO, _ffAnswerData[2] & 0x01, "", null),
-                                new SensorValue(SensorPhysicalSizes.IO, _ffAnswerData[2] & 0x02, "", null)
+                                new SensorValue(SensorPhysicalSizes.IO, (_ffAnswerData[2] & 0x02) >> 1, "", null)
                             }
                         };
                     else
@@ -123,7 +123,7 @@ namespace quaviVan.Utils
                             {
                                 //minus
                                 temp--;
-                                temp = (ushort)(~temp % 4095);
+                                temp = (ushort)(~temp & 0xFFFF);
                                 temp >>= 4;
                                 value = -(temp * 0.125);
                             }

@@ -260,30 +260,30 @@ namespace quaviVan.Functions.SubFunctions
 
             do
             {
+                if (_tagType == (int)Protocol_3000.TagTypeList.MultiISO_ST)
+                {
+                    if ((Param & 0x08) != 0)
+                    {
+                        Param |= 0x08;
+                    }
+
+                    if (Position > 124)
+                    {
+                        Position -= 124;
+
+                        if ((Param & 0x40) == 0)
+                        {
+                            Param |= 0x40;
+                        }
+                    }
+                }
+
                 byte[] Block = ReadBlock16(_commHandler, Param, _tagType, (byte)Position);
                 if (Block != null)
                 {
                     if ((Param & 0x10) == 0)
                     {
                         Param |= 0x10;
-                    }
-
-                    if (_tagType == (int)Protocol_3000.TagTypeList.MultiISO_ST)
-                    {
-                        if ((Param & 0x08) != 0)
-                        {
-                            Param |= 0x08;
-                        }
-
-                        if (Position > 124)
-                        {
-                            Position -= 124;
-
-                            if ((Param & 0x40) != 0)
-                            {
-                                Param |= 0x40;
-                            }
-                        }
                     }
 
                     foreach (byte b in Block)
@@ -306,7 +306,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if ((Param & 0x10) != 0)
                     {
-                        Param = 0x00;
+                        Param &= 0x40;
                         continue;
                     }
                     else
@@ -466,7 +466,8 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if ((Param & 0x10) != 0)
                     {
-                        Param = 0x00;
+                        Param &= 0x40;
+                        DataPosition -= divBlock.Length;
                         continue;
                     }
                     else
