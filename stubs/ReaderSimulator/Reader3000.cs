@@ -26,6 +26,7 @@ namespace ReaderSimulator
         private const byte CMD_SET_OPTION = 0x21;
         private const byte CMD_ISO15693_READ_BLOCK = 0x41;
         private const byte CMD_ISO15693_WRITE_BLOCK = 0x61;
+        private const byte CMD_ISO15693_RW_BLOCKS = 0x64;
         private const byte CMD_READ_READER_ID = 0xF6;
         private const byte CMD_TELID_SENSOR = 0xBD;
 
@@ -108,6 +109,9 @@ namespace ReaderSimulator
                 case CMD_ISO15693_WRITE_BLOCK:
                     return AnswerDone(mTag != null && mTag.Write(payload[0], payload, 1, payload.Length - 1));
 
+                case CMD_ISO15693_RW_BLOCKS:
+                    return AnswerWriteBlocks(payload);
+
                 case CMD_TELID_SENSOR:
                     return AnswerTelidSensor(payload);
 
@@ -118,6 +122,28 @@ namespace ReaderSimulator
                     }
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Multiple blocks write (ISO15693_3000.WriteBlocks). Parameters: 0x01 (write), flags, block size, first block,
+        /// UID length (0, or 8 for addressed mode) and the UID; data: number of bytes, the bytes.
+        /// The multiple blocks read (0x00) is not simulated.
+        /// </summary>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for a read</returns>
+        private byte[] AnswerWriteBlocks(byte[] _payload)
+        {
+            if (_payload[0] != 0x01)
+            {
+                return null;
+            }
+            int uidLength = _payload[4];
+            if (mTag == null || (uidLength > 0 && !mTag.Uid.AsSpan().SequenceEqual(_payload.AsSpan(5, uidLength))))
+            {
+                return NoTag();
+            }
+            int countIndex = 5 + uidLength;
+            return AnswerDone(mTag.Write(_payload[3], _payload, countIndex + 1, _payload[countIndex]));
         }
 
         /// <summary>

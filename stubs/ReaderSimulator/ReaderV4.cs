@@ -29,11 +29,24 @@ namespace ReaderSimulator
         private const byte CMD_READER_Q = 0x1A;
         private const byte CMD_READER_ANTENNA = 0x22;
         private const byte CMD_READER_HARDWARE_INFORMATION = 0x28;
+        private const byte CMD_READER_TIME_DATE = 0x36;
 
         private const byte CMD_UHF_READ_EPC = 0x10;
         private const byte CMD_UHF_READ_WORDS = 0x12;
         private const byte CMD_UHF_WRITE_WORD = 0x14;
         private const byte CMD_UHF_READ_TEMPERATURE = 0xB0;
+        private const byte CMD_UHF_DIRECT = 0xD4;
+
+        /// <summary>
+        /// ISO18000-6C direct command types (ISO18000_6_v4.ExecuteDirectCommand): open a tag by its EPC, close it,
+        /// read words, write a word (with the handle the open gave)
+        /// </summary>
+        private const byte DIRECT_OPEN = 0x00, DIRECT_CLOSE = 0x01, DIRECT_READ = 0xA1, DIRECT_WRITE = 0xA2;
+
+        /// <summary>
+        /// Parameter "set"
+        /// </summary>
+        private const byte PARAM_SET = 0x00;
 
         /// <summary>
         /// Parameter "get"
@@ -74,9 +87,25 @@ namespace ReaderSimulator
         /// </summary>
         private static readonly byte[] ANTENNA_INFO = { 0x02, 0x03, 0x00 };
 
+        /// <summary>
+        /// Handle the reader gives a tag opened by a direct command
+        /// </summary>
+        private static readonly byte[] DIRECT_HANDLE = { 0x5A, 0xC3 };
+
         private readonly ReaderConfigMemory mConfigMemory = new ReaderConfigMemory();
         private readonly List<EpcTag> mTags;
         private readonly TelidSensorTag mSensorTag;
+
+        /// <summary>
+        /// Tag opened by a direct command, null if none
+        /// </summary>
+        private EpcTag mOpenTag;
+
+        /// <summary>
+        /// Date and time as last set (Reader_v4.SetDateTime): 7 BCD bytes (UTC), then with a UTC offset its sign (0 or 0xFF),
+        /// hours and minutes. The clock does not run.
+        /// </summary>
+        private byte[] mTimeDate;
 
         /// <summary>
         /// Creates the reader
@@ -148,6 +177,8 @@ namespace ReaderSimulator
                         return payload[2] == PARAM_GET ? Frames.AnswerV4(_request, STATUS_OK, new byte[] { Q_VALUE }) : null;
                     case CMD_READER_ANTENNA:
                         return payload[2] == PARAM_GET ? Frames.AnswerV4(_request, STATUS_OK, ANTENNA_INFO) : null;
+                    case CMD_READER_TIME_DATE:
+                        return AnswerTimeDate(_request, payload);
                 }
             }
             else if (_request[4] == GROUP_UHF)
@@ -162,6 +193,8 @@ namespace ReaderSimulator
                         return AnswerWriteWord(_request, payload);
                     case CMD_UHF_READ_TEMPERATURE:
                         return AnswerReadTemperature(_request, payload);
+                    case CMD_UHF_DIRECT:
+                        return AnswerDirect(_request, payload);
                 }
             }
             return null;
@@ -258,6 +291,73 @@ namespace ReaderSimulator
             EpcTag tag = FindTag(_payload, type == 2 || type == 4 ? 5 : 4);
             byte[] raw = mSensorTag != null && tag == mSensorTag.UhfTag ? mSensorTag.GetUhfMeasurement(type) : null;
             return Frames.AnswerV4(_request, raw != null ? STATUS_OK : STATUS_NO_TAG, raw);
+        }
+
+        /// <summary>
+        /// Time and date (Reader_v4.SetDateTime, GetDateTime_UTC). Set: 7 BCD bytes (UTC)[, sign, hours, minutes of the UTC offset];
+        /// an offset of more than 23 hours or 59 minutes is refused (no answer). Get: the bytes set.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for a refused set or a get before any set</returns>
+        private byte[] AnswerTimeDate(byte[] _request, byte[] _payload)
+        {
+            if (_payload[2] != PARAM_SET)
+            {
+                return mTimeDate != null ? Frames.AnswerV4(_request, STATUS_OK, mTimeDate) : null;
+            }
+            if (_payload.Length >= 13 && (_payload[11] > 23 || _payload[12] > 59))
+            {
+                return null;
+            }
+            mTimeDate = new byte[_payload.Length - 3];
+            Array.Copy(_payload, 3, mTimeDate, 0, mTimeDate.Length);
+            return Frames.AnswerV4(_request, STATUS_OK, null);
+        }
+
+        /// <summary>
+        /// ISO18000-6C direct command (ISO18000_6_v4.ExecuteDirectCommand). Parameters: 0x00, type; data by type:
+        /// open: EPC of the tag -> answer data: handle (2); close: nothing;
+        /// read: handle (2), bank, word address (4 bytes, high first), number of words (2 bytes, high first) -> handle, the words;
+        /// write: handle (2), bank, word address (4 bytes, high first), high byte, low byte -> handle.
+        /// The access with a password (0xA3) is not simulated.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null if not simulated</returns>
+        private byte[] AnswerDirect(byte[] _request, byte[] _payload)
+        {
+            byte type = _payload[3];
+            if (type == DIRECT_OPEN)
+            {
+                mOpenTag = FindTag(_payload, 4);
+                return Frames.AnswerV4(_request, mOpenTag != null ? STATUS_OK : STATUS_NO_TAG, mOpenTag != null ? DIRECT_HANDLE : null);
+            }
+            if (type == DIRECT_CLOSE)
+            {
+                mOpenTag = null;
+                return Frames.AnswerV4(_request, STATUS_OK, null);
+            }
+            if (type != DIRECT_READ && type != DIRECT_WRITE)
+            {
+                return null;
+            }
+            bool open = mOpenTag != null && _payload[4] == DIRECT_HANDLE[0] && _payload[5] == DIRECT_HANDLE[1];
+            int address = (_payload[7] << 24) + (_payload[8] << 16) + (_payload[9] << 8) + _payload[10];
+            if (type == DIRECT_READ)
+            {
+                byte[] words = open ? mOpenTag.ReadWords(_payload[6], address, (_payload[11] << 8) + _payload[12]) : null;
+                if (words == null)
+                {
+                    return Frames.AnswerV4(_request, STATUS_NO_TAG, null);
+                }
+                byte[] data = new byte[2 + words.Length];
+                Array.Copy(DIRECT_HANDLE, data, 2);
+                Array.Copy(words, 0, data, 2, words.Length);
+                return Frames.AnswerV4(_request, STATUS_OK, data);
+            }
+            bool written = open && mOpenTag.WriteWord(_payload[6], address, _payload[11], _payload[12]);
+            return Frames.AnswerV4(_request, written ? STATUS_OK : STATUS_NO_TAG, written ? DIRECT_HANDLE : null);
         }
 
         /// <summary>

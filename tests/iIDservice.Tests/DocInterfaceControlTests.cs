@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using quaviVan;
 using quaviVan.Functions.SubFunctions;
@@ -11,11 +12,14 @@ namespace iIDservice.Tests
 {
     /// <summary>
     /// Calls of DocInterfaceControl that no route of the service makes, directly against the reader stand-in:
-    /// identify with tag details and the ReaderFunctions (reader mode, script, custom memory, general and Bluetooth parameters)
+    /// identify with tag details, the ReaderFunctions (reader mode, script, custom memory, general and Bluetooth parameters),
+    /// the HF multiple blocks write and, over its communication handler, the UHF secure read/write and the reader's date and time
     /// </summary>
     [Collection("service")]
     public class DocInterfaceControlTests
     {
+        private const string UHF_TAG = "300833B2DDD9014000000002";
+
         private static DocInterfaceControl Connect(ReaderStandIn _standIn, int _interfaceType)
         {
             var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, _standIn.ReaderPort, 57600), _interfaceType);
@@ -140,6 +144,63 @@ namespace iIDservice.Tests
             control.Terminate();
 
             Assert.Equal(name, area);
+        }
+
+        [Fact]
+        public void WriteBytes_HfMultipleBlocks_WritesToTheTagGivenAndToTheActiveTag()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+            byte[] uid = Convert.FromHexString("78563412000104E0");
+
+            control.SystemMask = (uint)(SystemMask.ISO15693 | SystemMask.TYPE5);
+            Assert.True(control.WriteBytes(uid, 0, 8, new byte[] { 0xCA, 0xFE, 0xBA, 0xBE }, false));
+            Assert.True(control.WriteBytes((byte[])null, 0, 12, new byte[] { 0x12, 0x34, 0x56, 0x78 }, false));
+            control.SystemMask = (uint)SystemMask.ISO15693;
+            byte[] read = control.ReadBytes(uid, 0, 8, 8);
+            control.Terminate();
+
+            Assert.Equal(Convert.FromHexString("CAFEBABE12345678"), read);
+        }
+
+        [Fact]
+        public void ReadBytesSecure_OddStartOverTwoBlocks_ReturnsTheBytes()
+        {
+            using var standIn = new ReaderStandIn("--reader", "uhf");
+            DocInterfaceControl control = Connect(standIn, 868);
+
+            byte[] read = ISO18000_6_v4.ReadBytes_secure(control.CommunicationHandler, Convert.FromHexString(UHF_TAG), 3, 1, 127, null);
+            control.Terminate();
+
+            Assert.Equal(Enumerable.Range(1, 127).Select(i => (byte)i), read);
+        }
+
+        [Fact]
+        public void WriteBytesSecure_ThenReadBytes_ReturnsWrittenBytes()
+        {
+            using var standIn = new ReaderStandIn("--reader", "uhf");
+            DocInterfaceControl control = Connect(standIn, 868);
+            byte[] epc = Convert.FromHexString(UHF_TAG);
+
+            Assert.True(ISO18000_6_v4.WriteBytes_secure(control.CommunicationHandler, epc, 3, 4, new byte[] { 0xCA, 0xFE, 0xBA, 0xBE }, null));
+            byte[] read = control.ReadBytes(epc, 3, 4, 6);
+            control.Terminate();
+
+            Assert.Equal(new byte[] { 0xCA, 0xFE, 0xBA, 0xBE, 8, 9 }, read);
+        }
+
+        [Fact]
+        public void SetDateTime_OffsetWestOfUtc_ReaderTakesIt()
+        {
+            using var standIn = new ReaderStandIn("--reader", "uhf");
+            DocInterfaceControl control = Connect(standIn, 868);
+            var time = new DateTime(2024, 5, 17, 14, 30, 15, DateTimeKind.Utc);
+
+            Assert.True(Reader_v4.SetDateTime(control.CommunicationHandler, time, new TimeSpan(-5, -30, 0)));
+            DateTime read = Reader_v4.GetDateTime_UTC(control.CommunicationHandler);
+            control.Terminate();
+
+            Assert.Equal(time, read);
         }
     }
 }

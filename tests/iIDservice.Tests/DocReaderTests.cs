@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -108,6 +109,18 @@ namespace iIDservice.Tests
 
             Assert.Equal(HttpStatusCode.OK, write.StatusCode);
             Assert.Equal(_data, read.RootElement.GetProperty("data").GetString());
+        }
+
+        [Fact]
+        public async Task ReadBytes_Uhf_TwoFullBlocksOf64Bytes_ReturnsAllBytes()
+        {
+            using var standIn = new ReaderStandIn("--reader", "uhf");
+            standIn.ConnectDocInterface(868);
+            await mService.PostDoc("Initialize");
+
+            using JsonDocument read = JsonDocument.Parse(await mService.GetDoc($"ReadBytes?TagID={UHF_TAG}&PageNum=3&FromByte=0&LengthBytes=128"));
+
+            Assert.Equal(Convert.ToHexString(Enumerable.Range(0, 128).Select(i => (byte)i).ToArray()), read.RootElement.GetProperty("data").GetString());
         }
 
         [Fact]

@@ -1014,12 +1014,15 @@ namespace quaviVan.Functions.SubFunctions
       byte[] tagBytes = ReadUID(_commHandler, out int tagType);        // Hard to say what happens if UID is used at USBReader...
       if (tagBytes == null)
         return false;
-      if (_UID.Length != tagBytes.Length)
-        throw new ArgumentException("Wrong UID");
-      for (int i = 0; i < _UID.Length; i++)
+      if (_UID != null && _UID.Length > 0)
       {
-        if (_UID[i] != tagBytes[i])
+        if (_UID.Length != tagBytes.Length)
           throw new ArgumentException("Wrong UID");
+        for (int i = 0; i < _UID.Length; i++)
+        {
+          if (_UID[i] != tagBytes[i])
+            throw new ArgumentException("Wrong UID");
+        }
       }
 
       HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
@@ -1060,7 +1063,7 @@ namespace quaviVan.Functions.SubFunctions
 
       // O.k. - we have the data to write aligned properly - so do the writes...
       _from = (_from / tagInfo._iblocklength) + tagInfo._offset;        // Block where to start
-      return WriteBytes_rwBlocks(_commHandler, _UID, _from, dataToWrite);
+      return WriteBlocks(_commHandler, 0x2, (byte)tagInfo._iblocklength, (byte)_from, _UID, dataToWrite);
 
     }
 

@@ -931,7 +931,7 @@ namespace quaviVan.Functions.SubFunctions
                     else { return null; }
                 }
 
-                byteAmount -= (byteAmount / 64) * 64;
+                byteAmount -= (m_wordAmount_Global - 1) * 64;
                 int m_wordAmount = byteAmount / m_wordSize;
                 if ((byteAmount % m_wordSize) != 0) { m_wordAmount++; }
 
@@ -1044,10 +1044,10 @@ namespace quaviVan.Functions.SubFunctions
                             byte[] m_tempReturn = ExecuteDirectCommand(_commHandler, 0xA1, m_secureReadBytes);
                             if (m_tempReturn != null)
                             {
-                                Array.Copy(m_tempReturn, m_offsetCorrectionFactor + 2, returnValue, currentOffset, 64);
+                                Array.Copy(m_tempReturn, m_offsetCorrectionFactor + 2, returnValue, currentOffset, 64 - m_offsetCorrectionFactor);
+                                currentOffset += 64 - m_offsetCorrectionFactor;
                                 if (m_offsetCorrectionFactor > 0) { m_offsetCorrectionFactor = 0; }
 
-                                currentOffset += 64;
                                 m_memoryOffsetForReading += 32;
                             }
                             else 
@@ -1057,7 +1057,7 @@ namespace quaviVan.Functions.SubFunctions
                             }
                         }
 
-                        byteAmount -= (byteAmount / 64) * 64;
+                        byteAmount -= (m_wordAmount_Global - 1) * 64;
                         int m_wordAmount = byteAmount / m_wordSize;
                         if ((byteAmount % m_wordSize) != 0) { m_wordAmount++; }
 
@@ -1395,6 +1395,7 @@ namespace quaviVan.Functions.SubFunctions
                             m_secureWriteBytes[8] = 0x00;
                         }
 
+                        m_currentOffset++;
 
                         m_secureCommands = ExecuteDirectCommand(_commHandler, 0xA2, m_secureWriteBytes);
                         if (m_secureCommands == null)

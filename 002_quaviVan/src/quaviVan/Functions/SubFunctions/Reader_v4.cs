@@ -998,8 +998,8 @@ namespace quaviVan.Functions.SubFunctions
             Array.Copy(dateTimeToSet, dataToSend, dateTimeToSet.Length);
 
             dataToSend[7] = 0x00;
-            dataToSend[8] = (byte)_timeFromUtc.Hours;
-            dataToSend[9] = (byte)_timeFromUtc.Minutes;
+            dataToSend[8] = (byte)Math.Abs(_timeFromUtc.Hours);
+            dataToSend[9] = (byte)Math.Abs(_timeFromUtc.Minutes);
             if (_timeFromUtc.TotalMilliseconds < 0)
             {
                 dataToSend[7] = 0xFF;
