@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace ReaderSimulator
 {
     /// <summary>
-    /// Simulated HF reader (3000 protocol) with at most one ISO15693 tag in its field.
+    /// Simulated HF reader (3000 protocol) with at most one ISO15693 tag in its field, and an ISO14443A tag beside it
+    /// (Iso14443ATag; identify finds the ISO15693 tag first).
     /// Answers what the library's DOC path sends (Reader_3000, Scan_3000, ISO15693_3000, ReadWrite_3000)
     /// and the v4 hardware-information request that DocInterfaceControl also sends to a 3000 reader.
     /// Its configuration EEPROM (ReaderConfigMemory) answers the requests of DocInterfaceControl.ReaderFunctions.
@@ -31,7 +32,8 @@ namespace ReaderSimulator
 
         /// <summary>
         /// UID commands of the other tag systems the HF identify loop tries (system mask 0xDEF):
-        /// sydaRel-L ReadROC, MIFARE (ISO14443A) ReadUID, PICO ReadUID, ISO14443B ReadUID. No such tag is in the field.
+        /// sydaRel-L ReadROC, MIFARE (ISO14443A) ReadUID, PICO ReadUID, ISO14443B ReadUID. No such tag is in the field;
+        /// the ISO14443A tag, when there, answers its ReadUID before.
         /// </summary>
         private static readonly byte[] OTHER_UID_COMMANDS = { 0xA1, 0xC8, 0xB1, 0xCB };
 
@@ -51,16 +53,18 @@ namespace ReaderSimulator
 
         private readonly ReaderConfigMemory mConfigMemory = new ReaderConfigMemory();
         private readonly Iso15693Tag mTag;
+        private readonly Iso14443ATag mTagA;
         private readonly TelidSensorTag mSensorTag;
 
         /// <summary>
         /// Creates the reader
         /// </summary>
-        /// <param name="_tag">Tag in the field, null for none</param>
+        /// <param name="_tag">Tag in the field, null for none (then the ISO14443A tag is not there either)</param>
         /// <param name="_sensorTag">TELID sensor tag in the field, null for none</param>
         internal Reader3000(Iso15693Tag _tag, TelidSensorTag _sensorTag = null)
         {
             mTag = _tag;
+            mTagA = _tag != null ? new Iso14443ATag() : null;
             mSensorTag = _sensorTag;
         }
 
@@ -88,6 +92,10 @@ namespace ReaderSimulator
             if (_request[0] == Frames.START_V4)
             {
                 return ReaderV4.AnswerHardwareInfo(_request, HARDWARE_INFO);
+            }
+            if (mTagA != null && mTagA.Answer(_request) is byte[] tagAAnswer)
+            {
+                return tagAAnswer;
             }
 
             byte[] payload = Frames.GetPayload(_request);

@@ -756,12 +756,12 @@ namespace quaviVan.Functions.SubFunctions
             if ((_from % tagInfos._iblocklength) != 0)
             {
                 int start = (_from / tagInfos._iblocklength) * tagInfos._iblocklength;
-                byte[] previousData = ReadBlock_TransparentHf(_commHandler, (byte)(_from / tagInfos._iblocklength));
+                byte[] previousData = ReadBlock_TransparentHf(_commHandler, (byte)((_from / tagInfos._iblocklength) + tagInfos._offset));
                 if (previousData != null)
                 {
-                    dataToWrite = new byte[previousData.Length + _data.Length];
-                    System.Array.Copy(previousData, 0, dataToWrite, 0, previousData.Length);
-                    System.Array.Copy(_data, 0, dataToWrite, previousData.Length, _data.Length);
+                    dataToWrite = new byte[(_from - start) + _data.Length];
+                    System.Array.Copy(previousData, 0, dataToWrite, 0, _from - start);
+                    System.Array.Copy(_data, 0, dataToWrite, _from - start, _data.Length);
                     l_datalength = dataToWrite.Length;
                     _from = start;
                 }
@@ -774,12 +774,12 @@ namespace quaviVan.Functions.SubFunctions
             {
                 int oldLength = l_datalength;
                 l_datalength = ((l_datalength / tagInfos._iblocklength) + 1) * tagInfos._iblocklength;
-                byte[] endData = ReadBlock_TransparentHf(_commHandler, (byte)((oldLength / tagInfos._iblocklength) + 1));
+                byte[] endData = ReadBlock_TransparentHf(_commHandler, (byte)(((_from + oldLength) / tagInfos._iblocklength) + tagInfos._offset));
                 if (endData != null)
                 {
                     byte[] restoredData = new byte[l_datalength];
                     System.Array.Copy(dataToWrite, 0, restoredData, 0, dataToWrite.Length);
-                    System.Array.Copy(endData, 0, restoredData, dataToWrite.Length, endData.Length);
+                    System.Array.Copy(endData, oldLength % tagInfos._iblocklength, restoredData, dataToWrite.Length, l_datalength - oldLength);
                     dataToWrite = restoredData;
                 }
                 else
@@ -864,12 +864,12 @@ namespace quaviVan.Functions.SubFunctions
                         int start = (_from / tagInfos._iblocklength) * tagInfos._iblocklength;
                         try
                         {
-                            byte[] previousData = SelectedReadBlocks(_commHandler, (byte)(_from / tagInfos._iblocklength));
+                            byte[] previousData = SelectedReadBlocks(_commHandler, (byte)((_from / tagInfos._iblocklength) + tagInfos._offset));
                             if (previousData != null)
                             {
-                                dataToWrite = new byte[previousData.Length + _data.Length];
-                                System.Array.Copy(previousData, 0, dataToWrite, 0, previousData.Length);
-                                System.Array.Copy(_data, 0, dataToWrite, previousData.Length, _data.Length);
+                                dataToWrite = new byte[(_from - start) + _data.Length];
+                                System.Array.Copy(previousData, 0, dataToWrite, 0, _from - start);
+                                System.Array.Copy(_data, 0, dataToWrite, _from - start, _data.Length);
                                 l_datalength = dataToWrite.Length;
                                 _from = start;
                             }
@@ -901,12 +901,12 @@ namespace quaviVan.Functions.SubFunctions
                         l_datalength = ((l_datalength / tagInfos._iblocklength) + 1) * tagInfos._iblocklength;
                         try
                         {
-                            byte[] endData = SelectedReadBlocks(_commHandler, (byte)((oldLength / tagInfos._iblocklength) + 1));
+                            byte[] endData = SelectedReadBlocks(_commHandler, (byte)(((_from + oldLength) / tagInfos._iblocklength) + tagInfos._offset));
                             if (endData != null)
                             {
                                 byte[] restoredData = new byte[l_datalength];
                                 System.Array.Copy(dataToWrite, 0, restoredData, 0, dataToWrite.Length);
-                                System.Array.Copy(endData, 0, restoredData, dataToWrite.Length, endData.Length);
+                                System.Array.Copy(endData, oldLength % tagInfos._iblocklength, restoredData, dataToWrite.Length, l_datalength - oldLength);
                                 dataToWrite = restoredData;
                             }
                             else
@@ -989,6 +989,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                     catch
                     { }
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -1043,12 +1044,12 @@ namespace quaviVan.Functions.SubFunctions
                         int start = (_from / tagInfos._iblocklength) * tagInfos._iblocklength;
                         try
                         {
-                            byte[] previousData = SelectedReadBlocks(_commHandler, (byte)(_from / tagInfos._iblocklength));
+                            byte[] previousData = SelectedReadBlocks(_commHandler, (byte)((_from / tagInfos._iblocklength) + tagInfos._offset));
                             if (previousData != null)
                             {
-                                dataToWrite = new byte[previousData.Length + _data.Length];
-                                System.Array.Copy(previousData, 0, dataToWrite, 0, previousData.Length);
-                                System.Array.Copy(_data, 0, dataToWrite, previousData.Length, _data.Length);
+                                dataToWrite = new byte[(_from - start) + _data.Length];
+                                System.Array.Copy(previousData, 0, dataToWrite, 0, _from - start);
+                                System.Array.Copy(_data, 0, dataToWrite, _from - start, _data.Length);
                                 l_datalength = dataToWrite.Length;
                                 _from = start;
                             }
@@ -1080,12 +1081,12 @@ namespace quaviVan.Functions.SubFunctions
                         l_datalength = ((l_datalength / tagInfos._iblocklength) + 1) * tagInfos._iblocklength;
                         try
                         {
-                            byte[] endData = SelectedReadBlocks(_commHandler, (byte)((oldLength / tagInfos._iblocklength) + 1));
+                            byte[] endData = SelectedReadBlocks(_commHandler, (byte)(((_from + oldLength) / tagInfos._iblocklength) + tagInfos._offset));
                             if (endData != null)
                             {
                                 byte[] restoredData = new byte[l_datalength];
                                 System.Array.Copy(dataToWrite, 0, restoredData, 0, dataToWrite.Length);
-                                System.Array.Copy(endData, 0, restoredData, dataToWrite.Length, endData.Length);
+                                System.Array.Copy(endData, oldLength % tagInfos._iblocklength, restoredData, dataToWrite.Length, l_datalength - oldLength);
                                 dataToWrite = restoredData;
                             }
                             else
@@ -1182,6 +1183,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                     catch
                     { }
+                    return false;
                 }
             }
             catch (Exception ex)
