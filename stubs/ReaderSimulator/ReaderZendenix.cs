@@ -8,7 +8,8 @@ namespace ReaderSimulator
     /// Simulated ZENDENIX HF reader with at most one ISO15693 tag in its field. The tag carries one ZENDENIX segment
     /// whose first 7 bytes are a personal badge record (4 byte badge number, high byte first, then 3 data bytes).
     /// Answers what the library's DOC path sends (Reader_ZENDENIX, Scan_ZENDENIX, ISO15693_ZENDENIX, ZendenixFs_ZENDENIX,
-    /// ZendenixRf_ZENDENIX, ISO14443A/B_ZENDENIX over ZENDENIX_DIRECT). Requests it does not simulate get no answer.
+    /// ZendenixRf_ZENDENIX, ISO14443A/B_ZENDENIX over ZENDENIX_DIRECT) and ZENDENIX_DIRECT.ClearMasterData.
+    /// Requests it does not simulate get no answer.
     /// Telegrams (Protocol_ZENDENIX): length n (bytes after it) | command group | parameters and data | CRC16 (2, high byte first);
     /// answers: length n | command group | status (0 = ok) | data | CRC16 (2, high byte first).
     /// </summary>
@@ -27,7 +28,9 @@ namespace ReaderSimulator
         private const byte CMD_SEARCH_SEGMENT = 0x03;
         private const byte CMD_WRITE = 0x04;
         private const byte CMD_READ = 0x05;
+        private const byte CMD_ENVELOPE = 0x08;
         private const byte CMD_GET_IDB = 0x0A;
+        private const byte CMD_CLEAR_MASTER_DATA = 0x11;
 
         private const byte STATUS_OK = 0x00;
 
@@ -51,6 +54,23 @@ namespace ReaderSimulator
         /// </summary>
         private const byte IDB_READER_ID = 0x02;
 
+        /// <summary>
+        /// ISO15693 request code write single block (ISO15693_ZENDENIX sends it in an envelope)
+        /// </summary>
+        private const byte ISO15693_WRITE_BLOCK = 0x21;
+
+        /// <summary>
+        /// ISO15693 answer flags: 0 = ok, 1 = error (the error code follows)
+        /// </summary>
+        private const byte ISO15693_OK = 0x00;
+        private const byte ISO15693_ERROR = 0x01;
+
+        /// <summary>
+        /// ISO15693 error codes: command not supported, block not available
+        /// </summary>
+        private const byte ISO15693_NOT_SUPPORTED = 0x01;
+        private const byte ISO15693_NO_BLOCK = 0x10;
+
         #endregion
 
         /// <summary>
@@ -73,6 +93,17 @@ namespace ReaderSimulator
 
         private readonly bool mTagPresent;
         private readonly byte[] mSegment;
+
+        /// <summary>
+        /// The tag's ISO15693 blocks that ISO15693 requests in an envelope write; kept apart from the segment's bytes
+        /// </summary>
+        private readonly Iso15693Tag mBlocks = Iso15693Tag.CreateDefault();
+
+        /// <summary>
+        /// The reader's four master data places, true for each that holds master data; the stand-in starts with all filled
+        /// </summary>
+        private readonly bool[] mMasterData = { true, true, true, true };
+
         private byte mApplState = APPL_STATE_IDLE;
         private bool mTagSelected;
         private bool mSegmentSelected;
@@ -215,9 +246,47 @@ namespace ReaderSimulator
                     Array.Copy(parameters, 3, mSegment, writeAddress, writeLength);
                     return Build(command, STATUS_OK, null);
 
+                case CMD_ENVELOPE:
+                    // length, ISO15693 request to the selected tag (flags, request code, block, data, CRC16)
+                    if (!mTagSelected)
+                    {
+                        return Build(command, STATUS_ERROR, null);
+                    }
+                    return Build(command, STATUS_OK, AnswerIso15693(parameters));
+
+                case CMD_CLEAR_MASTER_DATA:
+                    // place
+                    if (parameters.Length != 1 || parameters[0] >= mMasterData.Length)
+                    {
+                        return Build(command, STATUS_ERROR, null);
+                    }
+                    mMasterData[parameters[0]] = false;
+                    return Build(command, STATUS_OK, null);
+
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The tag's answer to an ISO15693 request in an envelope: flags (0 = ok), then for an error the error code.
+        /// Any other request, lock block (0x22) among them, is refused as not supported: the stand-in keeps no lock state,
+        /// so it does not report a lock it does not make.
+        /// </summary>
+        /// <param name="_parameters">Envelope parameters: length, the ISO15693 request</param>
+        /// <returns>Answer data</returns>
+        private byte[] AnswerIso15693(byte[] _parameters)
+        {
+            if (_parameters[2] == ISO15693_WRITE_BLOCK)
+            {
+                // data between the block number and the CRC16
+                if (mBlocks.Write(_parameters[3], _parameters, 4, _parameters[0] - 5))
+                {
+                    return new byte[] { ISO15693_OK };
+                }
+                return new byte[] { ISO15693_ERROR, ISO15693_NO_BLOCK };
+            }
+            return new byte[] { ISO15693_ERROR, ISO15693_NOT_SUPPORTED };
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using quaviVan;
@@ -12,7 +13,8 @@ namespace iIDservice.Tests
 {
     /// <summary>
     /// HF reader of the ZENDENIX family (InterfaceType 1356, ProtocolType 5) on the stand-in: DOC jobs through the service,
-    /// personal badge through DocInterfaceControl (no route of the service calls it)
+    /// personal badge, reads and writes with an empty field or with lock, and clearing master data through DocInterfaceControl
+    /// and the library (no route of the service calls them or tells their results apart)
     /// </summary>
     [Collection("service")]
     public class ZendenixTests
@@ -20,6 +22,7 @@ namespace iIDservice.Tests
         private const int PROTOCOL_ZENDENIX = 5;
         private const string HF_TAG = "78563412000104E0";
         private const string BADGE_ID = "123456 | 4B3107";
+        private static readonly byte[] DATA = { 0xCA, 0xFE, 0xBA, 0xBE };
 
         private readonly ServiceFixture mService;
 
@@ -76,6 +79,72 @@ namespace iIDservice.Tests
 
             Assert.Equal(HttpStatusCode.OK, write.StatusCode);
             Assert.Equal("CAFEBABE", read.RootElement.GetProperty("data").GetString());
+        }
+
+        [Fact]
+        public void ReadBytes_NoTag_ReturnsNull()
+        {
+            using var standIn = new ReaderStandIn("--reader", "zendenix", "--no-tags");
+            DocInterfaceControl control = InitializeControl(standIn);
+
+            byte[] read = control.ReadBytes(HF_TAG, 0, 8, 4, 0);
+            control.Terminate();
+
+            Assert.Null(read);
+        }
+
+        [Fact]
+        public void WriteBytes_NoTag_ReturnsFalse()
+        {
+            using var standIn = new ReaderStandIn("--reader", "zendenix", "--no-tags");
+            DocInterfaceControl control = InitializeControl(standIn);
+
+            bool written = control.WriteBytes(HF_TAG, 0, 8, DATA, false, 0);
+            control.Terminate();
+
+            Assert.False(written);
+        }
+
+        [Fact]
+        public void WriteBytes_LockOnSegment_WritesNothing()
+        {
+            using ReaderStandIn standIn = StartStandIn();
+            DocInterfaceControl control = InitializeControl(standIn);
+            control.SystemMask = (uint)SystemMask.LEGICLTM;
+
+            bool written = control.WriteBytes(HF_TAG, 0, 8, DATA, true, 0);
+            byte[] read = control.ReadBytes(HF_TAG, 0, 8, 4, 0);
+            control.Terminate();
+
+            Assert.False(written);
+            Assert.Equal("08090A0B", Convert.ToHexString(read));
+        }
+
+        [Fact]
+        public void WriteBytes_LockRefusedByTag_ReturnsFalse()
+        {
+            using ReaderStandIn standIn = StartStandIn();
+            DocInterfaceControl control = InitializeControl(standIn);
+            control.SystemMask = (uint)SystemMask.ISO15693;
+
+            bool written = control.WriteBytes(HF_TAG, 0, 8, DATA, true, 0);
+            control.Terminate();
+
+            Assert.False(written);
+        }
+
+        [Fact]
+        public void ClearMasterData_ReaderClearsPlace()
+        {
+            using ReaderStandIn standIn = StartStandIn();
+            DocInterfaceControl control = InitializeControl(standIn);
+            MethodInfo clear = typeof(DocInterfaceControl).Assembly.GetType("quaviVan.Functions.SubFunctions.ZENDENIX_DIRECT").GetMethod("ClearMasterData");
+
+            byte[] answer = (byte[])clear.Invoke(null, new object[] { control.CommunicationHandler, (byte)1 });
+            control.Terminate();
+
+            Assert.Equal(0x11, answer[1]);
+            Assert.Equal(0, answer[2]);
         }
 
         [Fact]

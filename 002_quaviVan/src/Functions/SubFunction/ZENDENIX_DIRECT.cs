@@ -1083,9 +1083,11 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                51,
+                17,
                 null,
-                null,
+                new byte[] { 
+                    _place
+                },
                 null);
 
             // Send Command

@@ -303,7 +303,7 @@ namespace quaviVan.Functions.SubFunctions
             {
                 var temp = ReadUIDs(_commHandler, out tagTyp);
 
-                if (temp.Count == 0)
+                if (temp == null || temp.Count == 0)
                 {
                     return null;
                 }
@@ -407,7 +407,7 @@ namespace quaviVan.Functions.SubFunctions
             {
                 var temp = ReadUIDs(_commHandler, out tagTyp);
 
-                if (temp.Count == 0)
+                if (temp == null || temp.Count == 0)
                 {
                     return false;
                 }
@@ -489,7 +489,7 @@ namespace quaviVan.Functions.SubFunctions
             {
                 var temp = ReadUIDs(_commHandler, out tagTyp);
 
-                if (temp.Count == 0)
+                if (temp == null || temp.Count == 0)
                 {
                     return false;
                 }
@@ -544,9 +544,9 @@ namespace quaviVan.Functions.SubFunctions
                     return false; 
                 }
 
-                if (_lock)
+                if (_lock && !LockBlock(_commHandler, (byte)blockAddress))
                 {
-                    LockBlock(_commHandler, (byte)blockAddress);
+                    return false;
                 }
 
                 blockAddress++;

@@ -149,7 +149,8 @@ namespace quaviVan.Functions
                 // Zendenix ISO 15693-3 Standard Verschlüsselung
                 if((_systemMask & (int)SystemMask.LEGICLTM) != 0)
                 {
-                    if (ZendenixFs_ZENDENIX.WriteBytes(_commHandler, _ID, _page, _from, _data, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL))
+                    // no lock for its segments!!!
+                    if (!_lock && ZendenixFs_ZENDENIX.WriteBytes(_commHandler, _ID, _page, _from, _data, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL))
                         return true;
                 }
                 #endregion
