@@ -219,15 +219,15 @@ namespace quaviVan
 
         public ReaderHeartbeat Heartbeat
         {
-            get { return mReceiveThread.LastHeartbeat; }
+            get { return mReceiveThread?.LastHeartbeat; }
         }
 
         public RawDataReceived DataReceived
         {
             get
             {
-                RawDataReceived returnValue = mReceiveThread.LastDataReceived;
-                mReceiveThread.LastDataReceived = null;
+                RawDataReceived returnValue = mReceiveThread?.LastDataReceived;
+                mReceiveThread?.LastDataReceived = null;
                 return returnValue;
             }
         }
@@ -523,11 +523,14 @@ namespace quaviVan
                                         continue;
                                     }
                                     int index = messages[i].IndexOf(mR_Parent.DataSuffix);
-                                    if (index > 0)
+                                    //drop each message up to the prefix of the next one; a message without suffix only if another one follows
+                                    if (index >= 0 || i < messages.Length - 1)
                                     {
-                                        if (messages[i].Length + mR_Parent.DataPrefix.Length < mReceivedData.Length)
+                                        //the buffer starts with this message (text before the first prefix) or with the prefix before it
+                                        int length = messages[i].Length + (i > 0 ? mR_Parent.DataPrefix.Length : 0);
+                                        if (length < mReceivedData.Length)
                                         {
-                                            mReceivedData = mReceivedData.Substring(messages[i].Length + mR_Parent.DataPrefix.Length);
+                                            mReceivedData = mReceivedData.Substring(length);
                                         }
                                         else
                                         {
@@ -535,7 +538,7 @@ namespace quaviVan
                                         }
 
                                         //check if result and whether or not heartbeat was received
-                                        if (!IsHeartbeatData(messages[i].Substring(0, index)) && mHeartbeatReceived)
+                                        if (index > 0 && !IsHeartbeatData(messages[i].Substring(0, index)) && mHeartbeatReceived)
                                         {
                                             LastDataReceived = new RawDataReceived(mReaderID, messages[i].Substring(0, index));
                                             mLastDataReceivedTimestamp = DateTime.Now;
@@ -555,10 +558,10 @@ namespace quaviVan
                     else
                     {
                         int index = mReceivedData.IndexOf(mR_Parent.DataSuffix);
-                        while (index > 0)
+                        while (index >= 0 && mR_Parent.DataSuffix.Length > 0)
                         {
-                            //check if result and whether or not heartbeat was received
-                            if (!IsHeartbeatData(mReceivedData.Substring(0, index)) && mHeartbeatReceived)
+                            //check if result and whether or not heartbeat was received (an empty message is dropped)
+                            if (index > 0 && !IsHeartbeatData(mReceivedData.Substring(0, index)) && mHeartbeatReceived)
                             {
                                 LastDataReceived = new RawDataReceived(mReaderID, mReceivedData.Substring(0, index));
                                 mLastDataReceivedTimestamp = DateTime.Now;

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using iIDservice.ReaderInterfaces;
+using quaviVan;
+using quaviVan.Utils;
 using Xunit;
 
 namespace iIDservice.Tests
@@ -140,6 +144,96 @@ namespace iIDservice.Tests
             {
                 cancel.Cancel();
                 await mService.Client.PostAsync(SPC + "Terminate", null);
+            }
+        }
+
+        [Fact]
+        public async Task ReceiveUpdates_EmptyMessageBeforeData_LaterDataNotCut()
+        {
+            using ReaderStandIn reader = await StartSpc("spc", false);
+            using CancellationTokenSource cancel = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            try
+            {
+                using HttpResponseMessage response = await mService.Client.GetAsync(SPC + "ReceiveUpdates?UpdateReportIntervalMs=100",
+                                                                                     HttpCompletionOption.ResponseHeadersRead, cancel.Token);
+                using StreamReader stream = new StreamReader(await response.Content.ReadAsStreamAsync(cancel.Token));
+                await ReadEventAsync(stream, "readerHeartbeat", cancel.Token);
+
+                // the stand-in sends ":@:one@": an empty message, then "one"
+                await mService.Client.PostAsync(SPC + "SendSpcRequestASCII?Request=%40%3Aone", null);
+                string first = await ReadEventAsync(stream, "readerRawData", cancel.Token);
+                await mService.Client.PostAsync(SPC + "SendSpcRequestASCII?Request=two", null);
+                string second = await ReadEventAsync(stream, "readerRawData", cancel.Token);
+
+                Assert.Contains("\"data\":\"one\"", first);
+                Assert.Contains("\"data\":\"two\"", second);
+            }
+            finally
+            {
+                cancel.Cancel();
+                await mService.Client.PostAsync(SPC + "Terminate", null);
+            }
+        }
+
+        [Fact]
+        public async Task Receive_NoPrefixEmptyMessageBeforeData_DataReceived()
+        {
+            using ReaderStandIn reader = new ReaderStandIn("--reader", "spc");
+            reader.ConnectSpcInterface();
+            try
+            {
+                // no prefix, suffix "@:" (the stand-in's '@' and the ':' its next text starts with); "@:hi" comes back as ":@:hi@": an empty message, then "hi"
+                await mService.Client.PostAsync(SPC + "Initialize?SpcDataPrefix=&SpcDataSufix=%40%3A", null);
+                await PollAsync("LastHeartbeat");
+                await mService.Client.PostAsync(SPC + "SendSpcRequestASCII?Request=%40%3Ahi", null);
+                using JsonDocument data = JsonDocument.Parse(await PollAsync("Receive"));
+
+                Assert.Equal("hi", data.RootElement.GetProperty("data").GetString());
+            }
+            finally
+            {
+                await mService.Client.PostAsync(SPC + "Terminate", null);
+            }
+        }
+
+        [Fact]
+        public async Task HeartbeatEvent_SubscribedBeforeInitialize_Delivered()
+        {
+            using BlockingCollection<ReaderHeartbeat> heartbeats = new BlockingCollection<ReaderHeartbeat>();
+            SpcInterfaceControl.ReaderHeartbeatEventHandler handler = (_sender, _heartbeat) => heartbeats.Add(_heartbeat);
+            using ReaderStandIn reader = new ReaderStandIn("--reader", "spc");
+            reader.ConnectSpcInterface();
+            SpcInterface.Instance.ReaderHeartbeatReceived += handler;
+            try
+            {
+                await mService.Client.PostAsync(SPC + "Initialize?" + FRAMING, null);
+
+                Assert.True(heartbeats.TryTake(out ReaderHeartbeat heartbeat, 5000));
+                Assert.Equal(345678, heartbeat.ReaderID);
+            }
+            finally
+            {
+                SpcInterface.Instance.ReaderHeartbeatReceived -= handler;
+                await mService.Client.PostAsync(SPC + "Terminate", null);
+            }
+        }
+
+        [Fact]
+        public async Task GetHeartbeatAsync_AwaitedBeforeInitialize_GivesHeartbeat()
+        {
+            using ReaderStandIn reader = new ReaderStandIn("--reader", "spc");
+            using CancellationTokenSource cancel = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+            SpcInterfaceControl spc = new SpcInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, reader.ReaderPort, 57600));
+            try
+            {
+                Task<ReaderHeartbeat> heartbeat = spc.GetHeartbeatAsync(cancel.Token);
+                Assert.True(spc.Initialize());
+
+                Assert.Equal(345678, (await heartbeat)?.ReaderID);
+            }
+            finally
+            {
+                spc.Terminate();
             }
         }
 

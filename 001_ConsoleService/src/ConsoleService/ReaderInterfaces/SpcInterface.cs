@@ -12,6 +12,8 @@ namespace iIDservice.ReaderInterfaces
         private static readonly object _lockObj = new object();
         private static SpcInterface _instance;
         private SpcInterfaceControl mSpcInterface;
+        private event SpcInterfaceControl.ReaderHeartbeatEventHandler mReaderHeartbeatReceived;
+        private event SpcInterfaceControl.RawDataReceivedEventHandler mRawDataReceived;
 
         /// <summary>
         /// Gets the instance.
@@ -111,6 +113,8 @@ namespace iIDservice.ReaderInterfaces
                 {
                     var commSettings = InterfaceCommunicationSettings.GetForSerialDevice(PortType, PortPath, 57600);
                     mSpcInterface = new SpcInterfaceControl(commSettings, _spcProtocolParams.SpcDataPrefix ?? "", _spcProtocolParams.SpcDataSufix ?? "", _spcProtocolParams.UseMssProtocol);
+                    mSpcInterface.ReaderHeartbeatReceived += (_sender, _heartbeat) => mReaderHeartbeatReceived?.Invoke(_sender, _heartbeat);
+                    mSpcInterface.RawDataReceived += (_sender, _rawData) => mRawDataReceived?.Invoke(_sender, _rawData);
                     if (!await mSpcInterface.InitializeAsync())
                     {
                         mSpcInterface = null;
@@ -210,22 +214,17 @@ namespace iIDservice.ReaderInterfaces
         }
         /// <summary>
         /// Event occurs when [reader heartbeat received].
+        /// A handler stays subscribed over Terminate and Initialize (also one subscribed before Initialize).
         /// </summary>
         public event SpcInterfaceControl.ReaderHeartbeatEventHandler ReaderHeartbeatReceived
         {
             add
             {
-                if (mSpcInterface != null)
-                {
-                    mSpcInterface.ReaderHeartbeatReceived += value;
-                }
+                mReaderHeartbeatReceived += value;
             }
             remove
             {
-                if (mSpcInterface != null)
-                {
-                    mSpcInterface.ReaderHeartbeatReceived -= value;
-                }
+                mReaderHeartbeatReceived -= value;
             }
         }
 
@@ -233,17 +232,11 @@ namespace iIDservice.ReaderInterfaces
         {
             add
             {
-                if (mSpcInterface != null)
-                {
-                    mSpcInterface.RawDataReceived += value;
-                }
+                mRawDataReceived += value;
             }
             remove
             {
-                if (mSpcInterface != null)
-                {
-                    mSpcInterface.RawDataReceived -= value;
-                }
+                mRawDataReceived -= value;
             }
         }
     }

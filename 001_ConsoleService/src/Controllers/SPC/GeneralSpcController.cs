@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace iIDservice.Controllers.SPC
@@ -23,6 +24,7 @@ namespace iIDservice.Controllers.SPC
         private static int m_heartbeatCounter = 0;
         private static int m_rawDataCounter = 0;
         private readonly Dictionary<object, object> emptyDictionary = new Dictionary<object, object>();
+        private readonly SemaphoreSlim m_writeLock = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Initialize the SPC communication layer.
@@ -229,52 +231,65 @@ namespace iIDservice.Controllers.SPC
             else
                 return;
 
-            var startTime = DateTime.Now;
-            int heartbeatTimeout = Math.Max(_receiveParams.HeartbeatTimeoutMs, 5000);
-            //wait for first heartbeat till cancelled or timeout
-            while (!HttpContext.RequestAborted.IsCancellationRequested)
-            {
-                var timeDelta = DateTime.Now - startTime;
-                if (timeDelta.TotalMilliseconds > heartbeatTimeout)
-                {
-                    await Response.WriteAsync("event: readerHeartbeat\nid: -1\ndata:Connection lost\n\n");
-                    await Response.Body.FlushAsync();
-                    Response.Body.Close();
-                    return;
-                }
-                await Task.Delay(TimeSpan.FromMilliseconds(_receiveParams.UpdateReportIntervalMs));
-                if (SpcInterface.Instance.LastHeartbeat != null)
-                    break; //wait for connection cancelled or timeout
-            }
-
-            //wait for heartbeat till cancelled or timeout
+            //the reader's events write to the response from the reader's thread: they get the response only while this waits
             bool isConnected = true;
-            heartbeatTimeout = Math.Max(_receiveParams.HeartbeatTimeoutMs, 2000);
-            while (!HttpContext.RequestAborted.IsCancellationRequested && isConnected)
+            await m_writeLock.WaitAsync();
+            try
             {
-                await Task.Delay(TimeSpan.FromMilliseconds(_receiveParams.UpdateReportIntervalMs));
-                var lastHeartbeat = SpcInterface.Instance.LastHeartbeat; //save value before checking since it can be set to null at any time from SPC thread.
-                if (lastHeartbeat != null)
+                var startTime = DateTime.Now;
+                int heartbeatTimeout = Math.Max(_receiveParams.HeartbeatTimeoutMs, 5000);
+                //wait for first heartbeat till cancelled or timeout
+                while (!HttpContext.RequestAborted.IsCancellationRequested)
                 {
-                    TimeSpan timeDelta = DateTime.Now - lastHeartbeat.Timestamp;
+                    var timeDelta = DateTime.Now - startTime;
                     if (timeDelta.TotalMilliseconds > heartbeatTimeout)
+                    {
+                        await Response.WriteAsync("event: readerHeartbeat\nid: -1\ndata:Connection lost\n\n");
+                        await Response.Body.FlushAsync();
+                        Response.Body.Close();
+                        return;
+                    }
+                    m_writeLock.Release();
+                    await Task.Delay(TimeSpan.FromMilliseconds(_receiveParams.UpdateReportIntervalMs));
+                    await m_writeLock.WaitAsync();
+                    if (SpcInterface.Instance.LastHeartbeat != null)
+                        break; //wait for connection cancelled or timeout
+                }
+
+                //wait for heartbeat till cancelled or timeout
+                heartbeatTimeout = Math.Max(_receiveParams.HeartbeatTimeoutMs, 2000);
+                while (!HttpContext.RequestAborted.IsCancellationRequested && isConnected)
+                {
+                    m_writeLock.Release();
+                    await Task.Delay(TimeSpan.FromMilliseconds(_receiveParams.UpdateReportIntervalMs));
+                    await m_writeLock.WaitAsync();
+                    var lastHeartbeat = SpcInterface.Instance.LastHeartbeat; //save value before checking since it can be set to null at any time from SPC thread.
+                    if (lastHeartbeat != null)
+                    {
+                        TimeSpan timeDelta = DateTime.Now - lastHeartbeat.Timestamp;
+                        if (timeDelta.TotalMilliseconds > heartbeatTimeout)
+                        {
+                            isConnected = false;
+                        }
+                    }
+                    else
                     {
                         isConnected = false;
                     }
+                    if (!isConnected)
+                    {
+                        await Response.WriteAsync("event: readerHeartbeat\nid: -1\ndata:Connection lost\n\n");
+                    }
+                    await Response.Body.FlushAsync();
                 }
-                else
-                {
-                    isConnected = false;
-                }
-                if (!isConnected)
-                {
-                    await Response.WriteAsync("event: readerHeartbeat\nid: -1\ndata:Connection lost\n\n");
-                }
-                await Response.Body.FlushAsync();
+            }
+            finally
+            {
+                SpcInterface.Instance.ReaderHeartbeatReceived -= SSE_ReaderHeartbeatReceived;
+                SpcInterface.Instance.RawDataReceived -= SSE_RawDataReceived;
+                m_writeLock.Release();
             }
 
-            SpcInterface.Instance.ReaderHeartbeatReceived -= SSE_ReaderHeartbeatReceived;
-            SpcInterface.Instance.RawDataReceived -= SSE_RawDataReceived;
             if (!isConnected)
             {
                 SpcInterface.Instance.Terminate();
@@ -311,25 +326,35 @@ namespace iIDservice.Controllers.SPC
 
         private void SSE_ReaderHeartbeatReceived(object _sender, ReaderHeartbeat _heartbeat)
         {
+            m_writeLock.Wait();
             try
             {
-                Response.WriteAsync(GetHeartbeatStringSSE(_heartbeat));
+                Response.WriteAsync(GetHeartbeatStringSSE(_heartbeat)).GetAwaiter().GetResult();
             }
             catch (Exception e)
             {
                 Helpers.Tracer.Instance.LogMessage(Helpers.Tracer.Log_Type.ERROR, "SpcInstance_ReaderHeartbeatReceived: " + e.Message);
             }
+            finally
+            {
+                m_writeLock.Release();
+            }
         }
 
         private void SSE_RawDataReceived(object _sender, RawDataReceived _rawData)
         {
+            m_writeLock.Wait();
             try
             {
-                Response.WriteAsync(GetRawDataStringSSE(_rawData));
+                Response.WriteAsync(GetRawDataStringSSE(_rawData)).GetAwaiter().GetResult();
             }
             catch (Exception e)
             {
                 Helpers.Tracer.Instance.LogMessage(Helpers.Tracer.Log_Type.ERROR, "SpcInstance_RawDataReceived: " + e.Message);
+            }
+            finally
+            {
+                m_writeLock.Release();
             }
         }
 
