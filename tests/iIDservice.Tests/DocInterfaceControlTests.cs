@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using quaviVan;
 using quaviVan.Functions.SubFunctions;
 using quaviVan.Utils;
@@ -56,6 +59,34 @@ namespace iIDservice.Tests
             Assert.Equal("78563412000104E0", Convert.ToHexString(tag.UID));
             Assert.Equal("I-Code™ SLI", tag.Name);
             Assert.Equal(112, tag._imaxlength);
+        }
+
+        /// <summary>
+        /// Number of this process's open files on the pseudo-terminal behind _link
+        /// </summary>
+        private static int OpenCount(string _link)
+        {
+            string target = File.ResolveLinkTarget(_link, true).FullName;
+            return Directory.GetFiles("/proc/self/fd").Count(_fd =>
+            {
+                try { return File.ResolveLinkTarget(_fd, false)?.FullName == target; }
+                catch (IOException) { return false; }
+            });
+        }
+
+        [Fact]
+        public void Terminate_ClosesPort_ThenInitializeConnectsAgain()
+        {
+            using var standIn = new ReaderStandIn("--reader", "hf");
+            DocInterfaceControl control = Connect(standIn, 1356);
+            control.Terminate();
+            bool closed = SpinWait.SpinUntil(() => OpenCount(standIn.ReaderPort) == 0, 2000);
+
+            bool again = control.Initialize();
+            control.Terminate();
+
+            Assert.True(closed);
+            Assert.True(again);
         }
 
         [Fact]

@@ -349,7 +349,8 @@ namespace quaviVan.Communication
                 mC_ThreadObject = new Thread(delegate () { ThreadFunction_Communication(); })
                 {
                     Priority = ThreadPriority.Normal,
-                    Name = "Communication Thread"
+                    Name = "Communication Thread",
+                    IsBackground = true
                 };
                 mC_ThreadObject.Start();
             }
@@ -368,7 +369,8 @@ namespace quaviVan.Communication
                 mC_Dispose = true;
                 try
                 {
-                    mC_OpeningLock.Dispose();
+                    // wake a thread still waiting for the port to open, so that it ends
+                    mC_OpeningLock.Release();
                 }
                 catch { }
                 try
@@ -466,6 +468,13 @@ namespace quaviVan.Communication
                                 mC_AnswerBytes = null;
                                 mC_Receive = false;
                                 mC_StartSendLock.Release();
+
+                                // wait until the thread has sent the command, so that a following command does not overwrite it
+                                try
+                                {
+                                    mC_WaitAnswerLock.Wait(mC_Parent.Timeout);
+                                }
+                                catch { }
                             }
                         }
                     }
@@ -609,6 +618,15 @@ namespace quaviVan.Communication
                                         break;
                                 }
                             } while (true);
+                        }
+                        else
+                        {
+                            // send only: the command has been sent, the waiting caller may go on
+                            try
+                            {
+                                mC_WaitAnswerLock.Release();
+                            }
+                            catch { }
                         }
                     }
                     catch

@@ -208,15 +208,14 @@ namespace quaviVan.Communication
                     {
                         if (mSerialPort != null)
                         {
-                            // Lower the DTR pin, so that any device with the pin connected will be reset.
-                            mSerialPort.DtrEnable = false;
+                            // Lower the DTR pin, so that any device with the pin connected will be reset (a port without the pin is closed all the same).
+                            try { mSerialPort.DtrEnable = false; } catch { /* Ignore Exceptions */ }
 
                             // Close the underlying stream, then the port.
                             mSerialPort.BaseStream.Close();
                             mSerialPort.Close();
 
-                            // Set to null so that it does not get accessed.
-                            mSerialPort = null;
+                            // Keep the closed port object (with its settings), so that the port can be opened again.
                         }
                     }
                     catch { /* Ignore Exceptions */ }

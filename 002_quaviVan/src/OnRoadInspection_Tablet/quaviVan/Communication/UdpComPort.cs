@@ -161,6 +161,13 @@ namespace quaviVan.Communication
         // Close any port which is currently still open.
         public void ClosePort()
         {
+            // Set flag that port is to be closed.
+            mPortClosing = true;
+
+            // Dispose of any original opening threads.
+            if (mOpeningThread != null)
+                mOpeningThread.Dispose();
+
             // Closes the UdpClient (Wrapper of System.Net.Sockets.Socket object, hence the object is not deleted explicitly)
             // and then sets the object to null.
             try
@@ -213,6 +220,9 @@ namespace quaviVan.Communication
                             mUdpClient = new UdpClient(mLocalEndPoint);
                         else
                             mUdpClient = new UdpClient(mLocalPort);
+
+                        // Bound blocking reads (like the serial port's read timeout), so that a read does not hold the lock while the port is closed or written.
+                        mUdpClient.Client.ReceiveTimeout = 10;
                     }
                     catch { /* Ignore Exceptions */ }
                 }
