@@ -10,14 +10,7 @@ namespace ReaderSimulator
     /// </summary>
     internal class Iso14443ATag
     {
-        #region --- status bytes and commands (3000 protocol)
-
-        private const byte STATUS_OK = 0x00;
-
-        /// <summary>
-        /// "No tag": ISO14443A_3000 returns null on it
-        /// </summary>
-        private const byte STATUS_NO_TAG = 0x24;
+        #region --- commands (3000 protocol)
 
         private const byte CMD_READ_UID = 0xC8;
         private const byte CMD_TRANSPARENT = 0x7D;
@@ -79,17 +72,17 @@ namespace ReaderSimulator
             switch (_request[1])
             {
                 case CMD_READ_UID:
-                    return Frames.Answer3000(STATUS_OK, Uid);
+                    return Frames.Answer3000(Reader3000.STATUS_OK, Uid);
 
                 case CMD_TRANSPARENT:
                     if (payload[TRANSPARENT_PARAMETERS] == TAG_READ)
                     {
-                        return AnswerData(Read(payload[TRANSPARENT_PARAMETERS + 1]));
+                        return Reader3000.AnswerData(Read(payload[TRANSPARENT_PARAMETERS + 1]));
                     }
                     if (payload[TRANSPARENT_PARAMETERS] == TAG_WRITE)
                     {
                         return Write(payload[TRANSPARENT_PARAMETERS + 1], payload, TRANSPARENT_PARAMETERS + 2, PAGE_SIZE)
-                            ? Frames.Answer3000(STATUS_OK, new byte[] { TAG_ACK }) : NoTag();
+                            ? Frames.Answer3000(Reader3000.STATUS_OK, new byte[] { TAG_ACK }) : Reader3000.NoTag();
                     }
                     return null;
 
@@ -113,20 +106,20 @@ namespace ReaderSimulator
             {
                 case SELECT_CID:
                     mSelected = _payload[1] == Uid.Length && _payload.AsSpan(2).SequenceEqual(Uid);
-                    return mSelected ? Frames.Answer3000(STATUS_OK, null) : NoTag();
+                    return mSelected ? Frames.Answer3000(Reader3000.STATUS_OK, null) : Reader3000.NoTag();
 
                 case SELECT_READ_BLOCKS:
-                    return AnswerData(mSelected ? Read(_payload[1]) : null);
+                    return Reader3000.AnswerData(mSelected ? Read(_payload[1]) : null);
 
                 case SELECT_WRITE_BLOCK:
-                    return AnswerDone(mSelected && Write(_payload[1], _payload, 2, PAGE_SIZE));
+                    return Reader3000.AnswerDone(mSelected && Write(_payload[1], _payload, 2, PAGE_SIZE));
 
                 case SELECT_WRITE_BLOCKS:
-                    return AnswerDone(mSelected && Write(_payload[2], _payload, 3, _payload.Length - 3));
+                    return Reader3000.AnswerDone(mSelected && Write(_payload[2], _payload, 3, _payload.Length - 3));
 
                 case CID_CLOSE:
                     mSelected = false;
-                    return Frames.Answer3000(STATUS_OK, null);
+                    return Frames.Answer3000(Reader3000.STATUS_OK, null);
 
                 default:
                     return null;
@@ -161,35 +154,6 @@ namespace ReaderSimulator
             }
             Array.Copy(_data, _offset, mMemory, start, _count);
             return true;
-        }
-
-        /// <summary>
-        /// Answer with data, or "no tag" if there is none
-        /// </summary>
-        /// <param name="_data">Data, null if the tag did not deliver it</param>
-        /// <returns>Answer telegram</returns>
-        private static byte[] AnswerData(byte[] _data)
-        {
-            return _data != null ? Frames.Answer3000(STATUS_OK, _data) : NoTag();
-        }
-
-        /// <summary>
-        /// Answer to a write: ok, or "no tag" if it was not done
-        /// </summary>
-        /// <param name="_done">True if written</param>
-        /// <returns>Answer telegram</returns>
-        private static byte[] AnswerDone(bool _done)
-        {
-            return _done ? Frames.Answer3000(STATUS_OK, null) : NoTag();
-        }
-
-        /// <summary>
-        /// "No tag" answer
-        /// </summary>
-        /// <returns>Answer telegram</returns>
-        private static byte[] NoTag()
-        {
-            return Frames.Answer3000(STATUS_NO_TAG, null);
         }
     }
 }

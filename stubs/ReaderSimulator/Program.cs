@@ -144,7 +144,7 @@ namespace ReaderSimulator
         private static int Usage()
         {
             Console.Error.WriteLine("Usage: ReaderSimulator --reader hf|uhf|spc|spc-mss|zendenix [--port PATH] [--no-tags] [--temperature DEGREES]");
-            Console.Error.WriteLine("  --reader hf   HF reader, 3000 protocol (InterfaceType 1356), one ISO15693 tag in the field");
+            Console.Error.WriteLine("  --reader hf   HF reader, 3000 protocol (InterfaceType 1356), one ISO15693 tag and one ISO14443A tag (transparent and selected block access) in the field");
             Console.Error.WriteLine("  --reader uhf  UHF reader, v4 protocol (InterfaceType 868), three EPC tags in the field");
             Console.Error.WriteLine("  --reader zendenix  HF reader of the ZENDENIX family, ZENDENIX protocol (InterfaceType 1356, ProtocolType 5), 115200 baud, one ISO15693 tag with a personal badge segment");
             Console.Error.WriteLine("  --reader spc|spc-mss  reader running a script: heartbeat every second, data on a trigger (':' and '@' around the text); spc-mss in v4 frames (UseMssProtocol)");

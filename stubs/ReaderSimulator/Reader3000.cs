@@ -16,7 +16,7 @@ namespace ReaderSimulator
     {
         #region --- status bytes and command groups (3000 protocol)
 
-        private const byte STATUS_OK = 0x00;
+        internal const byte STATUS_OK = 0x00;
 
         /// <summary>
         /// "No tag": ISO15693_3000, iIDL_3000, PICO_3000, ISO14443A/B_3000 return null on it
@@ -178,7 +178,7 @@ namespace ReaderSimulator
         /// </summary>
         /// <param name="_data">Data, null if the tag did not deliver it</param>
         /// <returns>Answer telegram</returns>
-        private static byte[] AnswerData(byte[] _data)
+        internal static byte[] AnswerData(byte[] _data)
         {
             return _data != null ? Frames.Answer3000(STATUS_OK, _data) : NoTag();
         }
@@ -188,7 +188,7 @@ namespace ReaderSimulator
         /// </summary>
         /// <param name="_done">True if written</param>
         /// <returns>Answer telegram</returns>
-        private static byte[] AnswerDone(bool _done)
+        internal static byte[] AnswerDone(bool _done)
         {
             return _done ? Frames.Answer3000(STATUS_OK, null) : NoTag();
         }
@@ -197,7 +197,7 @@ namespace ReaderSimulator
         /// "No tag" answer
         /// </summary>
         /// <returns>Answer telegram</returns>
-        private static byte[] NoTag()
+        internal static byte[] NoTag()
         {
             return Frames.Answer3000(STATUS_NO_TAG, null);
         }
