@@ -79,7 +79,14 @@ namespace iIDservice.Tests
             using ReaderStandIn reader = await StartSpc("spc", false);
             try
             {
-                using JsonDocument heartbeat = JsonDocument.Parse(await PollAsync("LastHeartbeat"));
+                // the script name comes with the heartbeats once the receive thread has asked the reader for it
+                JsonDocument heartbeat = JsonDocument.Parse(await PollAsync("LastHeartbeat"));
+                for (int i = 0; i < 50 && heartbeat.RootElement.GetProperty("scriptName").GetString() == ""; i++)
+                {
+                    await Task.Delay(100);
+                    heartbeat.Dispose();
+                    heartbeat = JsonDocument.Parse(await PollAsync("LastHeartbeat"));
+                }
 
                 Assert.Equal(345678, heartbeat.RootElement.GetProperty("readerID").GetInt32());
                 Assert.Equal("GOOD", heartbeat.RootElement.GetProperty("batteryStatus").GetString());
