@@ -13,7 +13,7 @@ namespace iIDservice.Tests
 {
     /// <summary>
     /// The library's LAN ports (UDP, TCP) and communication handlers on loopback only, without a reader: closing while a port
-    /// is being opened or read, and commands sent one after the other without an answer. Where an opening has to be still
+    /// is being opened or read, and commands sent one after the other without an answer (also on a serial port: a socat pty pair). Where an opening has to be still
     /// pending when the port is closed, the test holds the port's lock (the opening thread waits for it in OpenPort).
     /// </summary>
     public class CommunicationTests
@@ -162,6 +162,38 @@ namespace iIDservice.Tests
             control.Terminate();
 
             Assert.Equal(5, received);
+        }
+
+        [Fact]
+        public void Serial_SendOnlyInQuickSuccession_SendsEveryCommand()
+        {
+            string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "iid-" + Environment.ProcessId + "-send");
+            using var socat = System.Diagnostics.Process.Start("socat", "pty,raw,echo=0,link=" + name + "-a pty,raw,echo=0,link=" + name + "-b");
+            SpinWait.SpinUntil(() => System.IO.File.Exists(name + "-a") && System.IO.File.Exists(name + "-b"), WAIT_MS);
+            using var receiver = new System.IO.Ports.SerialPort(name + "-b", 57600) { ReadTimeout = 500 };
+            receiver.Open();
+            var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, name + "-a", 57600), 1356);
+            ICommunicationHandler handler = control.CommunicationHandler;
+            handler.OpenPort();
+            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
+
+            for (byte i = 0; i < 5; i++)
+                handler.SendOnly(new byte[] { 0x7E, i });
+
+            int received = 0;
+            try
+            {
+                for (; received < 10; received++)
+                    receiver.ReadByte();
+            }
+            catch (TimeoutException) { }
+            control.Terminate();
+            socat.Kill();
+            socat.WaitForExit();
+            System.IO.File.Delete(name + "-a");
+            System.IO.File.Delete(name + "-b");
+
+            Assert.Equal(10, received);
         }
     }
 }

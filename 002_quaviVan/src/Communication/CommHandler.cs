@@ -309,7 +309,8 @@ namespace quaviVan.Communication
                 mC_Dispose = true;
                 try
                 {
-                    mC_OpeningLock.Dispose();
+                    // wake a thread still waiting for the port to open, so that it ends
+                    mC_OpeningLock.Release();
                 }
                 catch
                 {
@@ -412,6 +413,15 @@ namespace quaviVan.Communication
                             mC_AnswerBytes = null;
                             mC_Receive = false;
                             mC_StartSendLock.Release();
+
+                            // wait until the thread has sent the command, so that a following command does not overwrite it
+                            try
+                            {
+                                mC_WaitAnswerLock.Wait(mC_Parent.Timeout);
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                 }
@@ -529,6 +539,14 @@ namespace quaviVan.Communication
 
                         if (!mC_Receive) // Only send data, don't wait for an answer
                         {
+                            // the command has been sent, the waiting caller may go on
+                            try
+                            {
+                                mC_WaitAnswerLock.Release();
+                            }
+                            catch
+                            {
+                            }
                             continue;
                         }
                         if (mC_Dispose) // Object disposed?
