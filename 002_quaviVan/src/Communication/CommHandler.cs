@@ -145,7 +145,8 @@ namespace quaviVan.Communication
             mCommThread = new ThreadClass_Communication(this);
             mComPort.OpenPort();
             mCommThread.OpenCompleted();
-            Thread.Sleep(10);
+            // wait until the thread runs (IsOpen), or has ended on a port that did not open
+            SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout);
         }
 
         /// <summary>
@@ -167,7 +168,8 @@ namespace quaviVan.Communication
 
             await mComPort.OpenPortAsync();
             mCommThread.OpenCompleted();
-            await Task.Delay(10);
+            // wait until the thread runs (IsOpen), or has ended on a port that did not open
+            await Task.Run(() => SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout));
         }
 
         /// <summary>
@@ -201,7 +203,8 @@ namespace quaviVan.Communication
 
                 if (mCommThread != null)
                     mCommThread.OpenCompleted();
-                Thread.Sleep(10);
+                // wait until the thread runs (IsOpen), or has ended on a port that did not open
+                SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout);
 
                 OpenPortThreadFinished?.Invoke(this, e);
             }
