@@ -71,6 +71,11 @@ namespace ReaderSimulator
         private const byte ISO15693_NOT_SUPPORTED = 0x01;
         private const byte ISO15693_NO_BLOCK = 0x10;
 
+        /// <summary>
+        /// Number of the reader's master data places (clear master data takes 0 to 3); the stand-in keeps no master data
+        /// </summary>
+        private const int MASTER_DATA_PLACES = 4;
+
         #endregion
 
         /// <summary>
@@ -98,11 +103,6 @@ namespace ReaderSimulator
         /// The tag's ISO15693 blocks that ISO15693 requests in an envelope write; kept apart from the segment's bytes
         /// </summary>
         private readonly Iso15693Tag mBlocks = Iso15693Tag.CreateDefault();
-
-        /// <summary>
-        /// The reader's four master data places, true for each that holds master data; the stand-in starts with all filled
-        /// </summary>
-        private readonly bool[] mMasterData = { true, true, true, true };
 
         private byte mApplState = APPL_STATE_IDLE;
         private bool mTagSelected;
@@ -256,11 +256,10 @@ namespace ReaderSimulator
 
                 case CMD_CLEAR_MASTER_DATA:
                     // place
-                    if (parameters.Length != 1 || parameters[0] >= mMasterData.Length)
+                    if (parameters.Length != 1 || parameters[0] >= MASTER_DATA_PLACES)
                     {
                         return Build(command, STATUS_ERROR, null);
                     }
-                    mMasterData[parameters[0]] = false;
                     return Build(command, STATUS_OK, null);
 
                 default:

@@ -138,18 +138,26 @@ namespace iIDservice.Tests
             Assert.True(worker.Join(WAIT_MS));
         }
 
+        /// <summary>
+        /// Opens the control's port and sends five 2-byte commands one after the other without waiting for an answer
+        /// </summary>
+        private static void OpenAndSendFiveCommands(DocInterfaceControl _control)
+        {
+            ICommunicationHandler handler = _control.CommunicationHandler;
+            handler.OpenPort();
+            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
+
+            for (byte i = 0; i < 5; i++)
+                handler.SendOnly(new byte[] { 0x7E, i });
+        }
+
         [Fact]
         public void Lan_SendOnlyInQuickSuccession_SendsEveryCommand()
         {
             using var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             receiver.Client.ReceiveTimeout = WAIT_MS;
             var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForLanDevice(10, FreeUdpEndPoint(), (IPEndPoint)receiver.Client.LocalEndPoint, 1, 2), 1356);
-            ICommunicationHandler handler = control.CommunicationHandler;
-            handler.OpenPort();
-            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
-
-            for (byte i = 0; i < 5; i++)
-                handler.SendOnly(new byte[] { 0x7E, i });
+            OpenAndSendFiveCommands(control);
 
             int received = 0;
             try
@@ -173,12 +181,7 @@ namespace iIDservice.Tests
             using var receiver = new System.IO.Ports.SerialPort(name + "-b", 57600) { ReadTimeout = 500 };
             receiver.Open();
             var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, name + "-a", 57600), 1356);
-            ICommunicationHandler handler = control.CommunicationHandler;
-            handler.OpenPort();
-            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
-
-            for (byte i = 0; i < 5; i++)
-                handler.SendOnly(new byte[] { 0x7E, i });
+            OpenAndSendFiveCommands(control);
 
             int received = 0;
             try
