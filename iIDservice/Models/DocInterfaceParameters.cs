@@ -21,7 +21,7 @@ namespace iIDservice.Models
         /// Gets or sets the type of the interface.
         /// </summary>
         [Required]
-        public int InterfaceType { get; set; } = 1356;
+        public int InterfaceType { get; set; } = SystemFamilyConstants.Interface_1356;
         /// <summary>
         /// Gets or sets the type of the protocol.
         /// </summary>
@@ -39,7 +39,7 @@ namespace iIDservice.Models
             {
                 possibleInputs.Add("PortName", InterfaceCommunicationSettings.GetAvailablePortNames());
                 possibleInputs.Add("PortType", new Dictionary <string, int> { { "Serial", 0 }, { "Bluetooth", 2 }, { "USB", 4 } });
-                possibleInputs.Add("InterfaceType", new Dictionary<string, int> { { "HF", 1356 }, { "UHF", 868 } });
+                possibleInputs.Add("InterfaceType", new Dictionary<string, int> { { "HF", SystemFamilyConstants.Interface_1356 }, { "UHF", SystemFamilyConstants.Interface_868 } });
             }
             catch (Exception e)
             {
@@ -86,8 +86,8 @@ namespace iIDservice.Models
             }
             switch (input.InterfaceType)
             {
-                case 868:
-                case 1356:
+                case SystemFamilyConstants.Interface_868:
+                case SystemFamilyConstants.Interface_1356:
                     valRes.Add("InterfaceType", "OK");
                     break;
                 default:

@@ -122,16 +122,16 @@ namespace iIDservice.ReaderInterfaces
                 switch (value.ProtocolType == -1)
                 {
                     case true:
-                        switch (value.InterfaceType == 1356)
+                        switch (value.InterfaceType == SystemFamilyConstants.Interface_1356)
                         {
                             case true:
-                                ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = 3;
+                                ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = SystemFamilyConstants.Protocol_3000;
                                 break;
                             case false:
-                                switch (value.InterfaceType == 868)
+                                switch (value.InterfaceType == SystemFamilyConstants.Interface_868)
                                 {
                                     case true:
-                                        ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = 4;
+                                        ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = SystemFamilyConstants.Protocol_v4;
                                         break;
 
                                     default:
@@ -266,7 +266,7 @@ namespace iIDservice.ReaderInterfaces
                 try
                 {
                     var result = await mDocInstance.IdentifyAsync(Timeout);
-                    if (InterfaceType == 868)
+                    if (InterfaceType == SystemFamilyConstants.Interface_868)
                     {
                         try
                         {
