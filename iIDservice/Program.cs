@@ -63,12 +63,11 @@ namespace iIDservice
         /// <returns></returns>
         public static bool UseHttps()
         {
-            var configbuilder = new ConfigurationBuilder()
+            var configuration = new ConfigurationBuilder()
                 .SetBasePath(AppContext.BaseDirectory).AddJsonFile("appsettings.json")
                 .Build();
 
-            bool httpsVal = configbuilder.GetValue<bool>("UseHttps");
-            return httpsVal;
+            return configuration.GetValue<bool>("UseHttps");
         }
     }
 }

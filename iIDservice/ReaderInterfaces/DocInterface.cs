@@ -244,8 +244,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    ReaderIDInfo rid = await mDocInstance.ReadReaderIDAsync(Timeout);
-                    return rid;
+                    return await mDocInstance.ReadReaderIDAsync(Timeout);
                 }
                 catch (Exception e)
                 {
@@ -300,8 +299,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.ReadBytesAsync(_readParams.GetTagID_Bytes(), _readParams.PageNum, _readParams.FromByte, _readParams.LengthBytes, Timeout);
-                    return result;
+                    return await mDocInstance.ReadBytesAsync(_readParams.GetTagID_Bytes(), _readParams.PageNum, _readParams.FromByte, _readParams.LengthBytes, Timeout);
                 }
                 catch (Exception e)
                 {
@@ -322,8 +320,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.WriteBytesAsync(_writeParams.GetTagID_Bytes(), _writeParams.PageNum, _writeParams.FromByte, _writeParams.GetData_Bytes(), false, Timeout);
-                    return result;
+                    return await mDocInstance.WriteBytesAsync(_writeParams.GetTagID_Bytes(), _writeParams.PageNum, _writeParams.FromByte, _writeParams.GetData_Bytes(), false, Timeout);
                 }
                 catch (Exception e)
                 {
@@ -343,8 +340,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.GetSensorDataAsync(0xFC, Timeout);
-                    return result;
+                    return await mDocInstance.GetSensorDataAsync(0xFC, Timeout);
                 }
                 catch (Exception e)
                 {
