@@ -264,9 +264,9 @@ namespace iIDservice.Controllers.DOC
             // HF detection
             if (DocInterface.Instance.InterfaceType == (int)quaviVan.DocInterfaceControl.DocInterface.InterfaceTypes.HF_CRR33001)
             {
-                var result1 = _identifyResult as HfScanResultInfo;
+                var hfScanResult = _identifyResult as HfScanResultInfo;
                 result.Add("scanResult", new Dictionary<string, object>() {
-                    {"TagID", result1.TagID_Hex }
+                    {"TagID", hfScanResult.TagID_Hex }
                 });
             }
 
@@ -274,8 +274,8 @@ namespace iIDservice.Controllers.DOC
             if (DocInterface.Instance.InterfaceType == (int)quaviVan.DocInterfaceControl.DocInterface.InterfaceTypes.UHF_CRR41001)
             {            
                 List<Dictionary<string, object>> tagInfo = new List<Dictionary<string, object>>();
-                var result2 = _identifyResult as UhfScanResultInfo;
-                foreach (var element in result2.TagInfoList)
+                var uhfScanResult = _identifyResult as UhfScanResultInfo;
+                foreach (var element in uhfScanResult.TagInfoList)
                 {
                     var tagInfoElement = new Dictionary<string, object>()
                     {

@@ -75,12 +75,12 @@ namespace iIDservice.Controllers.DOC
         [ProducesResponseType(404)]
         public ActionResult<object> GetPossibleSettings()
         {
-            Dictionary<string, object> c = DocInterfaceParameters.CreatePossibleInputs();
-            if (c == null)
+            Dictionary<string, object> possibleInputs = DocInterfaceParameters.CreatePossibleInputs();
+            if (possibleInputs == null)
             {
                 return NotFound(this.emptyDictionary);
             }
-            return Ok(c);
+            return Ok(possibleInputs);
         }
     }
 }

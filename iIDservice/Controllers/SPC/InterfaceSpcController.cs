@@ -71,12 +71,12 @@ namespace iIDservice.Controllers.SPC
         [ProducesResponseType(404)]
         public ActionResult<object> GetPossibleSettings()
         {
-            Dictionary<string, object> c = SpcInterfaceParameters.CreatePossibleInputs();
-            if (c == null)
+            Dictionary<string, object> possibleInputs = SpcInterfaceParameters.CreatePossibleInputs();
+            if (possibleInputs == null)
             {
                 return NotFound(this.emptyDictionary);
             }
-            return Ok(c);
+            return Ok(possibleInputs);
         }
     }
 }
