@@ -67,7 +67,7 @@ namespace iIDservice.Helpers
                         case "InterfaceType":
                         case "ProtocolType":
                             int propertyIntValue = Convert.ToInt32(node.InnerXml);
-                            ReaderConnectionParams.Add(node.Name.ToString(), propertyIntValue);
+                            ReaderConnectionParams.Add(node.Name, propertyIntValue);
                             continue;
                         default: continue;
                     }
