@@ -122,16 +122,16 @@ namespace iIDservice.ReaderInterfaces
                 switch (value.ProtocolType == -1)
                 {
                     case true:
-                        switch (value.InterfaceType == 1356)
+                        switch (value.InterfaceType == SystemFamilyConstants.Interface_1356)
                         {
                             case true:
-                                ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = 3;
+                                ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = SystemFamilyConstants.Protocol_3000;
                                 break;
                             case false:
-                                switch (value.InterfaceType == 868)
+                                switch (value.InterfaceType == SystemFamilyConstants.Interface_868)
                                 {
                                     case true:
-                                        ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = 4;
+                                        ReaderConnectionXML.ReaderConnectionParams["ProtocolType"] = SystemFamilyConstants.Protocol_v4;
                                         break;
 
                                     default:
@@ -244,8 +244,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    ReaderIDInfo rid = await mDocInstance.ReadReaderIDAsync(Timeout);
-                    return rid;
+                    return await mDocInstance.ReadReaderIDAsync(Timeout);
                 }
                 catch (Exception e)
                 {
@@ -266,7 +265,7 @@ namespace iIDservice.ReaderInterfaces
                 try
                 {
                     var result = await mDocInstance.IdentifyAsync(Timeout);
-                    if (InterfaceType == 868)
+                    if (InterfaceType == SystemFamilyConstants.Interface_868)
                     {
                         try
                         {
@@ -300,8 +299,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.ReadBytesAsync(_readParams.GetTagID_Bytes(), _readParams.PageNum, _readParams.FromByte, _readParams.LengthBytes, Timeout);
-                    return result;
+                    return await mDocInstance.ReadBytesAsync(_readParams.GetTagID_Bytes(), _readParams.PageNum, _readParams.FromByte, _readParams.LengthBytes, Timeout);
                 }
                 catch (Exception e)
                 {
@@ -322,8 +320,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.WriteBytesAsync(_writeParams.GetTagID_Bytes(), _writeParams.PageNum, _writeParams.FromByte, _writeParams.GetData_Bytes(), false, Timeout);
-                    return result;
+                    return await mDocInstance.WriteBytesAsync(_writeParams.GetTagID_Bytes(), _writeParams.PageNum, _writeParams.FromByte, _writeParams.GetData_Bytes(), false, Timeout);
                 }
                 catch (Exception e)
                 {
@@ -343,8 +340,7 @@ namespace iIDservice.ReaderInterfaces
             {
                 try
                 {
-                    var result = await mDocInstance.GetSensorDataAsync(0xFC, Timeout);
-                    return result;
+                    return await mDocInstance.GetSensorDataAsync(0xFC, Timeout);
                 }
                 catch (Exception e)
                 {
