@@ -585,7 +585,7 @@ namespace quaviVan.Communication
                                 {
                                     while (mC_Parent.mComPort.BytesAvailable > 0)
                                     {
-                                        int byteCount = 4 - dataList.Count;
+                                        int byteCount = (int) Protocol_v4.AnswerResponseLength.NoLrcNoData - dataList.Count;
                                         if (byteCount <= 0)
                                             break;
                                         int avail = mC_Parent.mComPort.BytesAvailable;

@@ -396,11 +396,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -445,11 +445,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }

@@ -126,10 +126,10 @@ namespace quaviVan.Communication
 
             switch (_portType)
             {
-                case 0:
+                case (int) quaviVan.ReaderV5.PortType.SerialPort:
                     mComPort = new SerialComPort(_portName);
                     break;
-                case 4:
+                case (int) quaviVan.ReaderV5.PortType.USB:
                     mComPort = new UsbComPort();
                     break;
             }
@@ -366,11 +366,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -411,11 +411,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
