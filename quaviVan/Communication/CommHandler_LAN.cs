@@ -572,7 +572,7 @@ namespace quaviVan.Communication
                                 break;
 
                             waitingBytes.Clear();
-                            DateTime now = DateTime.Now;
+                            DateTime startDt = DateTime.Now;
                             do
                             {
                                 if (mC_Parent.mProtocolCheckDisable)
@@ -589,7 +589,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                                 else
@@ -614,7 +614,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                             } while (true);

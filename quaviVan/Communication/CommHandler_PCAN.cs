@@ -535,7 +535,7 @@ namespace quaviVan.Communication
                                 break;
 
                             waitingBytes.Clear();
-                            DateTime now = DateTime.Now;
+                            DateTime startDt = DateTime.Now;
                             int expectedLength = 0;
                             do
                             {
@@ -553,7 +553,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                                 else
@@ -600,7 +600,7 @@ namespace quaviVan.Communication
                                         System.Threading.Thread.Sleep(10);
                                     }
 
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                             } while (true);
@@ -643,10 +643,10 @@ namespace quaviVan.Communication
 
             private bool ReceiveEcho(byte[] _cmdSent)
             {
-                DateTime now = DateTime.Now;
+                DateTime startDt = DateTime.Now;
                 try
                 {
-                    while ((DateTime.Now - now).TotalMilliseconds < 400)
+                    while ((DateTime.Now - startDt).TotalMilliseconds < 400)
                     {
                         System.Threading.Thread.Sleep(10);
                         if (mC_Parent.mComPort.BytesAvailable >= _cmdSent.Length)
