@@ -24,7 +24,7 @@ namespace quaviVan.Protocols
                     byte[] answerBytes = null;
 
                     //command might have already been removed from UHF command
-                    if (!_isZendenixProtocol && _receivedBytes[0] != 2 /*v4 protocol*/ && _receivedBytes[0] != 1 /*3000 protocol*/)
+                    if (!_isZendenixProtocol && _receivedBytes[0] != (byte) Protocol_v4.ProtocolConstants.StartByte && _receivedBytes[0] != (byte) Protocol_3000.ProtocolConstants.STX)
                     {
                         if (_skipSeqNumCheck || _receivedBytes[0] == Globals.SeqNum)
                         {
@@ -41,11 +41,11 @@ namespace quaviVan.Protocols
                     //got hands on possible answer bytes
                     if (answerBytes != null)
                     {
-                        if (answerBytes[0] == 1 /*3000 protocol*/)
+                        if (answerBytes[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                         {
                             if (Protocol_3000.CheckCRC(answerBytes)) return answerBytes;
                         }
-                        else if (answerBytes[0] == 2 /*v4 protocol*/)
+                        else if (answerBytes[0] == (byte) Protocol_v4.ProtocolConstants.StartByte)
                         {
                             if (Protocol_v4.CheckCRC(answerBytes))
                             {
@@ -75,13 +75,13 @@ namespace quaviVan.Protocols
         {
             if (_receivedBytes.Length < 4 /*minimum answer length*/) return -1;
 
-            if (_receivedBytes[0] == 1 /*3000 protocol*/)
+            if (_receivedBytes[0] == (byte) Protocol_3000.ProtocolConstants.STX)
             {
                 return _receivedBytes[2] + 3 + 2;
             }
             // Length = length field + protocol, sequence number and 2 length bytes
             // Length field high byte is shifted 8 bits
-            else if (_receivedBytes[0] == 2 /*v4 protocol*/)
+            else if (_receivedBytes[0] == (byte) Protocol_v4.ProtocolConstants.StartByte)
             {
                 return (_receivedBytes[2] * 256 + _receivedBytes[3]) + 4;
             }
@@ -89,7 +89,7 @@ namespace quaviVan.Protocols
             {
                 return _receivedBytes[0] + 1; //len = received length + to receive length byte
             }
-            else if (_receivedBytes[1] == 1 /*3000 protocol after sequence number*/)
+            else if (_receivedBytes[1] == (byte) Protocol_3000.ProtocolConstants.STX /*after sequence number*/)
             {
                 return _receivedBytes[3] + /*seq.no., protocol, command group, length*/4 + 2;
             }

@@ -165,7 +165,7 @@ namespace quaviVan.Protocols
                           + 2 /*CRC*/;
 
             byte[] cmdToSend = new byte[cmdLength];
-            cmdToSend[0] = 1; //3000 protocol ID
+            cmdToSend[0] = (byte) ProtocolConstants.STX;
             cmdToSend[1] = _cmdGroup;
             cmdToSend[2] = (byte)(cmdLength - 5); //without protocol ID, command group, length and CRC
 
@@ -222,7 +222,7 @@ namespace quaviVan.Protocols
         /// <returns>Command with sequence number</returns>
         internal static byte[] GetCmdWithSeqNum(byte[] _cmdBytes)
         {
-            if (_cmdBytes[0] == 1)
+            if (_cmdBytes[0] == (byte) ProtocolConstants.STX)
             {
                 byte[] cmdWithSeqNum = new byte[_cmdBytes.Length + 1];
                 Globals.IncrementSeqNum();
@@ -266,7 +266,7 @@ namespace quaviVan.Protocols
             {
                 return _answerBytes[1];
             }
-            return 0x3F; //communication error
+            return (int) ErrorCodes.NoValidAnswer;
         }
 
         /// <summary>

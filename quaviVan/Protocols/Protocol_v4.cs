@@ -69,7 +69,7 @@ namespace quaviVan.Protocols
                           + 2 /*CRC*/;
 
             byte[] cmdToSend = new byte[_cmdLength];
-            cmdToSend[0] = 2; //v4 protocol
+            cmdToSend[0] = (byte) ProtocolConstants.StartByte;
             cmdToSend[1] = 0x44;
 
             int _dataLength = _cmdLength - 4;
@@ -129,7 +129,7 @@ namespace quaviVan.Protocols
         /// <returns>Command with sequence number</returns>
         internal static byte[] GetCmdWithUpdatedSeqNum(byte[] _cmdBytes)
         {
-            if (_cmdBytes[0] == 2 && _cmdBytes.Length > 7)
+            if (_cmdBytes[0] == (byte) ProtocolConstants.StartByte && _cmdBytes.Length > 7)
             {
                 byte[] cmdWithSeqNum = _cmdBytes;
                 Globals.IncrementSeqNum();
