@@ -36,9 +36,9 @@ namespace quaviVan.Protocols
             byte[] cmdToSend = new byte[_length];
             //Length byte doesn't include the length byte itself
             cmdToSend[0] = (byte)(_length - 1);
-            cmdToSend[0 + 1] = _cmdGroup;
+            cmdToSend[1] = _cmdGroup;
 
-            int currIdx = 0 + 2;
+            int currIdx = 2;
 
             if (_cmds != null)
             {
