@@ -167,9 +167,9 @@ namespace quaviVan.Communication
             mPortClosing = false;
 
             UInt32 deviceIndex = 0;
-            UInt32 deviceNumber;
+            UInt32 numDevs;
 
-            void* pDNumber = &deviceNumber;
+            void* ptrNumDevs = &numDevs;
 
             try
             {
@@ -188,17 +188,17 @@ namespace quaviVan.Communication
                             }
                         }
 
-                        if ((FT_ListDevices(pDNumber, null, FT_LIST_NUMBER_ONLY) == FT_STATUS.FT_OK) && (deviceNumber > 1))
+                        if ((FT_ListDevices(ptrNumDevs, null, FT_LIST_NUMBER_ONLY) == FT_STATUS.FT_OK) && (numDevs > 1))
                         {
                             byte[] descBuff = new byte[64];
                             // "USB RFID "
-                            byte[] buff = new[] { (byte)0x55, (byte)0x53, (byte)0x42, (byte)0x20, (byte)0x52, (byte)0x46, (byte)0x49, (byte)0x44, (byte)0x20 };
+                            byte[] compDesc = new[] { (byte)0x55, (byte)0x53, (byte)0x42, (byte)0x20, (byte)0x52, (byte)0x46, (byte)0x49, (byte)0x44, (byte)0x20 };
 
-                            for (UInt32 iDev = 0; iDev < deviceNumber; iDev++)
+                            for (UInt32 iDev = 0; iDev < numDevs; iDev++)
                             {
                                 if (FT_ListDevices(iDev, descBuff, FT_LIST_BY_INDEX | FT_OPEN_BY_DESCRIPTION) == FT_STATUS.FT_OK)
                                 {
-                                    if (Compare.CompareByteArrays(buff, 0, descBuff, 0, buff.Length) == true)
+                                    if (Compare.CompareByteArrays(compDesc, 0, descBuff, 0, compDesc.Length) == true)
                                     {
                                         deviceIndex = iDev;
                                         break;
@@ -530,25 +530,25 @@ namespace quaviVan.Communication
             {
                 try
                 {
-                    byte[] returnArray = new byte[_byteCountToRead];
+                    byte[] buffer = new byte[_byteCountToRead];
                     UInt32 bytesRead = 0;
 
                     lock (mFtdiLibLock)
                     {
                         try
                         {
-                            if (FT_Read(mFtdiHandle, returnArray, (uint)_byteCountToRead, ref bytesRead) == FT_STATUS.FT_OK)
+                            if (FT_Read(mFtdiHandle, buffer, (uint)_byteCountToRead, ref bytesRead) == FT_STATUS.FT_OK)
                             {
-                                if (bytesRead == returnArray.Length)
+                                if (bytesRead == buffer.Length)
                                 {
-                                    return returnArray;
+                                    return buffer;
                                 }
-                                else if (bytesRead < returnArray.Length)
+                                else if (bytesRead < buffer.Length)
                                 {
-                                    byte[] returnArray2 = new byte[(int)bytesRead];
-                                    Array.Copy(returnArray, returnArray2, returnArray2.Length);
+                                    byte[] retVal = new byte[(int)bytesRead];
+                                    Array.Copy(buffer, retVal, retVal.Length);
 
-                                    return returnArray2;
+                                    return retVal;
                                 }
                             }
                         }

@@ -260,9 +260,9 @@ namespace quaviVan.Communication
             mPortOpening = true;
             mPortClosing = false;   // ClosePort() resets to true
 
-            uint m_DevIndex = 0;
-            uint m_NumDevs;
-            void* m_NumDevsPtr = &m_NumDevs;
+            uint deviceIndex = 0;
+            uint numDevs;
+            void* ptrNumDevs = &numDevs;
 
             try
             {
@@ -280,21 +280,21 @@ namespace quaviVan.Communication
                         }
 
                         // Get number of devices
-                        if (FT_ListDevices(m_NumDevsPtr, null, FT_LIST_NUMBER_ONLY) == FT_STATUS.FT_OK)
+                        if (FT_ListDevices(ptrNumDevs, null, FT_LIST_NUMBER_ONLY) == FT_STATUS.FT_OK)
                         {
-                            if (m_NumDevs > 1)  // Only look for specific sydaRelReaderX device if multiple devices are connected
+                            if (numDevs > 1)  // Only look for specific sydaRelReaderX device if multiple devices are connected
                             {
                                 const int buffLen = 64; // Arbitrary, more than enough for description
                                 byte[] buffer = new byte[buffLen];
                                 byte[] target = (new ASCIIEncoding()).GetBytes("USB RFID ");
 
-                                for (uint i = 0; i < m_NumDevs; i++)
+                                for (uint i = 0; i < numDevs; i++)
                                 {
                                     if (FT_ListDevices(i, buffer, FT_LIST_BY_INDEX | FT_OPEN_BY_DESCRIPTION) == FT_STATUS.FT_OK)
                                     {
                                         if (Compare.CompareByteArrays(target, 0, buffer, 0, target.Length))
                                         {
-                                            m_DevIndex = i;
+                                            deviceIndex = i;
                                             break;
                                         }
                                     }
@@ -303,8 +303,8 @@ namespace quaviVan.Communication
                         }
 
                         // Open port with device index (first = 0)
-                        void* m_OpenPort;
-                        if (FT_Open(m_DevIndex, &m_OpenPort) == FT_STATUS.FT_OK) { mFtdiHandle = m_OpenPort; } else { mFtdiHandle = null; }
+                        void* pFtdiHandle;
+                        if (FT_Open(deviceIndex, &pFtdiHandle) == FT_STATUS.FT_OK) { mFtdiHandle = pFtdiHandle; } else { mFtdiHandle = null; }
 
                         // Set Baudrate
                         if (mFtdiHandle != null) { BaudRate = mBaudRate; }
@@ -391,20 +391,20 @@ namespace quaviVan.Communication
             {
                 try
                 {
-                    byte[] bytesObt = new byte[_byteCountToRead];
+                    byte[] buffer = new byte[_byteCountToRead];
                     uint bytesRead = 0;
 
                     lock (mFtdiLibLock)
                     {
                         try
                         {
-                            if (FT_Read(mFtdiHandle, bytesObt, (uint)_byteCountToRead, ref bytesRead) == FT_STATUS.FT_OK)
+                            if (FT_Read(mFtdiHandle, buffer, (uint)_byteCountToRead, ref bytesRead) == FT_STATUS.FT_OK)
                             {
-                                if (bytesRead == bytesObt.Length) { return bytesObt; }
-                                else if (bytesRead < bytesObt.Length)
+                                if (bytesRead == buffer.Length) { return buffer; }
+                                else if (bytesRead < buffer.Length)
                                 {
                                     byte[] bytesToReturn = new byte[(int)bytesRead];
-                                    Array.Copy(bytesObt, bytesToReturn, bytesToReturn.Length);
+                                    Array.Copy(buffer, bytesToReturn, bytesToReturn.Length);
                                     return bytesToReturn;
                                 }
                             }
