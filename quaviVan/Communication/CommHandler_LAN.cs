@@ -396,11 +396,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -445,11 +445,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -572,7 +572,7 @@ namespace quaviVan.Communication
                                 break;
 
                             waitingBytes.Clear();
-                            DateTime now = DateTime.Now;
+                            DateTime startDt = DateTime.Now;
                             do
                             {
                                 if (mC_Parent.mProtocolCheckDisable)
@@ -589,7 +589,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                                 else
@@ -614,7 +614,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                             } while (true);

@@ -126,10 +126,10 @@ namespace quaviVan.Communication
 
             switch (_portType)
             {
-                case 0:
+                case (int) quaviVan.ReaderV5.PortType.SerialPort:
                     mComPort = new SerialComPort(_portName);
                     break;
-                case 4:
+                case (int) quaviVan.ReaderV5.PortType.USB:
                     mComPort = new UsbComPort();
                     break;
             }
@@ -366,11 +366,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -411,11 +411,11 @@ namespace quaviVan.Communication
                             if (mC_Parent.IsOpen)
                             {
                                 byte[] cmdToSend = _cmdToSend;
-                                if (_cmdToSend[0] == 2 && _cmdToSend.Length > 7)
+                                if (_cmdToSend[0] == (byte) Protocol_v4.ProtocolConstants.StartByte && _cmdToSend.Length > 7)
                                 {
                                     cmdToSend = Protocol_v4.GetCmdWithUpdatedSeqNum(_cmdToSend);
                                 }
-                                else if (_cmdToSend[0] == 1)
+                                else if (_cmdToSend[0] == (byte) Protocol_3000.ProtocolConstants.STX)
                                 {
                                     cmdToSend = Protocol_3000.GetCmdWithSeqNum(_cmdToSend);
                                 }
@@ -535,7 +535,7 @@ namespace quaviVan.Communication
                                 break;
 
                             waitingBytes.Clear();
-                            DateTime now = DateTime.Now;
+                            DateTime startDt = DateTime.Now;
                             int expectedLength = 0;
                             do
                             {
@@ -553,7 +553,7 @@ namespace quaviVan.Communication
                                     }
 
                                     System.Threading.Thread.Sleep(10);
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                                 else
@@ -600,7 +600,7 @@ namespace quaviVan.Communication
                                         System.Threading.Thread.Sleep(10);
                                     }
 
-                                    if ((DateTime.Now - now).TotalMilliseconds >= mC_MaxWaitTimeMs)
+                                    if ((DateTime.Now - startDt).TotalMilliseconds >= mC_MaxWaitTimeMs)
                                         break;
                                 }
                             } while (true);
@@ -643,10 +643,10 @@ namespace quaviVan.Communication
 
             private bool ReceiveEcho(byte[] _cmdSent)
             {
-                DateTime now = DateTime.Now;
+                DateTime startDt = DateTime.Now;
                 try
                 {
-                    while ((DateTime.Now - now).TotalMilliseconds < 400)
+                    while ((DateTime.Now - startDt).TotalMilliseconds < 400)
                     {
                         System.Threading.Thread.Sleep(10);
                         if (mC_Parent.mComPort.BytesAvailable >= _cmdSent.Length)
