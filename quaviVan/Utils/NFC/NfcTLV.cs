@@ -208,42 +208,42 @@ namespace quaviVan.Utils.NFC
         /// <summary>
         /// True if this TLV is a NULL-TLV
         /// </summary>
-        public bool IsNullTLV { get { return T == 0x00; } }
+        public bool IsNullTLV { get { return T == T_NullTLV; } }
 
         /// <summary>
         /// True if this TLV is a Terminator-TLV
         /// </summary>
-        public bool IsTerminatorTLV { get { return T == 0xFE; } }
+        public bool IsTerminatorTLV { get { return T == T_TerminatorTLV; } }
 
         /// <summary>
         /// True if this TLV is a Lock Control-TLV
         /// </summary>
-        public bool IsLockControlTLV { get { return T == 0x01; } }
+        public bool IsLockControlTLV { get { return T == T_LockControlTLV; } }
 
         /// <summary>
         /// True if this TLV is a Memory Control-TLV
         /// </summary>
-        public bool IsMemoryControlTLV { get { return T == 0x02; } }
+        public bool IsMemoryControlTLV { get { return T == T_MemoryControlTLV; } }
 
         /// <summary>
         /// True if this TLV is a NDEF Message-TLV
         /// </summary>
-        public bool IsNdefMessageTLV { get { return T == 0x03; } }
+        public bool IsNdefMessageTLV { get { return T == T_NdefMessageTLV; } }
 
         /// <summary>
         /// True if this TLV is a Proprietary-TLV
         /// </summary>
-        public bool IsProprietaryTLV { get { return T == 0xFD; } }
+        public bool IsProprietaryTLV { get { return T == T_ProprietaryTLV; } }
 
         /// <summary>
         /// True if this TLV is a NDEF File Control-TLV
         /// </summary>
-        public bool IsNdefFileControlTLV { get { return T == 0x04; } }
+        public bool IsNdefFileControlTLV { get { return T == T_NdefFileControlTLV; } }
 
         /// <summary>
         /// True if this TLV is a Proprietary File Control-TLV
         /// </summary>
-        public bool IsProprietaryFileControlTLV { get { return T == 0x05; } }
+        public bool IsProprietaryFileControlTLV { get { return T == T_ProprietaryFileControlTLV; } }
 
         /// <summary>
         /// Returns TLV-block as a byte array

@@ -24,9 +24,9 @@ namespace quaviVan.Utils.NFC
 
                     if (_readBytes.Length == numBytesRead) { return 4; }
 
-                    var tmpArray = new byte[_readBytes.Length - numBytesRead];
-                    Array.ConstrainedCopy(_readBytes, numBytesRead, tmpArray, 0, tmpArray.Length);
-                    return NfcTLV.GetTlvTotalLength(tmpArray);
+                    var remainingBytes = new byte[_readBytes.Length - numBytesRead];
+                    Array.ConstrainedCopy(_readBytes, numBytesRead, remainingBytes, 0, remainingBytes.Length);
+                    return NfcTLV.GetTlvTotalLength(remainingBytes);
                 }
                 else
                 {

@@ -8,17 +8,17 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
         {
         }
 
-        public TerminatorTlv(byte[] _nullTlvBytes)
+        public TerminatorTlv(byte[] _terminatorTlvBytes)
         {
-            if (_nullTlvBytes == null)
+            if (_terminatorTlvBytes == null)
             {
                 throw new ArgumentNullException();
             }
-            if (_nullTlvBytes.Length < 1)
+            if (_terminatorTlvBytes.Length < 1)
             {
                 throw new ArgumentException("Not enough bytes to contain a Terminator TLV");
             }
-            if (_nullTlvBytes[0] != 0xfe)
+            if (_terminatorTlvBytes[0] != 0xfe)
             {
                 throw new ArgumentException("Bytes do not represent a Terminator TLV");
             }
