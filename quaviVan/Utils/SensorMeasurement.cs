@@ -93,7 +93,7 @@ namespace quaviVan.Utils
                             }
                         };
                     else
-                        return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.IO, (byte)(_ffAnswerData[2] & 0xFF), "", null));
+                        return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.IO, _ffAnswerData[2] & 0xFF, "", null));
                 //Analog Port
                 case 0x01:
                     ushort temp = (ushort)(((_ffAnswerData[2] & 0xFF) * 256 + (_ffAnswerData[3] & 0xFF)));
@@ -238,13 +238,13 @@ namespace quaviVan.Utils
                                                         Int64 OFF2 = 0;
                                                         Int64 SENS2 = 0;
 
-                                                        if ((int)dT / 100 < 20)
+                                                        if (dT / 100 < 20)
                                                         {
                                                             T2 = (int)(Math.Pow(D2, 2) / Math.Pow(2, 31));
                                                             OFF2 = ((long)(61 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 4))));
                                                             SENS2 = ((long)(2 * Math.Pow((dT - 2000), 2)));
 
-                                                            if ((int)dT / 100 < -15)
+                                                            if (dT / 100 < -15)
                                                             {
                                                                 OFF2 += (long)(15 * (Math.Pow((dT + 1500), 2)));
                                                                 SENS2 += (long)(8 * (Math.Pow((dT + 1500), 2)));
@@ -276,20 +276,20 @@ namespace quaviVan.Utils
                                                         OFF2 = 0;
                                                         SENS2 = 0;
 
-                                                        if ((int)dT / 100 < 20)
+                                                        if (dT / 100 < 20)
                                                         {
                                                             T2 = (int)(Math.Pow(D2, 2) / Math.Pow(2, 31));
                                                             OFF2 = ((long)(3 * Math.Pow((dT - 2000), 2)));
                                                             SENS2 = ((long)(7 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
 
-                                                            if ((int)dT / 100 < -15)
+                                                            if (dT / 100 < -15)
                                                             {
                                                                 SENS2 += (long)(2 * (Math.Pow((dT + 1500), 2)));
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            if ((int)dT / 100 > 45)
+                                                            if (dT / 100 > 45)
                                                             {
                                                                 SENS2 += -1 * (long)((Math.Pow((dT - 4500), 2) / Math.Pow(2, 3)));
                                                             }
@@ -320,13 +320,13 @@ namespace quaviVan.Utils
                                                         OFF2 = 0;
                                                         SENS2 = 0;
 
-                                                        if ((int)dT / 100 < 20)
+                                                        if (dT / 100 < 20)
                                                         {
                                                             T2 = (int)(3 * (Math.Pow(D2, 2) / Math.Pow(2, 33)));
                                                             OFF2 = ((long)(3 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 1))));
                                                             SENS2 = ((long)(5 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
 
-                                                            if ((int)dT / 100 < -15)
+                                                            if (dT / 100 < -15)
                                                             {
                                                                 OFF2 += (long)(7 * (Math.Pow((dT + 1500), 2)));
                                                                 SENS2 += (long)(4 * (Math.Pow((dT + 1500), 2)));
@@ -363,13 +363,13 @@ namespace quaviVan.Utils
                                                         OFF2 = 0;
                                                         SENS2 = 0;
 
-                                                        if ((int)dT / 100 < 20)
+                                                        if (dT / 100 < 20)
                                                         {
                                                             T2 = (int)(3 * (Math.Pow(D2, 2) / Math.Pow(2, 33)));
                                                             OFF2 = ((long)(3 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 1))));
                                                             SENS2 = ((long)(5 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
 
-                                                            if ((int)dT / 100 < -15)
+                                                            if (dT / 100 < -15)
                                                             {
                                                                 OFF2 += (long)(7 * (Math.Pow((dT + 1500), 2)));
                                                                 SENS2 += (long)(4 * (Math.Pow((dT + 1500), 2)));
@@ -411,13 +411,13 @@ namespace quaviVan.Utils
                                                     Int64 OFF2 = 0;
                                                     Int64 SENS2 = 0;
 
-                                                    if ((int)dT / 100 < 20)
+                                                    if (dT / 100 < 20)
                                                     {
                                                         T2 = (int)(3 * (Math.Pow(D2, 2) / Math.Pow(2, 33)));
                                                         OFF2 = ((long)(3 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 1))));
                                                         SENS2 = ((long)(5 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
 
-                                                        if ((int)dT / 100 < -15)
+                                                        if (dT / 100 < -15)
                                                         {
                                                             OFF2 += (long)(7 * (Math.Pow((dT + 1500), 2)));
                                                             SENS2 += (long)(4 * (Math.Pow((dT + 1500), 2)));
@@ -530,12 +530,12 @@ namespace quaviVan.Utils
                                                 int T2;
                                                 Int64 OFF2;
                                                 Int64 SENS2;
-                                                if ((int)dT / 100 < 20)
+                                                if (dT / 100 < 20)
                                                 {
                                                     T2 = 3 * (int)(Math.Pow(D2, 2) / Math.Pow(2, 33));
-                                                    OFF2 = ((long)(3 * (Math.Pow(((int)dT - 2000), 2) / Math.Pow(2, 1))));
-                                                    SENS2 = ((long)(5 * (Math.Pow(((int)dT - 2000), 2) / Math.Pow(2, 3))));
-                                                    if ((int)dT / 100 < -15)
+                                                    OFF2 = ((long)(3 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 1))));
+                                                    SENS2 = ((long)(5 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
+                                                    if (dT / 100 < -15)
                                                     {
                                                         OFF2 += (long)((7 * Math.Pow((dT + 1500), 2)));
                                                         SENS2 += (long)((4 * Math.Pow((dT + 1500), 2)));
@@ -572,11 +572,11 @@ namespace quaviVan.Utils
                                                 SENS = c.C1 * (long)Math.Pow(2, 16) +
                                                            (c.C3 * (long)D2) / (long)Math.Pow(2, 7);
 
-                                                if ((int)dT / 100 < 20)
+                                                if (dT / 100 < 20)
                                                 {
                                                     T2 = 11 * (int)(Math.Pow(D2, 2) / Math.Pow(2, 35));
-                                                    OFF2 = ((long)(31 * (Math.Pow(((int)dT - 2000), 2) / Math.Pow(2, 3))));
-                                                    SENS2 = ((long)(63 * (Math.Pow(((int)dT - 2000), 2) / Math.Pow(2, 5))));
+                                                    OFF2 = ((long)(31 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 3))));
+                                                    SENS2 = ((long)(63 * (Math.Pow((dT - 2000), 2) / Math.Pow(2, 5))));
                                                 }
                                                 else
                                                 {
@@ -656,7 +656,7 @@ namespace quaviVan.Utils
                                 valueR = (valueR * R_REF) / (RT_REF * 1e3f - valueR);
                                 valueR /= 1E3;
 
-                                ret.mValues.Add(new SensorValue(SensorPhysicalSizes.ElecResistance, Math.Round((double)valueR, 4), UnitStrings.GetUnitString(Units.ER_kOhm), null));
+                                ret.mValues.Add(new SensorValue(SensorPhysicalSizes.ElecResistance, Math.Round(valueR, 4), UnitStrings.GetUnitString(Units.ER_kOhm), null));
                                 _l.RemoveRange(0, 4);
                             }
                             return ret;
@@ -864,23 +864,23 @@ namespace quaviVan.Utils
                         if (_ffAnswerData[1] != 0)
                             throw new NotImplementedException("Wrong Sensor. Sensor bigger than 0 not implemented");
 
-                        int measValue;
+                        int signBits;
 
                         string sensorDescriptor = null;
                         SensorMeasurement ret = new SensorMeasurement();
                         for (int i = 0; i < 3; i++)
                         {
-                            int msb = (int)_ffAnswerData[2 + 2 * i + 1];
-                            int lsb = (int)_ffAnswerData[2 + 2 * i];
+                            int msb = _ffAnswerData[2 + 2 * i + 1];
+                            int lsb = _ffAnswerData[2 + 2 * i];
 
                             int raw = msb * 256 + lsb;
 
                             if ((raw & 0x3000) == 0)
-                                measValue = 0x0000; // Pos
+                                signBits = 0x0000; // Pos
                             else
-                                measValue = unchecked((int)0xFFFFF800);
+                                signBits = unchecked((int)0xFFFFF800);
 
-                            var valueV2 = Math.Round((double)((raw & 0x7FF) + measValue) * 0.001, 3);
+                            var valueV2 = Math.Round(((raw & 0x7FF) + signBits) * 0.001, 3);
                             switch (i)
                             {
                                 case 0:
@@ -1046,7 +1046,7 @@ namespace quaviVan.Utils
                         val >>= 4;
                     }
 
-                    return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.Temperature, (double)(val * 0.0625), UnitStrings.GetUnitString(Units.Temp_GradCelsius), null));
+                    return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.Temperature, val * 0.0625, UnitStrings.GetUnitString(Units.Temp_GradCelsius), null));
                 case 0x04:
                     //Check if extended mode returns are required
                     if ((val & 0x0001) != 0x0001)
@@ -1069,7 +1069,7 @@ namespace quaviVan.Utils
                         val >>= 3;
                     }
 
-                    return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.Temperature, (double)(val * 0.0625), UnitStrings.GetUnitString(Units.Temp_GradCelsius), null));
+                    return new SensorMeasurement(new SensorValue(SensorPhysicalSizes.Temperature, val * 0.0625, UnitStrings.GetUnitString(Units.Temp_GradCelsius), null));
             }
             throw new ArgumentException("Sensor not supported");
         }
