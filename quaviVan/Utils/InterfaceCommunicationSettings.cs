@@ -21,7 +21,7 @@ namespace quaviVan.Utils
         internal readonly IPEndPoint LAN_LocalEndPoint;
         internal readonly IPEndPoint LAN_RemoteEndPoint;
 
-        private InterfaceCommunicationSettings(int _portType, string _portName, int _baudrate = 0x0000E100) //57600
+        private InterfaceCommunicationSettings(int _portType, string _portName, int _baudrate = 57600)
         {
             PortType = _portType;
             Serial_PortName = _portName;
@@ -65,9 +65,9 @@ namespace quaviVan.Utils
         {
             switch (PortType)
             {
-                case 0:
-                case 2:
-                case 4:
+                case (int)ReaderV5.PortType.SerialPort:
+                case (int)ReaderV5.PortType.Bluetooth:
+                case (int)ReaderV5.PortType.USB:
                     if (PCAN_Protocol)
                         return new CommHandler_PCAN(PortType, Serial_PortName, PCAN_LocalAddr, PCAN_RemoteAddr);
                     return new CommHandler(PortType, Serial_PortName) { Baudrate = Serial_Baudrate };
@@ -86,9 +86,9 @@ namespace quaviVan.Utils
         /// </summary>
         /// <param name="_baudrate">Baudrate of the port</param>
         /// <returns>Set of interface settings which can be used to connect a device with the defined serial port</returns>
-        public static InterfaceCommunicationSettings GetForUsbDevice(int _baudrate = 0x0000E100) //57600
+        public static InterfaceCommunicationSettings GetForUsbDevice(int _baudrate = 57600)
         {
-            return new InterfaceCommunicationSettings(4, "", _baudrate);
+            return new InterfaceCommunicationSettings((int)ReaderV5.PortType.USB, "", _baudrate);
         }
 
         /// <summary>
@@ -97,9 +97,9 @@ namespace quaviVan.Utils
         /// <param name="_portType">Type of the port</param>
         /// <param name="_portName">Name of the port as string</param>
         /// <returns>Set of interface settings which can be used to connect a device with the defined serial port</returns>
-        public static InterfaceCommunicationSettings GetForSerialDevice(int _portType, string _portName, int _baudrate = 0x0000E100) //57600
+        public static InterfaceCommunicationSettings GetForSerialDevice(int _portType, string _portName, int _baudrate = 57600)
         {
-            if (_portType != 0 && _portType != 2 && _portType != 4)
+            if (_portType != (int)ReaderV5.PortType.SerialPort && _portType != (int)ReaderV5.PortType.Bluetooth && _portType != (int)ReaderV5.PortType.USB)
                 throw new ArgumentException("PortType not supported");
 
             return new InterfaceCommunicationSettings(_portType, _portName, _baudrate);
@@ -117,8 +117,8 @@ namespace quaviVan.Utils
         {
             switch (_portType)
             {
-                case 0:
-                case 4:
+                case (int)ReaderV5.PortType.SerialPort:
+                case (int)ReaderV5.PortType.USB:
                     return new InterfaceCommunicationSettings(_portType, _portName, _pcanLocalAddr, _pcanRemoteAddr);
                 default:
                     throw new ArgumentException("PortType not supported");
