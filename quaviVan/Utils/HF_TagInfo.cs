@@ -698,19 +698,18 @@ namespace quaviVan.Utils
 
         internal static int IdentifyTagISO15693Type(byte[] _uid, bool _invertUid = false)
         {
-            byte[] tmpUid = _uid;
             if (_invertUid)
-                Array.Reverse(tmpUid);
+                Array.Reverse(_uid);
 
-            switch (tmpUid[6])
+            switch (_uid[6])
             {
                 case 0x02:
                     return 0xA0;
                 case 0x04:
                     // NXP Tag
-                    if (tmpUid[5] == 0x01)
+                    if (_uid[5] == 0x01)
                     {
-                        switch ((tmpUid[4] & 0x18) >> 3)
+                        switch ((_uid[4] & 0x18) >> 3)
                         {
                             case 0x00:
                                 return 0x04;  // ICODE SLI     IC MFC Code 04
@@ -720,9 +719,9 @@ namespace quaviVan.Utils
                                 return 0xD8;  // ICODE SLI-X   IC MFC Code 216
                         }
                     }
-                    else if (tmpUid[5] == 0x02)
+                    else if (_uid[5] == 0x02)
                     {
-                        switch (tmpUid[4])
+                        switch (_uid[4])
                         {
                             case 0:
                                 return 0xD4;  // ICODE SLI-S IC MFC Code 212
@@ -730,9 +729,9 @@ namespace quaviVan.Utils
                                 return 0xD6;  // ICODE SLI-XS  IC MFC Code 214
                         }
                     }
-                    else if (tmpUid[5] == 0x03)
+                    else if (_uid[5] == 0x03)
                     {
-                        switch (tmpUid[4])
+                        switch (_uid[4])
                         {
                             case 0:
                                 return 0xD5;  // ICODE SLI-L IC MFC Code 213
@@ -743,7 +742,7 @@ namespace quaviVan.Utils
                     return 0x04;  // Unknown NXP Tag
                 case 0x05:
                     // INFINEON Tag
-                    if (tmpUid[7] == 0x60)
+                    if (_uid[7] == 0x60)
                         return 0x05;  // my-D custom mode
                     if (GlobalParameters.MyD_CustomModeEnabled)
                         return 0x05;  // my-D custom mode
@@ -755,7 +754,7 @@ namespace quaviVan.Utils
                     // FUJITSU Tag
                     return 0x08;  // FUJITSU sydaRel-F ICODE 2000
                 case 0x16:
-                    switch ((tmpUid[5] >> 2) & 0x1F)
+                    switch ((_uid[5] >> 2) & 0x1F)
                     {
                         //caltatra
                         case 0x09:
