@@ -44,7 +44,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
         public LockControlTlv(byte[] _lockControlTlvBytes)
         {
             if (_lockControlTlvBytes.Length != 5) { throw new ArgumentException("Not enough bytes to contain a Lock Control TLV"); }
-            if (_lockControlTlvBytes[0] != 0x01) { throw new ArgumentException("Bytes do not represent a Lock Control TLV"); }
+            if (_lockControlTlvBytes[0] != NfcTLV.T_LockControlTLV) { throw new ArgumentException("Bytes do not represent a Lock Control TLV"); }
             if (_lockControlTlvBytes[1] != 0x03) { throw new ArgumentException("Bytes do not represent a Lock Control TLV (Wrong L value)"); }
 
             //Value (Size = 3 bytes = L)

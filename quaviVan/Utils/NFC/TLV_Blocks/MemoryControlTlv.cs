@@ -36,7 +36,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
         public MemoryControlTlv(byte[] _memControlTlvBytes)
         {
             if (_memControlTlvBytes.Length != 5) { throw new ArgumentException("Not enough bytes to contain a Memory Control TLV"); }
-            if (_memControlTlvBytes[0] != 0x02) { throw new ArgumentException("Bytes do not represent a Memory Control TLV"); }
+            if (_memControlTlvBytes[0] != NfcTLV.T_MemoryControlTLV) { throw new ArgumentException("Bytes do not represent a Memory Control TLV"); }
             if (_memControlTlvBytes[1] != 0x03) { throw new ArgumentException("Bytes do not represent a Memory Control TLV (Wrong L value)"); }
 
             //Value (Size = 3 bytes = L)

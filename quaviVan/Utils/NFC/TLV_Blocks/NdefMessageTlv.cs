@@ -13,7 +13,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 		{
 			if (_messageHeaderBytes.Length < 2)
 				throw new ArgumentException("Not enough bytes for a NDEFMessage TLV");
-			if (_messageHeaderBytes[0] != 0x03)
+			if (_messageHeaderBytes[0] != NfcTLV.T_NdefMessageTLV)
 				throw new ArgumentException("Bytes do not represent an NDEFMessage");
 			if (_messageHeaderBytes[1] == 0xff)
 			{//Long Version
@@ -34,7 +34,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 		{
 			if (_messageBytes.Length < 2)
 				throw new ArgumentException("Not enough bytes to contain an NDEF Message");
-			if (_messageBytes[0] != 0x03)
+			if (_messageBytes[0] != NfcTLV.T_NdefMessageTLV)
 				throw new ArgumentException("Bytes do not represent an NDEFMessage");
 
 			int length;

@@ -18,7 +18,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
             {
                 throw new ArgumentException("Not enough bytes to contain a Null TLV");
             }
-            if (_nullTlvBytes[0] != 0x00)
+            if (_nullTlvBytes[0] != NfcTLV.T_NullTLV)
             {
                 throw new ArgumentException("Bytes do not represent a Null TLV");
             }

@@ -18,7 +18,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
             {
                 throw new ArgumentException("Not enough bytes to contain a Terminator TLV");
             }
-            if (_terminatorTlvBytes[0] != 0xfe)
+            if (_terminatorTlvBytes[0] != NfcTLV.T_TerminatorTLV)
             {
                 throw new ArgumentException("Bytes do not represent a Terminator TLV");
             }
