@@ -11,11 +11,11 @@ namespace quaviVan.Utils
         public String CompanyData { get; private set; }
         public DIN15459_UID(String _UID)
         {
-            Regex _rgxIAC = new Regex(@"\b\d{0,3}[A-Z]");
+            Regex _rgxDataIdentifier = new Regex(@"\b\d{0,3}[A-Z]");
 
-            if (_rgxIAC.IsMatch(_UID))
+            if (_rgxDataIdentifier.IsMatch(_UID))
             {
-                DataIdentifier = _rgxIAC.Match(_UID).Value;
+                DataIdentifier = _rgxDataIdentifier.Match(_UID).Value;
                 String _companyInfo = _UID.Substring(DataIdentifier.Length, (_UID.Length - DataIdentifier.Length));
                 if (_companyInfo[0] >= '0')
                 {
