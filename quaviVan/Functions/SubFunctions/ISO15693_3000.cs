@@ -3,6 +3,7 @@ namespace quaviVan.Functions.SubFunctions
   using Exceptions;
   using quaviVan.Interfaces;
   using quaviVan.Protocols;
+  using quaviVan.ProtocolDefinitions;
   using quaviVan.Utils;
   using System;
   using System.Collections.Generic;
@@ -34,7 +35,7 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
     {
       _tagType = int.MinValue;
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x20, null, null, null);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_UID, null, null, null);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false);
@@ -74,7 +75,7 @@ namespace quaviVan.Functions.SubFunctions
         dataBytes[0] = _maskBitLength;
         Array.Copy(_maskBytes, 0, dataBytes, 1, _maskBytes.Length);
       }
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x7d, null, paramBytes, dataBytes);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.Transparent_RC663, null, paramBytes, dataBytes);
       try
       {
         // Find a tag
@@ -145,7 +146,7 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x41, null, addr, null);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_ReadBlock, null, addr, null);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false);
@@ -205,7 +206,7 @@ namespace quaviVan.Functions.SubFunctions
         paramBytes[13] = _numBytes;
       }
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x64, null, paramBytes, null);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, null);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
@@ -324,7 +325,7 @@ namespace quaviVan.Functions.SubFunctions
         throw new ArgumentNullException("_data");
 
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x61, null, addr, _data);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_WriteBlock, null, addr, _data);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false);
@@ -467,7 +468,7 @@ namespace quaviVan.Functions.SubFunctions
       dataBytes[0] = (byte)(_data.Length);
       Array.Copy(_data, 0, dataBytes, 1, _data.Length);
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x64, null, paramBytes, dataBytes);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, dataBytes);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
@@ -506,7 +507,7 @@ namespace quaviVan.Functions.SubFunctions
     public static bool LockBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x62, null, addr, null);
+      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_LockBlock, null, addr, null);
       try
       {
         byte[] result = _commHandler.SendAndReceive(tmp, false);

@@ -1,6 +1,7 @@
 using System;
 using quaviVan.Interfaces;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Exceptions;
 using quaviVan.Utils;
 
@@ -31,7 +32,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadUID(ICommunicationHandler _commHandler, uint _systemMask, out int _tagType) {
             _tagType = int.MinValue;
 
-            byte[] toSend = Protocol_3000.GetCommandToSend(177, null, null, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_ReadUID, null, null, null);
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
                 if (rcv != null) {
@@ -88,7 +89,7 @@ namespace quaviVan.Functions.SubFunctions
             if (_tagType == 249 && (param[0] & 8) == 0) {
                 param[0] |= 8;
             }
-            byte[] toSend = Protocol_3000.GetCommandToSend(183, null, param, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_ReadBlock8, null, param, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -129,7 +130,7 @@ namespace quaviVan.Functions.SubFunctions
             if (_tagType == 249 && (param[0] & 8) == 0) {
                 param[0] |= 8;
             }
-            byte[] toSend = Protocol_3000.GetCommandToSend(182, null, param, _data);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_WriteBlock8, null, param, _data);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);

@@ -3,6 +3,7 @@ using System.IO.Ports;
 using quaviVan.Interfaces;
 using System.Collections.Generic;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Exceptions;
 using quaviVan.Utils;
 
@@ -18,7 +19,7 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Reader ID info (length: 8 bytes) in case of success, null in case of error</returns>
         public static ReaderIDInfo ReadReaderID(ICommunicationHandler _commHandler) {
-            byte[] toSend = Protocol_3000.GetCommandToSend(246, null, null, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ReadReaderID, null, null, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -75,7 +76,7 @@ namespace quaviVan.Functions.SubFunctions {
                     option[0] = 0x01;
                     break;
             }
-            byte[] toSend = Protocol_3000.GetCommandToSend(33, null, option, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.SetOption, null, option, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -103,7 +104,7 @@ namespace quaviVan.Functions.SubFunctions {
             byte[] toSend = new byte[] { _option };
             if (_option == 0xFF)
                 throw new ArgumentException("Option 0xFF not supported");
-            toSend = Protocol_3000.GetCommandToSend(33, null, toSend, null);
+            toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.SetOption, null, toSend, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -144,7 +145,7 @@ namespace quaviVan.Functions.SubFunctions {
         /// <returns>true/false</returns>
         public static bool SetAutoOff(ICommunicationHandler _commHandler, byte _value) {
             byte[] toSend = new byte[] { _value };
-            toSend = Protocol_3000.GetCommandToSend(245, null, toSend, null);
+            toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.SetAutoOff, null, toSend, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -181,11 +182,11 @@ namespace quaviVan.Functions.SubFunctions {
                 param[0] = (byte)((_address & 0xFF0000) >> 16);
                 param[1] = (byte)((_address & 0xFF00) >> 8);
                 param[2] = (byte)(_address & 0xFF);
-                toSend = Protocol_3000.GetCommandToSend(226, null, param, toWrite);
+                toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.WriteEEPROM_Ext, null, param, toWrite);
             } else {
                 param = new byte[1];
                 param[0] = (byte)(_address & 0xFF);
-                toSend = Protocol_3000.GetCommandToSend(249, null, param, toWrite);
+                toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.WriteEEPROM, null, param, toWrite);
             }
 
             try {
@@ -222,7 +223,7 @@ namespace quaviVan.Functions.SubFunctions {
                 throw new ArgumentOutOfRangeException("Data MAX length is 64");
 
             byte[] param = new byte[] { (byte)((_address & 0xFF0000) >> 16), (byte)((_address & 0xFF00) >> 8), (byte)(_address & 0xFF) };
-            byte[] toSend = Protocol_3000.GetCommandToSend(226, null, param, _toWrite);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.WriteEEPROM_Ext, null, param, _toWrite);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -330,11 +331,11 @@ namespace quaviVan.Functions.SubFunctions {
                 param[1] = (byte)((_address & 0xFF00) >> 8);
                 param[2] = (byte)(_address & 0xFF);
                 param[3] = 0x01;
-                toSend = Protocol_3000.GetCommandToSend(227, null, param, null);
+                toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ReadEEPROM_Ext, null, param, null);
             } else {
                 param = new byte[1];
                 param[0] = (byte)(_address & 0xFF);
-                toSend = Protocol_3000.GetCommandToSend(250, null, param, null);
+                toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ReadEEPROM, null, param, null);
             }
 
             try {
@@ -369,7 +370,7 @@ namespace quaviVan.Functions.SubFunctions {
                 throw new ArgumentOutOfRangeException("Data MAX length is 64");
 
             byte[] param = new byte[] { (byte)((_address & 0xFF0000) >> 16), (byte)((_address & 0xFF00) >> 8), (byte)(_address & 0xFF), _numToRead };
-            byte[] toSend = Protocol_3000.GetCommandToSend(227, null, param, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ReadEEPROM_Ext, null, param, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -467,7 +468,7 @@ namespace quaviVan.Functions.SubFunctions {
         /// <returns>true/false</returns>
         public static bool SetSleepOn(ICommunicationHandler _commHandler, byte _paramByte) {
             byte[] toWrite = new byte[] { _paramByte };
-            byte[] toSend = Protocol_3000.GetCommandToSend(243, null, toWrite, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.SleepOn, null, toWrite, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -493,7 +494,7 @@ namespace quaviVan.Functions.SubFunctions {
         /// <returns>true/false</returns>
         public static bool LedControl(ICommunicationHandler _commHandler, byte _param) {
             byte[] toWrite = new byte[] { _param };
-            byte[] toSend = Protocol_3000.GetCommandToSend(244, null, toWrite, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.LedControl, null, toWrite, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);

@@ -1,6 +1,7 @@
 using quaviVan.Exceptions;
 using quaviVan.Interfaces;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 
 namespace quaviVan.Functions.SubFunctions
 {
@@ -17,7 +18,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] _cmdSend = Protocol_3000.GetCommandToSend(0x71);
+            byte[] _cmdSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ZENDENIX_ReadUID);
             try
             {
                 byte[] _cmdReceived = _commHandler.SendAndReceive(_cmdSend, false);

@@ -5,6 +5,7 @@ using System.Threading;
 using quaviVan.Utils;
 using quaviVan.Exceptions;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Interfaces;
 using quaviVan.Utils.TELID;
 
@@ -17,7 +18,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadROC(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA1);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadROC);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -48,7 +49,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] pData = new byte[1];
             pData[0] = _address;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA3, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -70,7 +71,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] pData = new byte[1];
             pData[0] = _address;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA2, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -94,7 +95,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xD3, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock16, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -117,7 +118,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xD2, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock16, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -141,7 +142,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDF, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock64, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -164,7 +165,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDE, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock64, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -199,7 +200,7 @@ namespace quaviVan.Functions.SubFunctions
                 pData[0] = (byte)((_address & 0xFF00) >> 8);
                 pData[1] = (byte)(_address & 0xFF);
             }
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDB, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock128, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -233,7 +234,7 @@ namespace quaviVan.Functions.SubFunctions
                 pData[0] = (byte)((_address & 0xFF00) >> 8);
                 pData[1] = (byte)(_address & 0xFF);
             }
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDA, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock128, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -259,7 +260,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = _type;
             pData[1] = 0;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 			try
 			{
 				byte[] res = _commHandler.SendAndReceive(cmd);
@@ -304,7 +305,7 @@ namespace quaviVan.Functions.SubFunctions
 							pData[0] = pSN[0];
 							pData[1] = pSN[1];
 							pData[2] = 1;
-							cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+							cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 							res = _commHandler.SendAndReceive(cmd);
 							if (res != null)
 							{
@@ -323,7 +324,7 @@ namespace quaviVan.Functions.SubFunctions
 
 									pData[0] = 0xFF;
 									pData[1] = 0;
-									cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+									cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 									res = _commHandler.SendAndReceive(cmd);
 									if (res != null)
 									{
@@ -397,7 +398,7 @@ namespace quaviVan.Functions.SubFunctions
 											pData = new byte[2];
 											pData[0] = _type;
 											pData[1] = 0;
-											cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+											cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 											res = _commHandler.SendAndReceive(cmd);
 											if (res != null)
 											{
@@ -454,7 +455,7 @@ namespace quaviVan.Functions.SubFunctions
 
 						pData[0] = 0xFF;
 						pData[1] = 0;
-						cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+						cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 						res = _commHandler.SendAndReceive(cmd);
 						if (res != null)
 						{

@@ -1,6 +1,7 @@
 using quaviVan.Utils;
 using quaviVan.Exceptions;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Interfaces;
 using quaviVan.Utils.TELID;
 
@@ -11,7 +12,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadROC(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0x8C);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_N_ReadROC);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
