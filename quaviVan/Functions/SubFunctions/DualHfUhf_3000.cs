@@ -45,7 +45,7 @@ namespace quaviVan.Functions.SubFunctions
                         _tagType = 144;
                         return Protocol_3000.GetDataBytes(retBytes);
                     }
-                    else if (Protocol_3000.GetResultByte(retBytes) == 36)
+                    else if (Protocol_3000.GetResultByte(retBytes) == (int)Protocol_3000.Status.NoTAG)
                     {
                         return null;
                     }
@@ -61,7 +61,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace quaviVan.Functions.SubFunctions
             catch (ReaderErrorCodeException ex) { throw ex; }
             catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         const byte Flag_AutoOff = 0x01; // Auto-Off das ist auch zusammn mit Activate aktiv
@@ -66,7 +66,7 @@ namespace quaviVan.Functions.SubFunctions
             catch (ReaderErrorCodeException ex) { throw ex; }
             catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         public static byte[] ReadUID(ICommunicationHandler _commHandler)
@@ -102,7 +102,7 @@ namespace quaviVan.Functions.SubFunctions
 			catch (ReaderErrorCodeException ex) { throw ex; }
 			catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         public static byte[] ReadBlock32(ICommunicationHandler _commHandler, int _zone, int _blockAddr, int _optionsParam, int _readerParam, byte _pwIndx, byte[] _pw)
@@ -149,7 +149,7 @@ namespace quaviVan.Functions.SubFunctions
 			catch (ReaderErrorCodeException ex){ throw ex; }
 			catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         public static bool WriteBlock32(ICommunicationHandler _commHandler, int _zone, int _blockAddr, int _optionsParam, int _readerParam, byte[] _data, byte _pwIndx, byte[] _pw)
@@ -198,7 +198,7 @@ namespace quaviVan.Functions.SubFunctions
 			catch (ReaderErrorCodeException ex){throw ex;}
 			catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         public static byte[] ReadLinear(ICommunicationHandler _commHandler, int _block, int _optionsParam, int _readerParam, byte _pwIndx, byte[] _pw)

@@ -1,6 +1,7 @@
 namespace quaviVan.Functions.SubFunctions
 {
   using Exceptions;
+  using quaviVan.Functions.Command_Parts;
   using quaviVan.Interfaces;
   using quaviVan.Protocols;
   using quaviVan.ProtocolDefinitions;
@@ -46,7 +47,7 @@ namespace quaviVan.Functions.SubFunctions
             _tagType = HF_TagInfo.IdentifyTagISO15693Type(Protocol_3000.GetDataBytes(result));
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return null;
           }
@@ -61,7 +62,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     public static byte[] InventoryAnticollision_Bytes(ICommunicationHandler _commHandler, byte _maskBitLength, byte[] _maskBytes)
@@ -98,7 +99,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     internal static ISO15693_InvAnticollResult InventoryAnticollision(ICommunicationHandler _commHandler, byte _maskBitLength, byte[] _maskBytes)
@@ -157,7 +158,7 @@ namespace quaviVan.Functions.SubFunctions
             // Ok, return the read block
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code, return null...
             return null;
@@ -173,7 +174,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -216,7 +217,7 @@ namespace quaviVan.Functions.SubFunctions
           {
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code, return null...
             return null;
@@ -232,7 +233,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -304,10 +305,10 @@ namespace quaviVan.Functions.SubFunctions
           return resultData;
         }
         else
-          throw new ReaderErrorCodeException(0x24);
+          throw new ReaderErrorCodeException(ReaderErrorCode.TransparentErrGeneric);
       }
       else
-        throw new ReaderErrorCodeException(0x3f);
+        throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
 
     }
 
@@ -335,7 +336,7 @@ namespace quaviVan.Functions.SubFunctions
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return false;
           }
@@ -350,7 +351,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -425,10 +426,10 @@ namespace quaviVan.Functions.SubFunctions
           return true;
         }
         else
-          throw new ReaderErrorCodeException(0x24);
+          throw new ReaderErrorCodeException(ReaderErrorCode.TransparentErrGeneric);
       }
       else
-        throw new ReaderErrorCodeException(0x3f);
+        throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
 
     }
 
@@ -478,7 +479,7 @@ namespace quaviVan.Functions.SubFunctions
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code occured
             return false;
@@ -494,7 +495,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -517,7 +518,7 @@ namespace quaviVan.Functions.SubFunctions
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return false;
           }
@@ -532,7 +533,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>

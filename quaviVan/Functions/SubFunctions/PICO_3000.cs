@@ -60,7 +60,7 @@ namespace quaviVan.Functions.SubFunctions
                             return UID;
                         }
                     } else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return null;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -72,7 +72,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace quaviVan.Functions.SubFunctions
                     if (Protocol_3000.GetResultByte(rcv) == 0)
                         return Protocol_3000.GetDataBytes(rcv);
                     else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return null;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -109,7 +109,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace quaviVan.Functions.SubFunctions
                     if (Protocol_3000.GetResultByte(rcv) == 0)
                         return true;
                     else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return false;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -151,7 +151,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>

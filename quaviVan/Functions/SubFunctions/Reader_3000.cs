@@ -33,7 +33,7 @@ namespace quaviVan.Functions.SubFunctions {
             } catch (ReaderErrorCodeException e) {
                 throw e;
             } catch { }
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace quaviVan.Functions.SubFunctions {
                 throw e;
             } catch {
             }
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace quaviVan.Functions.SubFunctions {
                 throw e;
             } catch {
             }
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -520,7 +520,7 @@ namespace quaviVan.Functions.SubFunctions {
             byte[] _1_r = ReadBytesEEPROM(_commHandler, 2048, 64);
             if (_1_r != null) {
                 if (_1_r.Length != 64)
-                    throw new ReaderErrorCodeException(63);
+                    throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
                 if (_1_r[0] > 63)
                     return null;
                 byte[] retVal = new byte[_1_r[0]];

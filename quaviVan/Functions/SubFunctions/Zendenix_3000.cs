@@ -31,7 +31,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                     else
                     {
-                        if (Protocol_3000.GetResultByte(_cmdReceived) == 0x24)
+                        if (Protocol_3000.GetResultByte(_cmdReceived) == (int)Protocol_3000.Status.NoTAG)
                         {
                             return null;
                         }
@@ -48,7 +48,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch { }
 
-            throw new ReaderErrorCodeException(0x3F); // weird Error
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE); // weird Error
         }
     }
 }

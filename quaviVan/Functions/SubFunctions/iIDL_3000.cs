@@ -29,7 +29,7 @@ namespace quaviVan.Functions.SubFunctions
                         _tagType = 246;
                         return (Protocol_3000.GetDataBytes(res));
                     }
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -37,7 +37,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static byte[] ReadROC(ICommunicationHandler _commHandler)
         {
@@ -57,7 +57,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -65,7 +65,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock(ICommunicationHandler _commHandler, byte _address, byte[] _data)
         {
@@ -79,7 +79,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -87,7 +87,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock16(ICommunicationHandler _commHandler, int _address)
@@ -103,7 +103,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -111,7 +111,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock16(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
@@ -126,7 +126,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -134,7 +134,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock64(ICommunicationHandler _commHandler, int _address)
@@ -150,7 +150,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -158,7 +158,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock64(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
@@ -173,7 +173,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -181,7 +181,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock128(ICommunicationHandler _commHandler, int _address)
@@ -208,7 +208,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -216,7 +216,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock128(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
@@ -242,7 +242,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -250,7 +250,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
 		public static TELIDSensorResultInfo GetSensor(ICommunicationHandler _commHandler, byte _type)
@@ -342,7 +342,7 @@ namespace quaviVan.Functions.SubFunctions
                                                         }
                                                         catch
                                                         {
-                                                            throw (new ReaderErrorCodeException(0x3F));
+                                                            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                         }
                                                     }
                                                     break;
@@ -360,7 +360,7 @@ namespace quaviVan.Functions.SubFunctions
                                                                 }
                                                                 catch
                                                                 {
-                                                                    throw (new ReaderErrorCodeException(0x3F));
+                                                                    throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                                 }
                                                                 Reader_3000.ReadReaderID(_commHandler);
                                                             }
@@ -373,7 +373,7 @@ namespace quaviVan.Functions.SubFunctions
                                                                 }
                                                                 catch
                                                                 {
-                                                                    throw (new ReaderErrorCodeException(0x3F));
+                                                                    throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                                 }
                                                                 Reader_3000.ReadReaderID(_commHandler);
                                                             }
@@ -387,7 +387,7 @@ namespace quaviVan.Functions.SubFunctions
                                                             }
                                                             catch
                                                             {
-                                                                throw (new ReaderErrorCodeException(0x3F));
+                                                                throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                             }
                                                             Reader_3000.ReadReaderID(_commHandler);
                                                             break;
@@ -414,19 +414,19 @@ namespace quaviVan.Functions.SubFunctions
 														(resultSensor3.SerialNumber != resultSensor.SerialNumber)
 														) throw (new Exception("Wrong TELID found"));
 												}
-												else if (Protocol_3000.GetResultByte(res) == 0x24)
+												else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 													return (null);
 												else
 													throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
 											}
 											else
 											{
-												throw (new ReaderErrorCodeException(0x3F));
+												throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 											}
 										}
 										else
 										{
-											if (Protocol_3000.GetResultByte(res) == 0x24)
+											if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 												return (null);
 											else
 												throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -434,12 +434,12 @@ namespace quaviVan.Functions.SubFunctions
 									}
 									else
 									{
-										throw (new ReaderErrorCodeException(0x3F));
+										throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 									}
 								}
 								else
 								{
-									if (Protocol_3000.GetResultByte(res) == 0x24)
+									if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 										return (null);
 									else
 										throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -447,7 +447,7 @@ namespace quaviVan.Functions.SubFunctions
 							}
 							else
 							{
-								throw (new ReaderErrorCodeException(0x3F));
+								throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 							}
 						}
 
@@ -464,7 +464,7 @@ namespace quaviVan.Functions.SubFunctions
 								resultSensor.SetMeasurementBytes(Protocol_3000.GetDataBytes(res));
 								return (resultSensor);
 							}
-							else if (Protocol_3000.GetResultByte(res) == 0x24)
+							else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 								return (null);
 							else
 								throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -472,7 +472,7 @@ namespace quaviVan.Functions.SubFunctions
 					}
 					else
 					{
-						if (Protocol_3000.GetResultByte(res) == 0x24)
+						if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 							return (null);
 						else
 							throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -481,7 +481,7 @@ namespace quaviVan.Functions.SubFunctions
 			}
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
 			catch {; }
-			throw (new ReaderErrorCodeException(0x3F));
+			throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 		}
 
         public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length)

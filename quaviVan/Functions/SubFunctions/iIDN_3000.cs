@@ -23,7 +23,7 @@ namespace quaviVan.Functions.SubFunctions
                         _tagType = 242;
                         return (Protocol_3000.GetDataBytes(res));
                     }
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -31,7 +31,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static byte[] ReadROC(ICommunicationHandler _commHandler)
         {
