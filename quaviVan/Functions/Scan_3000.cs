@@ -51,7 +51,7 @@ namespace quaviVan.Functions
             do
             {
                 //ISO15693, EPC_C1G2
-                if (((_systemMask & 0x00000001u) > 0) | ((_systemMask & 0x10000000u) > 0) | ((_systemMask & 0x20000000u) > 0))
+                if (((_systemMask & (uint)SystemMask.ISO15693) > 0) | ((_systemMask & (uint)SystemMask.ISO14443) > 0) | ((_systemMask & (uint)SystemMask.TYPE5) > 0))
                 {
                     byte[] uid = ISO15693_3000.ReadUID(_commHandler, out _tagType);
                     if (uid != null)
@@ -61,7 +61,7 @@ namespace quaviVan.Functions
                 }
 
                 //reads the MultiTagID (MTID)
-                if ((_systemMask & 0x00000002u) > 0)
+                if ((_systemMask & (uint)SystemMask.iIDL) > 0)
                 {
                     byte[] mtid = iIDL_3000.ReadROC(_commHandler, out _tagType);
                     if (mtid != null)
@@ -91,7 +91,7 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-A
-                if ((_systemMask & 0x00000100u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443A) > 0)
                 {
                     if (_readISO14443_Sak)
                     {
@@ -117,7 +117,7 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-F Pico + Felica
-                if (((_systemMask & 0x00000008u) > 0) | ((_systemMask & 0x00000200u) > 0))
+                if (((_systemMask & (uint)SystemMask.iIDG) > 0) | ((_systemMask & (uint)SystemMask.PicoPass) > 0))
                 {
                     byte[] uid = PICO_3000.ReadUID(_commHandler, _systemMask, out _tagType);
                     if (uid != null)
@@ -127,7 +127,7 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-B
-                if ((_systemMask & 0x00000800u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443B) > 0)
                 {
                     byte[] uid = ISO14443B_3000.ReadUID(_commHandler, out _tagType);
                     if (uid != null)
@@ -157,7 +157,7 @@ namespace quaviVan.Functions
             do
             {
                 //ISO15693
-                if (((_systemMask & 0x00000001u) > 0) | ((_systemMask & 0x10000000u) > 0) | ((_systemMask & 0x20000000u) > 0))
+                if (((_systemMask & (uint)SystemMask.ISO15693) > 0) | ((_systemMask & (uint)SystemMask.ISO14443) > 0) | ((_systemMask & (uint)SystemMask.TYPE5) > 0))
                 {
                     List<byte[]> uidList = ISO15693_3000.InventoryAnticollision(_commHandler);
                     if (uidList != null)
@@ -167,7 +167,7 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-A + NFC-B
-                if (((_systemMask & 0x00000100u) > 0) | ((_systemMask & 0x00000800u) > 0))
+                if (((_systemMask & (uint)SystemMask.ISO14443A) > 0) | ((_systemMask & (uint)SystemMask.ISO14443B) > 0))
                 {
                     List<byte[]> uidList = ISO14443A_3000.ReadUIDs(_commHandler);
                     if (uidList != null)

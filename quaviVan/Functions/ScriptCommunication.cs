@@ -4,6 +4,7 @@ using quaviVan.Exceptions;
 using quaviVan.Interfaces;
 using quaviVan.Protocols;
 using quaviVan.Functions.SubFunctions;
+using quaviVan.Utils.Definitions;
 
 namespace quaviVan.Functions
 {
@@ -54,7 +55,7 @@ namespace quaviVan.Functions
         /// </param>
         /// <returns>on success contains the raw data, otherwise null.</returns>
         public static byte[] ReceiveDataFromScript(ICommunicationHandler _commHandler, bool _clearBuffer, bool _checkProtocol,
-            int _protocolType = 4)
+            int _protocolType = (int)ProtocolTypes.v4StandardNormal)
         {
             //enable or disable the check for the protocol
             bool oldState = _commHandler.ProtocolCheckDisable;
@@ -68,7 +69,7 @@ namespace quaviVan.Functions
                 {
                     switch (_protocolType)
                     {
-                        case 3:
+                        case (int)ProtocolTypes.v3StandardNormal:
                             {
                                 if (data != null)
                                 {
@@ -83,7 +84,7 @@ namespace quaviVan.Functions
                                 }
                                 break;
                             }
-                        case 4:
+                        case (int)ProtocolTypes.v4StandardNormal:
                             {
                                 if (data != null)
                                 {

@@ -43,18 +43,18 @@ namespace quaviVan.Functions.SubFunctions
                          */
                         byte[] block = ReadBlock(_commHandler, 0, int.MinValue, 0x01);
                         if (block != null) {
-                            if ((_systemMask & 512u) != 0) {
+                            if ((_systemMask & (uint)SystemMask.PicoPass) != 0) {
                                 if ((block[5] & 0x20) == 0) {
                                     _tagType = 18;
                                 } else {
                                     _tagType = 249;
                                 }
                             }
-                            if ((_systemMask & 8u) != 0) {
+                            if ((_systemMask & (uint)SystemMask.iIDG) != 0) {
                                 if ((block[5] & 0x20) == 0) {
-                                    _tagType = 243;
+                                    _tagType = (int)Protocol_3000.TagTypeList.PreloadedTagType;
                                 } else {
-                                    _tagType = 248;
+                                    _tagType = (int)Protocol_3000.TagTypeList.MultiISO_ST;
                                 }
                             }
                             return UID;
@@ -166,7 +166,7 @@ namespace quaviVan.Functions.SubFunctions
         /// <exception cref="ArgumentException"/>
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Chip contents if success. Null in case of error/no chip</returns>
-        public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length, uint _systemMask = 512u) {
+        public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length, uint _systemMask = (uint)SystemMask.PicoPass) {
             if (_from < 0 || _length < 0)
                 throw new ArgumentOutOfRangeException("From/Length out of range");
             byte[] _retVal = new byte[_length];
@@ -256,7 +256,7 @@ namespace quaviVan.Functions.SubFunctions
         /// <exception cref="ArgumentNullException"/>
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>true/false</returns>
-        public static bool WriteBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, byte[] _data, bool _lock, uint _systemMask = 512u) {
+        public static bool WriteBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, byte[] _data, bool _lock, uint _systemMask = (uint)SystemMask.PicoPass) {
             if (_from < 0)
                 throw new ArgumentOutOfRangeException("from out of range");
             if (_data == null)
