@@ -174,16 +174,16 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * Check if Tag ID is the same or must be read (first time)
              */
-            byte[] retVal;
+            byte[] uid;
             int tagType;
-            retVal = ReadUID(_commHandler, _systemMask, out tagType);
-            if (retVal == null) // probably no tag
+            uid = ReadUID(_commHandler, _systemMask, out tagType);
+            if (uid == null) // probably no tag
                 return null;
             if (_UID != null && _UID.Length > 0) {
-                if (_UID.Length != retVal.Length)
+                if (_UID.Length != uid.Length)
                     throw new ArgumentException("Wrong UID");
                 for (int i = 0; i < _UID.Length; i++) {
-                    if (_UID[i] != retVal[i])
+                    if (_UID[i] != uid[i])
                         throw new ArgumentException("Wrong UID");
                 }
             }
@@ -269,16 +269,16 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * Check if Tag ID is the same or must be read (first time)
              */
-            byte[] retVal;
+            byte[] uid;
             int tagType;
-            retVal = ReadUID(_commHandler, _systemMask, out tagType);
-            if (retVal == null) // probably no tag
+            uid = ReadUID(_commHandler, _systemMask, out tagType);
+            if (uid == null) // probably no tag
                 return false;
             if (_UID != null && _UID.Length > 0) {
-                if (_UID.Length != retVal.Length)
+                if (_UID.Length != uid.Length)
                     throw new ArgumentException("Wrong UID");
                 for (int i = 0; i < _UID.Length; i++) {
-                    if (_UID[i] != retVal[i])
+                    if (_UID[i] != uid[i])
                         throw new ArgumentException("Wrong UID");
                 }
             }
@@ -326,7 +326,7 @@ namespace quaviVan.Functions.SubFunctions
 
             int _from2 = _from / _tagInfo._iblocklength + _tagInfo._offset;
             int bytesSend = 0;
-            int readOptions = 0;
+            int writeOptions = 0;
             int totalDataToSend = 0;
             byte[] toSend = new byte[_tagInfo._iblocklength];
             bool _canSendNew = true;
@@ -345,19 +345,19 @@ namespace quaviVan.Functions.SubFunctions
                 }
 
                 if (_from2 > 255) {
-                    if ((readOptions & 64) == 0)
-                        readOptions |= 64;
-                    _canSendNew = WriteBlock(_commHandler, (byte)readOptions, tagType, (byte)(_from2 - 256 + 3), toSend);
+                    if ((writeOptions & 64) == 0)
+                        writeOptions |= 64;
+                    _canSendNew = WriteBlock(_commHandler, (byte)writeOptions, tagType, (byte)(_from2 - 256 + 3), toSend);
                 } else {
-                    _canSendNew = WriteBlock(_commHandler, (byte)readOptions, tagType, (byte)_from2, toSend);
+                    _canSendNew = WriteBlock(_commHandler, (byte)writeOptions, tagType, (byte)_from2, toSend);
                 }
                 if (_canSendNew == true) {
-                    if ((readOptions & 16) == 0)
-                        readOptions |= 16;
+                    if ((writeOptions & 16) == 0)
+                        writeOptions |= 16;
                     totalDataToSend = bytesSend;
                 } else {
-                    if ((readOptions & 16) != 0) {
-                        readOptions = 0;
+                    if ((writeOptions & 16) != 0) {
+                        writeOptions = 0;
                         continue;
                     }
                     return false;

@@ -256,7 +256,7 @@ namespace quaviVan.Functions.SubFunctions {
             if (_toWrite == null)
                 throw new ArgumentNullException("_toWrite");
 
-            byte[] _1w;
+            byte[] _chunk;
             int written = 0;
             List<int> _startAddresses = new List<Int32>();
             List<byte[]> _toWriteData = new List<byte[]>();
@@ -267,13 +267,13 @@ namespace quaviVan.Functions.SubFunctions {
                 int _tmpAddrEnd = (_startAddress / 64 + 1) * 64;
                 _startAddresses.Add(_startAddress);
                 if (_toWrite.Length > (_tmpAddrEnd - _startAddress)) {
-                    _1w = new byte[_tmpAddrEnd - _startAddress];
+                    _chunk = new byte[_tmpAddrEnd - _startAddress];
                 } else {
-                    _1w = new byte[_toWrite.Length];
+                    _chunk = new byte[_toWrite.Length];
                 }
-                Array.Copy(_toWrite, written, _1w, 0, _1w.Length);
-                _toWriteData.Add(_1w);
-                written += _1w.Length;
+                Array.Copy(_toWrite, written, _chunk, 0, _chunk.Length);
+                _toWriteData.Add(_chunk);
+                written += _chunk.Length;
                 _startAddress = _tmpAddrEnd;
             }
 
@@ -285,20 +285,20 @@ namespace quaviVan.Functions.SubFunctions {
                     while (written < _toWrite.Length) {
                         _startAddresses.Add(_startAddress);
                         if (_toWrite.Length - written > 0x40) {
-                            _1w = new byte[0x40];
+                            _chunk = new byte[0x40];
                         } else {
-                            _1w = new byte[(_toWrite.Length - written)];
+                            _chunk = new byte[(_toWrite.Length - written)];
                         }
-                        Array.Copy(_toWrite, written, _1w, 0, _1w.Length);
-                        _toWriteData.Add(_1w);
-                        written += _1w.Length;
-                        _startAddress += _1w.Length;
+                        Array.Copy(_toWrite, written, _chunk, 0, _chunk.Length);
+                        _toWriteData.Add(_chunk);
+                        written += _chunk.Length;
+                        _startAddress += _chunk.Length;
                     }
                 } else {
-                    _1w = new byte[(_toWrite.Length - written)];
-                    Array.Copy(_toWrite, written, _1w, 0, _1w.Length);
+                    _chunk = new byte[(_toWrite.Length - written)];
+                    Array.Copy(_toWrite, written, _chunk, 0, _chunk.Length);
                     _startAddresses.Add(_startAddress);
-                    _toWriteData.Add(_1w);
+                    _toWriteData.Add(_chunk);
                 }
             }
             if (_toWriteData.Count != _startAddresses.Count)
@@ -403,9 +403,9 @@ namespace quaviVan.Functions.SubFunctions {
                 throw new ArgumentOutOfRangeException("Length of data to read should be > 0!");
 
             List<int> _startAddresses = new List<Int32>();
-            List<byte> _toReadDate = new List<Byte>();
+            List<byte> _lengthsToRead = new List<Byte>();
             byte[] _retVal = new byte[_numToRead];
-            byte[] _1r;
+            byte[] _chunk;
 
             int bytesRead = 0;
             /*
@@ -415,12 +415,12 @@ namespace quaviVan.Functions.SubFunctions {
                 int _tmpAddrEnd = (_startAddress / 64 + 1) * 64;
                 _startAddresses.Add(_startAddress);
                 if (_numToRead > (_tmpAddrEnd - _startAddress)) {
-                    _toReadDate.Add((byte)(_tmpAddrEnd - _startAddress));
+                    _lengthsToRead.Add((byte)(_tmpAddrEnd - _startAddress));
                 } else {
-                    _toReadDate.Add((byte)_numToRead);
+                    _lengthsToRead.Add((byte)_numToRead);
                 }
                 _startAddress = _tmpAddrEnd;
-                _numToRead -= _toReadDate[0];
+                _numToRead -= _lengthsToRead[0];
             }
 
             /*
@@ -431,30 +431,30 @@ namespace quaviVan.Functions.SubFunctions {
                     while (_numToRead > 0) {
                         _startAddresses.Add(_startAddress);
                         if (_numToRead > 0x40) {
-                            _toReadDate.Add(0x40);
+                            _lengthsToRead.Add(0x40);
                             _numToRead -= 0x40;
                             _startAddress += 0x40;
                         } else {
-                            _toReadDate.Add((byte)_numToRead);
+                            _lengthsToRead.Add((byte)_numToRead);
                             _numToRead -= _numToRead;
                             _startAddress += _numToRead;
                         }
                     }
                 } else {
                     _startAddresses.Add(_startAddress);
-                    _toReadDate.Add((byte)_numToRead);
+                    _lengthsToRead.Add((byte)_numToRead);
                 }
             }
-            if (_toReadDate.Count != _startAddresses.Count)
+            if (_lengthsToRead.Count != _startAddresses.Count)
                 throw new Exception("Error in implementation!");
             int retValPointer = 0;
             for (int i = 0; i < _startAddresses.Count; i++) {
-                _1r = ReadEEPROM(_commHandler, _startAddresses[i], _toReadDate[i]);
-                if (_1r == null) {
+                _chunk = ReadEEPROM(_commHandler, _startAddresses[i], _lengthsToRead[i]);
+                if (_chunk == null) {
                     return null;
                 }
-                Array.Copy(_1r, 0, _retVal, retValPointer, _1r.Length);
-                retValPointer += _1r.Length;
+                Array.Copy(_chunk, 0, _retVal, retValPointer, _chunk.Length);
+                retValPointer += _chunk.Length;
             }
             return _retVal;
         }
@@ -517,14 +517,14 @@ namespace quaviVan.Functions.SubFunctions {
         /// <param name="_commHandler">Communication class handler</param>
         /// <returns>Requested data, or NULL in case of error. If memory haven't been written - will return 0 length array</returns>
         public static byte[] ReadCustomMemory(ICommunicationHandler _commHandler) {
-            byte[] _1_r = ReadBytesEEPROM(_commHandler, 2048, 64);
-            if (_1_r != null) {
-                if (_1_r.Length != 64)
+            byte[] _memoryBytes = ReadBytesEEPROM(_commHandler, 2048, 64);
+            if (_memoryBytes != null) {
+                if (_memoryBytes.Length != 64)
                     throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
-                if (_1_r[0] > 63)
+                if (_memoryBytes[0] > 63)
                     return null;
-                byte[] retVal = new byte[_1_r[0]];
-                Array.Copy(_1_r, 1, retVal, 0, retVal.Length);
+                byte[] retVal = new byte[_memoryBytes[0]];
+                Array.Copy(_memoryBytes, 1, retVal, 0, retVal.Length);
                 return retVal;
             } else {
                 return null;
