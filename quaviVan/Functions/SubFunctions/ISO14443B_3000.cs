@@ -229,9 +229,9 @@ namespace quaviVan.Functions.SubFunctions
 
             byte[] data = new byte[_length];
             byte[] uid;
-            int iUidLenghts;
+            int tagType;
             // read Info:
-            uid = ISO14443B_3000.ReadUID(_commHandler, out iUidLenghts);
+            uid = ISO14443B_3000.ReadUID(_commHandler, out tagType);
             if (uid == null)
                 return null;
 
@@ -245,7 +245,7 @@ namespace quaviVan.Functions.SubFunctions
                         throw new ArgumentException("Wrong UID");
                 }
             }
-            HF_TagInfo tagInfo = new HF_TagInfo(_UID, iUidLenghts);
+            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
 
             int startByte = 0;
             if (_from % tagInfo._iblocklength != 0)
@@ -295,8 +295,8 @@ namespace quaviVan.Functions.SubFunctions
             byte[] data = _data;
             // read Info and seek back to UID:
             byte[] uid;
-            int iUidLenghts;
-            uid = ISO14443B_3000.ReadUID(_commHandler, out iUidLenghts);
+            int tagType;
+            uid = ISO14443B_3000.ReadUID(_commHandler, out tagType);
             if (uid == null)
                 return false;
 
@@ -311,13 +311,13 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
 
-            HF_TagInfo tagInfo = new HF_TagInfo(_UID, iUidLenghts);
+            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
 
             // if not begin at a beginning of a block, then read beginning
             if (_from % tagInfo._iblocklength != 0)
             {
-                int oldPos = (_from / tagInfo._iblocklength) * tagInfo._iblocklength; // = _from - _from % _tagInfo.iblocklength
-                byte[] newFirstBytes = (byte[])ReadBytes(_commHandler, _UID, oldPos, (_from - oldPos));
+                int blockStart = (_from / tagInfo._iblocklength) * tagInfo._iblocklength; // = _from - _from % _tagInfo.iblocklength
+                byte[] newFirstBytes = ReadBytes(_commHandler, _UID, blockStart, (_from - blockStart));
                 if (newFirstBytes != null)
                 {
                     data = new byte[newFirstBytes.Length + _data.Length];
@@ -325,7 +325,7 @@ namespace quaviVan.Functions.SubFunctions
                     System.Array.Copy(newFirstBytes, 0, data, 0, newFirstBytes.Length);
                     System.Array.Copy(_data, 0, data, newFirstBytes.Length, _data.Length);
                     dataLength = data.Length;
-                    _from = oldPos;
+                    _from = blockStart;
                 }
                 else
                     return false; // wrong bytes must be removed, but what else can we do
@@ -334,18 +334,18 @@ namespace quaviVan.Functions.SubFunctions
             // always write full blocks (adapt if less is needed)
             if (dataLength % tagInfo._iblocklength != 0)
             {
-                int oldLength = ((dataLength / tagInfo._iblocklength) + 1) * tagInfo._iblocklength;
-                int lengthdif = oldLength - dataLength;
-                byte[] newEndBytes = (byte[])ReadBytes(_commHandler, _UID, _from + dataLength, lengthdif);
+                int paddedLength = ((dataLength / tagInfo._iblocklength) + 1) * tagInfo._iblocklength;
+                int lengthdif = paddedLength - dataLength;
+                byte[] newEndBytes = ReadBytes(_commHandler, _UID, _from + dataLength, lengthdif);
                 if (newEndBytes != null)
                 {
-                    byte[] newData = new byte[oldLength];
+                    byte[] newData = new byte[paddedLength];
 
                     System.Array.Copy(data, 0, newData, 0, data.Length);
                     System.Array.Copy(newEndBytes, 0, newData, data.Length, newEndBytes.Length);
 
                     data = newData;
-                    dataLength = oldLength;
+                    dataLength = paddedLength;
                 }
                 else
                     return false; // wrong bytes must be removed, but what else can we do

@@ -247,10 +247,10 @@ namespace quaviVan.Functions.SubFunctions
 
             HF_TagInfo info = new HF_TagInfo(_UID, _tagType);
 
-            int NumberOfZeros = 0;
+            int BytesToSkip = 0;
             if (_from % info._iblocklength != 0)
             {
-                NumberOfZeros = _from % info._iblocklength;
+                BytesToSkip = _from % info._iblocklength;
             }
             _from = _from / info._iblocklength + info._offset;
 
@@ -288,9 +288,9 @@ namespace quaviVan.Functions.SubFunctions
 
                     foreach (byte b in Block)
                     {
-                        if (NumberOfZeros > 0)
+                        if (BytesToSkip > 0)
                         {
-                            NumberOfZeros -= 1;
+                            BytesToSkip -= 1;
                         }
                         else
                         {
@@ -340,7 +340,7 @@ namespace quaviVan.Functions.SubFunctions
                 throw new ArgumentNullException(nameof(_data));
             }
 
-            int _to = _data.Length;
+            int TotalLength = _data.Length;
             byte[] data = _data;
 
             byte[] UID = PICO_3000.ReadUID(_commHandler, _systemMask, out int _tagType);
@@ -379,7 +379,7 @@ namespace quaviVan.Functions.SubFunctions
                     Array.Copy(PreData, 0, data, 0, PreData.Length);
                     Array.Copy(_data, 0, data, PreData.Length, _data.Length);
 
-                    _to = data.Length;
+                    TotalLength = data.Length;
                     _from = PreBlock;
                 }
                 else
@@ -388,11 +388,11 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
 
-            if (_to % info._iblocklength != 0)
+            if (TotalLength % info._iblocklength != 0)
             {
-                int PostBlock = ((_to / info._iblocklength) + 1) * info._iblocklength;
-                int BytesToRead = PostBlock - _to;
-                byte[] PostData = ReadBytes(_commHandler, _UID, _from + _to, BytesToRead, (uint)(Protocol_3000.SystemList.ISO_High_Freq_mask));
+                int PostBlock = ((TotalLength / info._iblocklength) + 1) * info._iblocklength;
+                int BytesToRead = PostBlock - TotalLength;
+                byte[] PostData = ReadBytes(_commHandler, _UID, _from + TotalLength, BytesToRead, (uint)(Protocol_3000.SystemList.ISO_High_Freq_mask));
 
                 if (PostData != null)
                 {
@@ -402,7 +402,7 @@ namespace quaviVan.Functions.SubFunctions
                     Array.Copy(PostData, 0, NewData, data.Length, PostData.Length);
 
                     data = NewData;
-                    _to = PostBlock;
+                    TotalLength = PostBlock;
                 }
                 else
                 {
@@ -427,7 +427,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                     else
                     {
-                        divBlock[i] = (byte)0;
+                        divBlock[i] = 0;
                     }
                     DataPosition += 1;
                 }
@@ -478,7 +478,7 @@ namespace quaviVan.Functions.SubFunctions
 
                 ++Position;
             }
-            while (DataPosition < _to);
+            while (DataPosition < TotalLength);
 
             return true;
         }

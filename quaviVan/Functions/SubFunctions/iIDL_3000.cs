@@ -490,18 +490,18 @@ namespace quaviVan.Functions.SubFunctions
                 throw (new ArgumentOutOfRangeException("From/Length out of range"));
             byte[] rData = new byte[_length];
 
-            byte[] uZENDENIX;
+            byte[] tagUid;
             int tagType;
-            uZENDENIX = ReadROC(_commHandler, out tagType);
-            if (uZENDENIX == null) return (null);
+            tagUid = ReadROC(_commHandler, out tagType);
+            if (tagUid == null) return (null);
 
             if ((_UID != null) && (_UID.Length > 0))
             {
-                if (_UID.Length != uZENDENIX.Length)
+                if (_UID.Length != tagUid.Length)
                     throw (new ArgumentException("Wrong UID"));
                 for (int i = 0; i < _UID.Length; ++i)
                 {
-                    if (_UID[i] != uZENDENIX[i])
+                    if (_UID[i] != tagUid[i])
                         throw (new ArgumentException("Wrong UID"));
                 }
             }
@@ -510,11 +510,11 @@ namespace quaviVan.Functions.SubFunctions
             if (_from % tagInfo._iblocklength > 0)
                 offset = _from % tagInfo._iblocklength;
             _from = _from / tagInfo._iblocklength + tagInfo._offset;
-            int i2 = _from;
+            int blockAddress = _from;
             int count = 0;
             do
             {
-                byte[] block = ReadBlock64(_commHandler, (byte)i2);
+                byte[] block = ReadBlock64(_commHandler, (byte)blockAddress);
                 if (block != null)
                 {
                     foreach (byte b in block)
@@ -533,7 +533,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     return (null);
                 }
-                ++i2;
+                ++blockAddress;
             }
             while (count < _length);
             return (rData);
@@ -550,22 +550,22 @@ namespace quaviVan.Functions.SubFunctions
             int length = _data.Length;
             byte[] pData = _data;
 
-            byte[] uZENDENIX;
+            byte[] tagUid;
             int tagType;
-            uZENDENIX = ReadROC(_commHandler, out tagType);
-            if (uZENDENIX == null) return (false);
+            tagUid = ReadROC(_commHandler, out tagType);
+            if (tagUid == null) return (false);
 
-            if (_UID.Length != uZENDENIX.Length)
+            if (_UID.Length != tagUid.Length)
                 throw (new ArgumentException("Wrong UID"));
             for (int i = 0; i < _UID.Length; ++i)
             {
-                if (_UID[i] != uZENDENIX[i])
+                if (_UID[i] != tagUid[i])
                     throw (new ArgumentException("Wrong UID"));
             }
             HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
             if (_from % tagInfo._iblocklength != 0)
             {
-                int from = (_from / (int)tagInfo._iblocklength) * (int)tagInfo._iblocklength;
+                int from = (_from / tagInfo._iblocklength) * tagInfo._iblocklength;
                 byte[] newData = ReadBytes(_commHandler, _UID, from, _from - from);
                 if (newData != null)
                 {
@@ -582,16 +582,16 @@ namespace quaviVan.Functions.SubFunctions
             }
             if (length % tagInfo._iblocklength != 0)
             {
-                int len2 = ((length / ((int)tagInfo._iblocklength)) + 1) * tagInfo._iblocklength;
-                int from = len2 - length;
-                byte[] newData = ReadBytes(_commHandler, _UID, _from + length, from);
+                int paddedLength = ((length / tagInfo._iblocklength) + 1) * tagInfo._iblocklength;
+                int fillLength = paddedLength - length;
+                byte[] newData = ReadBytes(_commHandler, _UID, _from + length, fillLength);
                 if (newData != null)
                 {
-                    byte[] pData2 = new byte[len2];
+                    byte[] pData2 = new byte[paddedLength];
                     Array.Copy(pData, 0, pData2, 0, pData.Length);
                     Array.Copy(newData, 0, pData2, pData.Length, newData.Length);
                     pData = pData2;
-                    length = len2;
+                    length = paddedLength;
                 }
                 else
                 {
@@ -599,22 +599,22 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
             _from = _from / tagInfo._iblocklength + tagInfo._offset;
-            int i2 = _from;
+            int blockAddress = _from;
             int count = 0;
             byte[] block = new byte[tagInfo._iblocklength];
             do
             {
-                for (int i3 = 0; i3 < block.Length; ++i3)
+                for (int i = 0; i < block.Length; ++i)
                 {
                     if (count < pData.Length)
-                        block[i3] = pData[count];
+                        block[i] = pData[count];
                     else
-                        block[i3] = 0;
+                        block[i] = 0;
                     ++count;
                 }
-                if (!WriteBlock64(_commHandler, (byte)i2, block))
+                if (!WriteBlock64(_commHandler, (byte)blockAddress, block))
                     return (false);
-                ++i2;
+                ++blockAddress;
             }
             while (count < length);
             return (true);
