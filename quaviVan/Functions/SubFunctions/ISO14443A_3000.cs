@@ -240,11 +240,11 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
             HF_TagInfo tagInfos = new HF_TagInfo(_UID, l_tagType);
-            int interval = 0;
+            int bytesToSkip = 0;
             int blockSize = tagInfos._iblocklength;
             if ((_from % blockSize) != 0)
             {
-                interval = _from % blockSize;
+                bytesToSkip = _from % blockSize;
             }
             //get the starting block number
             _from = (_from / blockSize) + tagInfos._offset;
@@ -258,9 +258,9 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     foreach (byte blockValue in block)
                     {
-                        if (interval > 0)
+                        if (bytesToSkip > 0)
                         {
-                            interval--;
+                            bytesToSkip--;
                         }
                         else
                         {
@@ -320,11 +320,11 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
             HF_TagInfo tagInfos = new HF_TagInfo(_UID, l_tagType);
-            int interval = 0;
+            int bytesToSkip = 0;
             int blockSize = tagInfos._iblocklength;
             if ((_from % blockSize) != 0)
             {
-                interval = _from % blockSize;
+                bytesToSkip = _from % blockSize;
             }
             //get the starting block number
             _from = (_from / blockSize) + tagInfos._offset;
@@ -338,9 +338,9 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     foreach (byte blockValue in block)
                     {
-                        if (interval > 0)
+                        if (bytesToSkip > 0)
                         {
-                            interval--;
+                            bytesToSkip--;
                         }
                         else
                         {
@@ -384,11 +384,11 @@ namespace quaviVan.Functions.SubFunctions
             HF_TagInfo tagInfos = new HF_TagInfo(_UID, (byte)TagType.ISO14443A_UID);
             //Check if the first Block has to be dropped i.e. if the starting of the read area is not the starting of a block
             //and calculate the starting block
-            int interval = 0;
+            int bytesToSkip = 0;
             int blockSize = tagInfos._iblocklength;
             if ((_from % blockSize) != 0)
             {
-                interval = _from % blockSize;
+                bytesToSkip = _from % blockSize;
             }
             //get the starting block number
             _from = (_from / blockSize) + tagInfos._offset;
@@ -409,9 +409,9 @@ namespace quaviVan.Functions.SubFunctions
                             {
                                 foreach (byte blockValue in block)
                                 {
-                                    if (interval > 0)
+                                    if (bytesToSkip > 0)
                                     {
-                                        interval--;
+                                        bytesToSkip--;
                                     }
                                     else
                                     {
@@ -495,11 +495,11 @@ namespace quaviVan.Functions.SubFunctions
             HF_TagInfo tagInfos = new HF_TagInfo(_UID, (byte)TagType.ISO14443A_UID);
             //Check if the first Block has to be dropped i.e. if the starting of the read area is not the starting of a block
             //and calculate the starting block
-            int interval = 0;
+            int bytesToSkip = 0;
             int blockSize = tagInfos._iblocklength;
             if ((_from % blockSize) != 0)
             {
-                interval = _from % blockSize;
+                bytesToSkip = _from % blockSize;
             }
             //get the starting block number
             _from = (_from / blockSize) + tagInfos._offset;
@@ -517,15 +517,15 @@ namespace quaviVan.Functions.SubFunctions
                         {
                             //calculate the number of blocks, we want to read
                             int missingBytes = _length - actualPosition;
-                            int blocksToWrite = (missingBytes > (15 * 16)) ? 15 : (int)Math.Ceiling(missingBytes / 16d);
-                            byte[] block = SelectedReadBlocks(_commHandler, (byte)actualBlockAddress, (byte)blocksToWrite);
+                            int blocksToRead = (missingBytes > (15 * 16)) ? 15 : (int)Math.Ceiling(missingBytes / 16d);
+                            byte[] block = SelectedReadBlocks(_commHandler, (byte)actualBlockAddress, (byte)blocksToRead);
                             if (block != null)
                             {
                                 foreach (byte blockValue in block)
                                 {
-                                    if (interval > 0)
+                                    if (bytesToSkip > 0)
                                     {
-                                        interval--;
+                                        bytesToSkip--;
                                     }
                                     else
                                     {

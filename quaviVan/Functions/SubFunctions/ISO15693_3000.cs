@@ -583,7 +583,7 @@ namespace quaviVan.Functions.SubFunctions
         // Calculate the start block
         _from = (_from / tagInfo._iblocklength) + tagInfo._offset;
         int actBlock = _from;
-        int ret = 0;
+        int bytesRead = 0;
         // Read the blocks
         do
         {
@@ -597,11 +597,11 @@ namespace quaviVan.Functions.SubFunctions
                 bytesToIgnoreAtBeginning--;
               else
               {
-                if (ret < _length)
+                if (bytesRead < _length)
                 {
-                  returnBytes[ret] = actByte;
+                  returnBytes[bytesRead] = actByte;
                 }
-                ret++;
+                bytesRead++;
               }
 
             }
@@ -609,7 +609,7 @@ namespace quaviVan.Functions.SubFunctions
           else
             return null;
           actBlock++;
-        } while (ret < _length);
+        } while (bytesRead < _length);
       }
       catch
       {
@@ -667,7 +667,7 @@ namespace quaviVan.Functions.SubFunctions
         // Calculate the start block
         _from = (_from / tagInfo._iblocklength) + tagInfo._offset;
         int actBlock = _from;
-        int ret = 0;
+        int bytesRead = 0;
         // Read the blocks
         do
         {
@@ -681,11 +681,11 @@ namespace quaviVan.Functions.SubFunctions
                 bytesToIgnoreAtBeginning--;
               else
               {
-                if (ret < _length)
+                if (bytesRead < _length)
                 {
-                  returnBytes[ret] = actByte;
+                  returnBytes[bytesRead] = actByte;
                 }
-                ret++;
+                bytesRead++;
               }
 
             }
@@ -693,7 +693,7 @@ namespace quaviVan.Functions.SubFunctions
           else
             return null;
           actBlock++;
-        } while (ret < _length);
+        } while (bytesRead < _length);
       }
       catch
       {
@@ -871,17 +871,17 @@ namespace quaviVan.Functions.SubFunctions
       // O.k. - we have the data to write aligned prpoperly - so do the writes...
       _from = (_from / tagInfo._iblocklength) + tagInfo._offset;        // Block where to start
       int startBlock = _from;
-      int blocksWritten = 0;
+      int bytesWritten = 0;
       byte[] block = new byte[tagInfo._iblocklength];
       do
       {
         for (int i = 0; i < block.Length; i++)
         {
-          if (blocksWritten < dataToWrite.Length)
-            block[i] = dataToWrite[blocksWritten];
+          if (bytesWritten < dataToWrite.Length)
+            block[i] = dataToWrite[bytesWritten];
           else
             block[i] = 0x00;
-          blocksWritten++;
+          bytesWritten++;
         }
         if (!WriteBlock(_commHandler, (byte)startBlock, block))
           return false;
@@ -889,7 +889,7 @@ namespace quaviVan.Functions.SubFunctions
           LockBlock(_commHandler, (byte)startBlock);
 
         startBlock++;
-      } while (blocksWritten < lengthToWrite);
+      } while (bytesWritten < lengthToWrite);
 
 
       return true;
@@ -969,17 +969,17 @@ namespace quaviVan.Functions.SubFunctions
       // O.k. - we have the data to write aligned prpoperly - so do the writes...
       _from = (_from / tagInfo._iblocklength) + tagInfo._offset;        // Block where to start
       int startBlock = _from;
-      int blocksWritten = 0;
+      int bytesWritten = 0;
       byte[] block = new byte[tagInfo._iblocklength];
       do
       {
         for (int i = 0; i < block.Length; i++)
         {
-          if (blocksWritten < dataToWrite.Length)
-            block[i] = dataToWrite[blocksWritten];
+          if (bytesWritten < dataToWrite.Length)
+            block[i] = dataToWrite[bytesWritten];
           else
             block[i] = 0x00;
-          blocksWritten++;
+          bytesWritten++;
         }
         if (!WriteBlockAddressed_TransparentHf(_commHandler, tagType, _UID, (byte)startBlock, block))
           return false;
@@ -987,7 +987,7 @@ namespace quaviVan.Functions.SubFunctions
           LockBlock(_commHandler, (byte)startBlock);
 
         startBlock++;
-      } while (blocksWritten < lengthToWrite);
+      } while (bytesWritten < lengthToWrite);
 
 
       return true;
