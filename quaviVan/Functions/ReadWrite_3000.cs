@@ -54,7 +54,7 @@ namespace quaviVan.Functions
             DateTime start = DateTime.Now;
 
             // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxReadTimeMs + (100 * (int)(_length / 4));
+            int maxReadTimeMs = _maxReadTimeMs + (100 * (_length / 4));
 
             byte[] response;
             do
@@ -193,8 +193,8 @@ namespace quaviVan.Functions
 
             DateTime start = DateTime.Now;
 
-            // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxWriteTimeMs + (100 * (int)(_data.Length / 4));
+            // calculate max write time: increase 100ms per 4 bytes to write
+            int maxWriteTimeMs = _maxWriteTimeMs + (100 * (_data.Length / 4));
             
             do
             {
@@ -259,7 +259,7 @@ namespace quaviVan.Functions
                 }
                 #endregion
 
-            } while ((DateTime.Now - start).TotalMilliseconds < maxReadTimeMs);
+            } while ((DateTime.Now - start).TotalMilliseconds < maxWriteTimeMs);
             return false;
         }
         #endregion 
@@ -318,7 +318,7 @@ namespace quaviVan.Functions
                                 numBytesToRead = NfcTlvFunctions.GetNumBytesStillToRead(cc_block, memoryContents.ToArray());
 
                                 // increase maxReadTime since we are reading more than 4 bytes at a time...
-                                _maxReadTimeMs += (100 * (int)(numBytesToRead / 4));
+                                _maxReadTimeMs += (100 * (numBytesToRead / 4));
                             }
 
                             return NfcTLV.GetTlvList(memoryContents.ToArray());
@@ -358,7 +358,7 @@ namespace quaviVan.Functions
                                     numBytesToRead = NfcTlvFunctions.GetNumBytesStillToRead(cc_block, memoryContents.ToArray());
 
                                     // increase maxReadTime since we are reading more than 4 bytes at a time...
-                                    _maxReadTimeMs += (100 * (int)(numBytesToRead / 16));
+                                    _maxReadTimeMs += (100 * (numBytesToRead / 16));
                                 }
 
                                 return NfcTLV.GetTlvList(memoryContents.ToArray());

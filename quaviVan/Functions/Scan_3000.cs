@@ -25,10 +25,10 @@ namespace quaviVan.Functions
         /// <returns>Array of UID bytes, or null if no UID has been found</returns>
         public static byte[] Identify_HF(ICommunicationHandler _commHandler, uint _systemMask, out int _tagType, int _maxScanTimeMs = 1000)
         {
-            HfScanResultInfo uid = Identify_HfScanResultInfo(_commHandler, _systemMask, out _tagType, _maxScanTimeMs, false);
-            if (uid != null)
+            HfScanResultInfo resultInfo = Identify_HfScanResultInfo(_commHandler, _systemMask, out _tagType, _maxScanTimeMs, false);
+            if (resultInfo != null)
             {
-                return uid.TagID;
+                return resultInfo.TagID;
             }
 
             return null;
@@ -191,11 +191,11 @@ namespace quaviVan.Functions
         /// <returns>Object containing UID and type of tag</returns>
         public static HF_TagInfo IdentifyAndTagDetails_HF(ICommunicationHandler _commHandler, uint _systemMask, int _maxScanTimeMs = 1000)
         {
-            HfScanResultInfo resultInfo = Identify_HfScanResultInfo(_commHandler, _systemMask, out int _tagType, _maxScanTimeMs, true);
+            HfScanResultInfo resultInfo = Identify_HfScanResultInfo(_commHandler, _systemMask, out int tagType, _maxScanTimeMs, true);
 
             if (resultInfo != null)
             {
-                HF_TagInfo taginfo = new HF_TagInfo(resultInfo.TagID, _tagType);
+                HF_TagInfo taginfo = new HF_TagInfo(resultInfo.TagID, tagType);
                 if (taginfo != null)
                 {
                     return taginfo;

@@ -43,11 +43,11 @@ namespace quaviVan.Functions
                 case ReaderModesEnum.SPC:
                     {
                         // Ensure that there is data at the start address! Otherwise, the reader device will crash.
-                        var scriptStartAddress = Reader_3000.ReadEEPROM(_commHandler, 0x1270, 16);
+                        var scriptStartBytes = Reader_3000.ReadEEPROM(_commHandler, 0x1270, 16);
 
                         try
                         {
-                            if (string.IsNullOrEmpty(AsciiConverter.FromByteArray(scriptStartAddress).Trim()))
+                            if (string.IsNullOrEmpty(AsciiConverter.FromByteArray(scriptStartBytes).Trim()))
                             {
                                 return false; // Error!
                             }
@@ -104,15 +104,12 @@ namespace quaviVan.Functions
         /// <returns>An instance of <c>ScriptModeInfo</c> containing the mode value and the script start data read from the device.</returns>
         public static ScriptModeInfo GetScriptModeInfo(ICommunicationHandler _commHandler)
         {
-            ScriptModeInfo info;
-
             var spcMode = Reader_3000.ReadEEPROM(_commHandler, 30);
 
             // Read script mode information from the device
-            var progStartAdress = Reader_3000.ReadEEPROM(_commHandler, 0x1270, 16);
+            var scriptStartBytes = Reader_3000.ReadEEPROM(_commHandler, 0x1270, 16);
 
-            info = new ScriptModeInfo(spcMode, progStartAdress);
-            return info;
+            return new ScriptModeInfo(spcMode, scriptStartBytes);
         }
 		
         
