@@ -658,8 +658,8 @@ namespace quaviVan.Functions.SubFunctions
             {
                 int oldLength = l_datalength;
                 l_datalength = ((l_datalength / tagInfos._iblocklength) + 1) * tagInfos._iblocklength;
-                int missingZeroBytesCount = l_datalength - oldLength;
-                byte[] endData = ReadBytes(_commHandler, _UID, _from + oldLength, missingZeroBytesCount);
+                int missingBytesCount = l_datalength - oldLength;
+                byte[] endData = ReadBytes(_commHandler, _UID, _from + oldLength, missingBytesCount);
                 if (endData != null)
                 {
                     byte[] restoredData = new byte[l_datalength];

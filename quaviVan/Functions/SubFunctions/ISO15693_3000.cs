@@ -36,10 +36,10 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
     {
       _tagType = int.MinValue;
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_UID, null, null, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_UID, null, null, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -76,11 +76,11 @@ namespace quaviVan.Functions.SubFunctions
         dataBytes[0] = _maskBitLength;
         Array.Copy(_maskBytes, 0, dataBytes, 1, _maskBytes.Length);
       }
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.Transparent_RC663, null, paramBytes, dataBytes);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.Transparent_RC663, null, paramBytes, dataBytes);
       try
       {
         // Find a tag
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           // Tag was found, add it to the list
@@ -147,10 +147,10 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_ReadBlock, null, addr, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_ReadBlock, null, addr, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -207,10 +207,10 @@ namespace quaviVan.Functions.SubFunctions
         paramBytes[13] = _numBytes;
       }
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false); // Do not resend if not ok, because maybe a tag error occured
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -326,10 +326,10 @@ namespace quaviVan.Functions.SubFunctions
         throw new ArgumentNullException("_data");
 
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_WriteBlock, null, addr, _data);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_WriteBlock, null, addr, _data);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -469,10 +469,10 @@ namespace quaviVan.Functions.SubFunctions
       dataBytes[0] = (byte)(_data.Length);
       Array.Copy(_data, 0, dataBytes, 1, _data.Length);
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, dataBytes);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, dataBytes);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false); // Do not resend if not ok, because maybe a tag error occured
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -508,10 +508,10 @@ namespace quaviVan.Functions.SubFunctions
     public static bool LockBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_LockBlock, null, addr, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_LockBlock, null, addr, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
