@@ -1,8 +1,10 @@
 namespace quaviVan.Functions.SubFunctions
 {
   using Exceptions;
+  using quaviVan.Functions.Command_Parts;
   using quaviVan.Interfaces;
   using quaviVan.Protocols;
+  using quaviVan.ProtocolDefinitions;
   using quaviVan.Utils;
   using System;
   using System.Collections.Generic;
@@ -34,10 +36,10 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
     {
       _tagType = int.MinValue;
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x20, null, null, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_UID, null, null, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -45,7 +47,7 @@ namespace quaviVan.Functions.SubFunctions
             _tagType = HF_TagInfo.IdentifyTagISO15693Type(Protocol_3000.GetDataBytes(result));
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return null;
           }
@@ -60,7 +62,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     public static byte[] InventoryAnticollision_Bytes(ICommunicationHandler _commHandler, byte _maskBitLength, byte[] _maskBytes)
@@ -74,11 +76,11 @@ namespace quaviVan.Functions.SubFunctions
         dataBytes[0] = _maskBitLength;
         Array.Copy(_maskBytes, 0, dataBytes, 1, _maskBytes.Length);
       }
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x7d, null, paramBytes, dataBytes);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.Transparent_RC663, null, paramBytes, dataBytes);
       try
       {
         // Find a tag
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           // Tag was found, add it to the list
@@ -97,7 +99,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     internal static ISO15693_InvAnticollResult InventoryAnticollision(ICommunicationHandler _commHandler, byte _maskBitLength, byte[] _maskBytes)
@@ -145,10 +147,10 @@ namespace quaviVan.Functions.SubFunctions
     public static byte[] ReadBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x41, null, addr, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_ReadBlock, null, addr, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
@@ -156,7 +158,7 @@ namespace quaviVan.Functions.SubFunctions
             // Ok, return the read block
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code, return null...
             return null;
@@ -172,7 +174,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -205,17 +207,17 @@ namespace quaviVan.Functions.SubFunctions
         paramBytes[13] = _numBytes;
       }
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x64, null, paramBytes, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false); // Do not resend if not ok, because maybe a tag error occured
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
           {
             return Protocol_3000.GetDataBytes(result);
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code, return null...
             return null;
@@ -231,7 +233,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -303,10 +305,10 @@ namespace quaviVan.Functions.SubFunctions
           return resultData;
         }
         else
-          throw new ReaderErrorCodeException(0x24);
+          throw new ReaderErrorCodeException(ReaderErrorCode.TransparentErrGeneric);
       }
       else
-        throw new ReaderErrorCodeException(0x3f);
+        throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
 
     }
 
@@ -324,17 +326,17 @@ namespace quaviVan.Functions.SubFunctions
         throw new ArgumentNullException("_data");
 
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x61, null, addr, _data);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_WriteBlock, null, addr, _data);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return false;
           }
@@ -349,7 +351,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -424,10 +426,10 @@ namespace quaviVan.Functions.SubFunctions
           return true;
         }
         else
-          throw new ReaderErrorCodeException(0x24);
+          throw new ReaderErrorCodeException(ReaderErrorCode.TransparentErrGeneric);
       }
       else
-        throw new ReaderErrorCodeException(0x3f);
+        throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
 
     }
 
@@ -467,17 +469,17 @@ namespace quaviVan.Functions.SubFunctions
       dataBytes[0] = (byte)(_data.Length);
       Array.Copy(_data, 0, dataBytes, 1, _data.Length);
 
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x64, null, paramBytes, dataBytes);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_RWBlocks, null, paramBytes, dataBytes);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false); // Do not resend if not ok, because maybe a tag error occured
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false); // Do not resend if not ok, because maybe a tag error occured
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             // Tag error code occured
             return false;
@@ -493,7 +495,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -506,17 +508,17 @@ namespace quaviVan.Functions.SubFunctions
     public static bool LockBlock(ICommunicationHandler _commHandler, byte _address)
     {
       byte[] addr = new byte[] { _address };
-      byte[] tmp = Protocol_3000.GetCommandToSend(0x62, null, addr, null);
+      byte[] cmdToSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ISO15693_LockBlock, null, addr, null);
       try
       {
-        byte[] result = _commHandler.SendAndReceive(tmp, false);
+        byte[] result = _commHandler.SendAndReceive(cmdToSend, false);
         if (result != null)
         {
           if (Protocol_3000.GetResultByte(result) == 0)
           {
             return true;
           }
-          else if (Protocol_3000.GetResultByte(result) == 0x24)
+          else if (Protocol_3000.GetResultByte(result) == (int)Protocol_3000.Status.NoTAG)
           {
             return false;
           }
@@ -531,7 +533,7 @@ namespace quaviVan.Functions.SubFunctions
       catch
       {
       }
-      throw new ReaderErrorCodeException(0x3f);
+      throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
     }
 
     /// <summary>
@@ -581,7 +583,7 @@ namespace quaviVan.Functions.SubFunctions
         // Calculate the start block
         _from = (_from / tagInfo._iblocklength) + tagInfo._offset;
         int actBlock = _from;
-        int ret = 0;
+        int bytesRead = 0;
         // Read the blocks
         do
         {
@@ -595,11 +597,11 @@ namespace quaviVan.Functions.SubFunctions
                 bytesToIgnoreAtBeginning--;
               else
               {
-                if (ret < _length)
+                if (bytesRead < _length)
                 {
-                  returnBytes[ret] = actByte;
+                  returnBytes[bytesRead] = actByte;
                 }
-                ret++;
+                bytesRead++;
               }
 
             }
@@ -607,7 +609,7 @@ namespace quaviVan.Functions.SubFunctions
           else
             return null;
           actBlock++;
-        } while (ret < _length);
+        } while (bytesRead < _length);
       }
       catch
       {
@@ -665,7 +667,7 @@ namespace quaviVan.Functions.SubFunctions
         // Calculate the start block
         _from = (_from / tagInfo._iblocklength) + tagInfo._offset;
         int actBlock = _from;
-        int ret = 0;
+        int bytesRead = 0;
         // Read the blocks
         do
         {
@@ -679,11 +681,11 @@ namespace quaviVan.Functions.SubFunctions
                 bytesToIgnoreAtBeginning--;
               else
               {
-                if (ret < _length)
+                if (bytesRead < _length)
                 {
-                  returnBytes[ret] = actByte;
+                  returnBytes[bytesRead] = actByte;
                 }
-                ret++;
+                bytesRead++;
               }
 
             }
@@ -691,7 +693,7 @@ namespace quaviVan.Functions.SubFunctions
           else
             return null;
           actBlock++;
-        } while (ret < _length);
+        } while (bytesRead < _length);
       }
       catch
       {
@@ -869,17 +871,17 @@ namespace quaviVan.Functions.SubFunctions
       // O.k. - we have the data to write aligned prpoperly - so do the writes...
       _from = (_from / tagInfo._iblocklength) + tagInfo._offset;        // Block where to start
       int startBlock = _from;
-      int blocksWritten = 0;
+      int bytesWritten = 0;
       byte[] block = new byte[tagInfo._iblocklength];
       do
       {
         for (int i = 0; i < block.Length; i++)
         {
-          if (blocksWritten < dataToWrite.Length)
-            block[i] = dataToWrite[blocksWritten];
+          if (bytesWritten < dataToWrite.Length)
+            block[i] = dataToWrite[bytesWritten];
           else
             block[i] = 0x00;
-          blocksWritten++;
+          bytesWritten++;
         }
         if (!WriteBlock(_commHandler, (byte)startBlock, block))
           return false;
@@ -887,7 +889,7 @@ namespace quaviVan.Functions.SubFunctions
           LockBlock(_commHandler, (byte)startBlock);
 
         startBlock++;
-      } while (blocksWritten < lengthToWrite);
+      } while (bytesWritten < lengthToWrite);
 
 
       return true;
@@ -967,17 +969,17 @@ namespace quaviVan.Functions.SubFunctions
       // O.k. - we have the data to write aligned prpoperly - so do the writes...
       _from = (_from / tagInfo._iblocklength) + tagInfo._offset;        // Block where to start
       int startBlock = _from;
-      int blocksWritten = 0;
+      int bytesWritten = 0;
       byte[] block = new byte[tagInfo._iblocklength];
       do
       {
         for (int i = 0; i < block.Length; i++)
         {
-          if (blocksWritten < dataToWrite.Length)
-            block[i] = dataToWrite[blocksWritten];
+          if (bytesWritten < dataToWrite.Length)
+            block[i] = dataToWrite[bytesWritten];
           else
             block[i] = 0x00;
-          blocksWritten++;
+          bytesWritten++;
         }
         if (!WriteBlockAddressed_TransparentHf(_commHandler, tagType, _UID, (byte)startBlock, block))
           return false;
@@ -985,7 +987,7 @@ namespace quaviVan.Functions.SubFunctions
           LockBlock(_commHandler, (byte)startBlock);
 
         startBlock++;
-      } while (blocksWritten < lengthToWrite);
+      } while (bytesWritten < lengthToWrite);
 
 
       return true;

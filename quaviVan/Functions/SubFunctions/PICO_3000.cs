@@ -1,6 +1,7 @@
 using System;
 using quaviVan.Interfaces;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Exceptions;
 using quaviVan.Utils;
 
@@ -31,7 +32,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadUID(ICommunicationHandler _commHandler, uint _systemMask, out int _tagType) {
             _tagType = int.MinValue;
 
-            byte[] toSend = Protocol_3000.GetCommandToSend(177, null, null, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_ReadUID, null, null, null);
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
                 if (rcv != null) {
@@ -42,24 +43,24 @@ namespace quaviVan.Functions.SubFunctions
                          */
                         byte[] block = ReadBlock(_commHandler, 0, int.MinValue, 0x01);
                         if (block != null) {
-                            if ((_systemMask & 512u) != 0) {
+                            if ((_systemMask & (uint)SystemMask.PicoPass) != 0) {
                                 if ((block[5] & 0x20) == 0) {
                                     _tagType = 18;
                                 } else {
                                     _tagType = 249;
                                 }
                             }
-                            if ((_systemMask & 8u) != 0) {
+                            if ((_systemMask & (uint)SystemMask.iIDG) != 0) {
                                 if ((block[5] & 0x20) == 0) {
-                                    _tagType = 243;
+                                    _tagType = (int)Protocol_3000.TagTypeList.PreloadedTagType;
                                 } else {
-                                    _tagType = 248;
+                                    _tagType = (int)Protocol_3000.TagTypeList.MultiISO_ST;
                                 }
                             }
                             return UID;
                         }
                     } else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return null;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -71,7 +72,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -88,7 +89,7 @@ namespace quaviVan.Functions.SubFunctions
             if (_tagType == 249 && (param[0] & 8) == 0) {
                 param[0] |= 8;
             }
-            byte[] toSend = Protocol_3000.GetCommandToSend(183, null, param, null);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_ReadBlock8, null, param, null);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -96,7 +97,7 @@ namespace quaviVan.Functions.SubFunctions
                     if (Protocol_3000.GetResultByte(rcv) == 0)
                         return Protocol_3000.GetDataBytes(rcv);
                     else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return null;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -108,7 +109,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -129,7 +130,7 @@ namespace quaviVan.Functions.SubFunctions
             if (_tagType == 249 && (param[0] & 8) == 0) {
                 param[0] |= 8;
             }
-            byte[] toSend = Protocol_3000.GetCommandToSend(182, null, param, _data);
+            byte[] toSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.PICO_WriteBlock8, null, param, _data);
 
             try {
                 byte[] rcv = _commHandler.SendAndReceive(toSend);
@@ -137,7 +138,7 @@ namespace quaviVan.Functions.SubFunctions
                     if (Protocol_3000.GetResultByte(rcv) == 0)
                         return true;
                     else {
-                        if (Protocol_3000.GetResultByte(rcv) == 36) {
+                        if (Protocol_3000.GetResultByte(rcv) == (int)Protocol_3000.Status.NoTAG) {
                             return false;
                         } else
                             throw new ReaderErrorCodeException(Protocol_3000.GetResultByte(rcv));
@@ -150,7 +151,7 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * If we've come here...error reply/none
              */
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE);
         }
 
         /// <summary>
@@ -165,7 +166,7 @@ namespace quaviVan.Functions.SubFunctions
         /// <exception cref="ArgumentException"/>
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Chip contents if success. Null in case of error/no chip</returns>
-        public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length, uint _systemMask = 512u) {
+        public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length, uint _systemMask = (uint)SystemMask.PicoPass) {
             if (_from < 0 || _length < 0)
                 throw new ArgumentOutOfRangeException("From/Length out of range");
             byte[] _retVal = new byte[_length];
@@ -173,16 +174,16 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * Check if Tag ID is the same or must be read (first time)
              */
-            byte[] retVal;
+            byte[] uid;
             int tagType;
-            retVal = ReadUID(_commHandler, _systemMask, out tagType);
-            if (retVal == null) // probably no tag
+            uid = ReadUID(_commHandler, _systemMask, out tagType);
+            if (uid == null) // probably no tag
                 return null;
             if (_UID != null && _UID.Length > 0) {
-                if (_UID.Length != retVal.Length)
+                if (_UID.Length != uid.Length)
                     throw new ArgumentException("Wrong UID");
                 for (int i = 0; i < _UID.Length; i++) {
-                    if (_UID[i] != retVal[i])
+                    if (_UID[i] != uid[i])
                         throw new ArgumentException("Wrong UID");
                 }
             }
@@ -255,7 +256,7 @@ namespace quaviVan.Functions.SubFunctions
         /// <exception cref="ArgumentNullException"/>
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>true/false</returns>
-        public static bool WriteBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, byte[] _data, bool _lock, uint _systemMask = 512u) {
+        public static bool WriteBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, byte[] _data, bool _lock, uint _systemMask = (uint)SystemMask.PicoPass) {
             if (_from < 0)
                 throw new ArgumentOutOfRangeException("from out of range");
             if (_data == null)
@@ -268,16 +269,16 @@ namespace quaviVan.Functions.SubFunctions
             /*
              * Check if Tag ID is the same or must be read (first time)
              */
-            byte[] retVal;
+            byte[] uid;
             int tagType;
-            retVal = ReadUID(_commHandler, _systemMask, out tagType);
-            if (retVal == null) // probably no tag
+            uid = ReadUID(_commHandler, _systemMask, out tagType);
+            if (uid == null) // probably no tag
                 return false;
             if (_UID != null && _UID.Length > 0) {
-                if (_UID.Length != retVal.Length)
+                if (_UID.Length != uid.Length)
                     throw new ArgumentException("Wrong UID");
                 for (int i = 0; i < _UID.Length; i++) {
-                    if (_UID[i] != retVal[i])
+                    if (_UID[i] != uid[i])
                         throw new ArgumentException("Wrong UID");
                 }
             }
@@ -325,7 +326,7 @@ namespace quaviVan.Functions.SubFunctions
 
             int _from2 = _from / _tagInfo._iblocklength + _tagInfo._offset;
             int bytesSend = 0;
-            int readOptions = 0;
+            int writeOptions = 0;
             int totalDataToSend = 0;
             byte[] toSend = new byte[_tagInfo._iblocklength];
             bool _canSendNew = true;
@@ -344,19 +345,19 @@ namespace quaviVan.Functions.SubFunctions
                 }
 
                 if (_from2 > 255) {
-                    if ((readOptions & 64) == 0)
-                        readOptions |= 64;
-                    _canSendNew = WriteBlock(_commHandler, (byte)readOptions, tagType, (byte)(_from2 - 256 + 3), toSend);
+                    if ((writeOptions & 64) == 0)
+                        writeOptions |= 64;
+                    _canSendNew = WriteBlock(_commHandler, (byte)writeOptions, tagType, (byte)(_from2 - 256 + 3), toSend);
                 } else {
-                    _canSendNew = WriteBlock(_commHandler, (byte)readOptions, tagType, (byte)_from2, toSend);
+                    _canSendNew = WriteBlock(_commHandler, (byte)writeOptions, tagType, (byte)_from2, toSend);
                 }
                 if (_canSendNew == true) {
-                    if ((readOptions & 16) == 0)
-                        readOptions |= 16;
+                    if ((writeOptions & 16) == 0)
+                        writeOptions |= 16;
                     totalDataToSend = bytesSend;
                 } else {
-                    if ((readOptions & 16) != 0) {
-                        readOptions = 0;
+                    if ((writeOptions & 16) != 0) {
+                        writeOptions = 0;
                         continue;
                     }
                     return false;

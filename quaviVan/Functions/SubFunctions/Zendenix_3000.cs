@@ -1,6 +1,7 @@
 using quaviVan.Exceptions;
 using quaviVan.Interfaces;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 
 namespace quaviVan.Functions.SubFunctions
 {
@@ -17,7 +18,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadUID(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] _cmdSend = Protocol_3000.GetCommandToSend(0x71);
+            byte[] _cmdSend = Protocol_3000.GetCommandToSend(CmdGroups_3000.ZENDENIX_ReadUID);
             try
             {
                 byte[] _cmdReceived = _commHandler.SendAndReceive(_cmdSend, false);
@@ -30,7 +31,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                     else
                     {
-                        if (Protocol_3000.GetResultByte(_cmdReceived) == 0x24)
+                        if (Protocol_3000.GetResultByte(_cmdReceived) == (int)Protocol_3000.Status.NoTAG)
                         {
                             return null;
                         }
@@ -47,7 +48,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch { }
 
-            throw new ReaderErrorCodeException(0x3F); // weird Error
+            throw new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE); // weird Error
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Threading;
 using quaviVan.Utils;
 using quaviVan.Exceptions;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Interfaces;
 using quaviVan.Utils.TELID;
 
@@ -17,7 +18,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadROC(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA1);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadROC);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -28,7 +29,7 @@ namespace quaviVan.Functions.SubFunctions
                         _tagType = 246;
                         return (Protocol_3000.GetDataBytes(res));
                     }
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -36,7 +37,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static byte[] ReadROC(ICommunicationHandler _commHandler)
         {
@@ -48,7 +49,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] pData = new byte[1];
             pData[0] = _address;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA3, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -56,7 +57,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -64,13 +65,13 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock(ICommunicationHandler _commHandler, byte _address, byte[] _data)
         {
             byte[] pData = new byte[1];
             pData[0] = _address;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xA2, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -78,7 +79,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -86,7 +87,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock16(ICommunicationHandler _commHandler, int _address)
@@ -94,7 +95,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xD3, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock16, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -102,7 +103,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -110,14 +111,14 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock16(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xD2, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock16, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -125,7 +126,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -133,7 +134,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock64(ICommunicationHandler _commHandler, int _address)
@@ -141,7 +142,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDF, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock64, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -149,7 +150,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -157,14 +158,14 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock64(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
             byte[] pData = new byte[2];
             pData[0] = (byte)((_address & 0xFF00) >> 8);
             pData[1] = (byte)(_address & 0xFF);
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDE, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock64, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -172,7 +173,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -180,7 +181,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
         public static byte[] ReadBlock128(ICommunicationHandler _commHandler, int _address)
@@ -199,7 +200,7 @@ namespace quaviVan.Functions.SubFunctions
                 pData[0] = (byte)((_address & 0xFF00) >> 8);
                 pData[1] = (byte)(_address & 0xFF);
             }
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDB, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_ReadBlock128, null, pData, null);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -207,7 +208,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (Protocol_3000.GetDataBytes(res));
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -215,7 +216,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static bool WriteBlock128(ICommunicationHandler _commHandler, int _address, byte[] _data)
         {
@@ -233,7 +234,7 @@ namespace quaviVan.Functions.SubFunctions
                 pData[0] = (byte)((_address & 0xFF00) >> 8);
                 pData[1] = (byte)(_address & 0xFF);
             }
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xDA, null, pData, _data);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_WriteBlock128, null, pData, _data);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -241,7 +242,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     if (Protocol_3000.GetResultByte(res) == 0)
                         return (true);
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (false);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -249,7 +250,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
 
 		public static TELIDSensorResultInfo GetSensor(ICommunicationHandler _commHandler, byte _type)
@@ -259,7 +260,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] pData = new byte[2];
             pData[0] = _type;
             pData[1] = 0;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 			try
 			{
 				byte[] res = _commHandler.SendAndReceive(cmd);
@@ -304,7 +305,7 @@ namespace quaviVan.Functions.SubFunctions
 							pData[0] = pSN[0];
 							pData[1] = pSN[1];
 							pData[2] = 1;
-							cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+							cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 							res = _commHandler.SendAndReceive(cmd);
 							if (res != null)
 							{
@@ -323,7 +324,7 @@ namespace quaviVan.Functions.SubFunctions
 
 									pData[0] = 0xFF;
 									pData[1] = 0;
-									cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+									cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 									res = _commHandler.SendAndReceive(cmd);
 									if (res != null)
 									{
@@ -341,7 +342,7 @@ namespace quaviVan.Functions.SubFunctions
                                                         }
                                                         catch
                                                         {
-                                                            throw (new ReaderErrorCodeException(0x3F));
+                                                            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                         }
                                                     }
                                                     break;
@@ -359,7 +360,7 @@ namespace quaviVan.Functions.SubFunctions
                                                                 }
                                                                 catch
                                                                 {
-                                                                    throw (new ReaderErrorCodeException(0x3F));
+                                                                    throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                                 }
                                                                 Reader_3000.ReadReaderID(_commHandler);
                                                             }
@@ -372,7 +373,7 @@ namespace quaviVan.Functions.SubFunctions
                                                                 }
                                                                 catch
                                                                 {
-                                                                    throw (new ReaderErrorCodeException(0x3F));
+                                                                    throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                                 }
                                                                 Reader_3000.ReadReaderID(_commHandler);
                                                             }
@@ -386,7 +387,7 @@ namespace quaviVan.Functions.SubFunctions
                                                             }
                                                             catch
                                                             {
-                                                                throw (new ReaderErrorCodeException(0x3F));
+                                                                throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
                                                             }
                                                             Reader_3000.ReadReaderID(_commHandler);
                                                             break;
@@ -397,7 +398,7 @@ namespace quaviVan.Functions.SubFunctions
 											pData = new byte[2];
 											pData[0] = _type;
 											pData[1] = 0;
-											cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+											cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 											res = _commHandler.SendAndReceive(cmd);
 											if (res != null)
 											{
@@ -413,19 +414,19 @@ namespace quaviVan.Functions.SubFunctions
 														(resultSensor3.SerialNumber != resultSensor.SerialNumber)
 														) throw (new Exception("Wrong TELID found"));
 												}
-												else if (Protocol_3000.GetResultByte(res) == 0x24)
+												else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 													return (null);
 												else
 													throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
 											}
 											else
 											{
-												throw (new ReaderErrorCodeException(0x3F));
+												throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 											}
 										}
 										else
 										{
-											if (Protocol_3000.GetResultByte(res) == 0x24)
+											if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 												return (null);
 											else
 												throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -433,12 +434,12 @@ namespace quaviVan.Functions.SubFunctions
 									}
 									else
 									{
-										throw (new ReaderErrorCodeException(0x3F));
+										throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 									}
 								}
 								else
 								{
-									if (Protocol_3000.GetResultByte(res) == 0x24)
+									if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 										return (null);
 									else
 										throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -446,7 +447,7 @@ namespace quaviVan.Functions.SubFunctions
 							}
 							else
 							{
-								throw (new ReaderErrorCodeException(0x3F));
+								throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 							}
 						}
 
@@ -454,7 +455,7 @@ namespace quaviVan.Functions.SubFunctions
 
 						pData[0] = 0xFF;
 						pData[1] = 0;
-						cmd = Protocol_3000.GetCommandToSend(0xBD, null, pData, null);
+						cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_L_GetSensor, null, pData, null);
 						res = _commHandler.SendAndReceive(cmd);
 						if (res != null)
 						{
@@ -463,7 +464,7 @@ namespace quaviVan.Functions.SubFunctions
 								resultSensor.SetMeasurementBytes(Protocol_3000.GetDataBytes(res));
 								return (resultSensor);
 							}
-							else if (Protocol_3000.GetResultByte(res) == 0x24)
+							else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 								return (null);
 							else
 								throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -471,7 +472,7 @@ namespace quaviVan.Functions.SubFunctions
 					}
 					else
 					{
-						if (Protocol_3000.GetResultByte(res) == 0x24)
+						if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
 							return (null);
 						else
 							throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -480,7 +481,7 @@ namespace quaviVan.Functions.SubFunctions
 			}
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
 			catch {; }
-			throw (new ReaderErrorCodeException(0x3F));
+			throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
 		}
 
         public static byte[] ReadBytes(ICommunicationHandler _commHandler, byte[] _UID, int _from, int _length)
@@ -489,18 +490,18 @@ namespace quaviVan.Functions.SubFunctions
                 throw (new ArgumentOutOfRangeException("From/Length out of range"));
             byte[] rData = new byte[_length];
 
-            byte[] uZENDENIX;
+            byte[] tagUid;
             int tagType;
-            uZENDENIX = ReadROC(_commHandler, out tagType);
-            if (uZENDENIX == null) return (null);
+            tagUid = ReadROC(_commHandler, out tagType);
+            if (tagUid == null) return (null);
 
             if ((_UID != null) && (_UID.Length > 0))
             {
-                if (_UID.Length != uZENDENIX.Length)
+                if (_UID.Length != tagUid.Length)
                     throw (new ArgumentException("Wrong UID"));
                 for (int i = 0; i < _UID.Length; ++i)
                 {
-                    if (_UID[i] != uZENDENIX[i])
+                    if (_UID[i] != tagUid[i])
                         throw (new ArgumentException("Wrong UID"));
                 }
             }
@@ -509,11 +510,11 @@ namespace quaviVan.Functions.SubFunctions
             if (_from % tagInfo._iblocklength > 0)
                 offset = _from % tagInfo._iblocklength;
             _from = _from / tagInfo._iblocklength + tagInfo._offset;
-            int i2 = _from;
+            int blockAddress = _from;
             int count = 0;
             do
             {
-                byte[] block = ReadBlock64(_commHandler, (byte)i2);
+                byte[] block = ReadBlock64(_commHandler, (byte)blockAddress);
                 if (block != null)
                 {
                     foreach (byte b in block)
@@ -532,7 +533,7 @@ namespace quaviVan.Functions.SubFunctions
                 {
                     return (null);
                 }
-                ++i2;
+                ++blockAddress;
             }
             while (count < _length);
             return (rData);
@@ -549,22 +550,22 @@ namespace quaviVan.Functions.SubFunctions
             int length = _data.Length;
             byte[] pData = _data;
 
-            byte[] uZENDENIX;
+            byte[] tagUid;
             int tagType;
-            uZENDENIX = ReadROC(_commHandler, out tagType);
-            if (uZENDENIX == null) return (false);
+            tagUid = ReadROC(_commHandler, out tagType);
+            if (tagUid == null) return (false);
 
-            if (_UID.Length != uZENDENIX.Length)
+            if (_UID.Length != tagUid.Length)
                 throw (new ArgumentException("Wrong UID"));
             for (int i = 0; i < _UID.Length; ++i)
             {
-                if (_UID[i] != uZENDENIX[i])
+                if (_UID[i] != tagUid[i])
                     throw (new ArgumentException("Wrong UID"));
             }
             HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
             if (_from % tagInfo._iblocklength != 0)
             {
-                int from = (_from / (int)tagInfo._iblocklength) * (int)tagInfo._iblocklength;
+                int from = (_from / tagInfo._iblocklength) * tagInfo._iblocklength;
                 byte[] newData = ReadBytes(_commHandler, _UID, from, _from - from);
                 if (newData != null)
                 {
@@ -581,16 +582,16 @@ namespace quaviVan.Functions.SubFunctions
             }
             if (length % tagInfo._iblocklength != 0)
             {
-                int len2 = ((length / ((int)tagInfo._iblocklength)) + 1) * tagInfo._iblocklength;
-                int from = len2 - length;
-                byte[] newData = ReadBytes(_commHandler, _UID, _from + length, from);
+                int paddedLength = ((length / tagInfo._iblocklength) + 1) * tagInfo._iblocklength;
+                int fillLength = paddedLength - length;
+                byte[] newData = ReadBytes(_commHandler, _UID, _from + length, fillLength);
                 if (newData != null)
                 {
-                    byte[] pData2 = new byte[len2];
+                    byte[] pData2 = new byte[paddedLength];
                     Array.Copy(pData, 0, pData2, 0, pData.Length);
                     Array.Copy(newData, 0, pData2, pData.Length, newData.Length);
                     pData = pData2;
-                    length = len2;
+                    length = paddedLength;
                 }
                 else
                 {
@@ -598,22 +599,22 @@ namespace quaviVan.Functions.SubFunctions
                 }
             }
             _from = _from / tagInfo._iblocklength + tagInfo._offset;
-            int i2 = _from;
+            int blockAddress = _from;
             int count = 0;
             byte[] block = new byte[tagInfo._iblocklength];
             do
             {
-                for (int i3 = 0; i3 < block.Length; ++i3)
+                for (int i = 0; i < block.Length; ++i)
                 {
                     if (count < pData.Length)
-                        block[i3] = pData[count];
+                        block[i] = pData[count];
                     else
-                        block[i3] = 0;
+                        block[i] = 0;
                     ++count;
                 }
-                if (!WriteBlock64(_commHandler, (byte)i2, block))
+                if (!WriteBlock64(_commHandler, (byte)blockAddress, block))
                     return (false);
-                ++i2;
+                ++blockAddress;
             }
             while (count < length);
             return (true);

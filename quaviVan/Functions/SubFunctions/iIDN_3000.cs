@@ -1,6 +1,7 @@
 using quaviVan.Utils;
 using quaviVan.Exceptions;
 using quaviVan.Protocols;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Interfaces;
 using quaviVan.Utils.TELID;
 
@@ -11,7 +12,7 @@ namespace quaviVan.Functions.SubFunctions
         public static byte[] ReadROC(ICommunicationHandler _commHandler, out int _tagType)
         {
             _tagType = int.MinValue;
-            byte[] cmd = Protocol_3000.GetCommandToSend(0x8C);
+            byte[] cmd = Protocol_3000.GetCommandToSend(CmdGroups_3000.sydaRel_N_ReadROC);
             try
             {
                 byte[] res = _commHandler.SendAndReceive(cmd);
@@ -22,7 +23,7 @@ namespace quaviVan.Functions.SubFunctions
                         _tagType = 242;
                         return (Protocol_3000.GetDataBytes(res));
                     }
-                    else if (Protocol_3000.GetResultByte(res) == 0x24)
+                    else if (Protocol_3000.GetResultByte(res) == (int)Protocol_3000.Status.NoTAG)
                         return (null);
                     else
                         throw (new ReaderErrorCodeException(Protocol_3000.GetResultByte(res)));
@@ -30,7 +31,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch (ReaderErrorCodeException rErr) { throw (rErr); }
             catch {; }
-            throw (new ReaderErrorCodeException(0x3F));
+            throw (new ReaderErrorCodeException(Error_3000.COULD_NOT_EXECUTE));
         }
         public static byte[] ReadROC(ICommunicationHandler _commHandler)
         {
