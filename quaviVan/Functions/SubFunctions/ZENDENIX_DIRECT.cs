@@ -2,6 +2,7 @@ using System;
 
 using quaviVan.Exceptions;
 using quaviVan.Functions.Command_Parts;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Utils;
 using quaviVan.Interfaces;
 
@@ -14,7 +15,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                0,
+                CmdGroups_ZENDENIX.APPL_STATE,
                 null,
                 new byte[] { 
                     _subCmd
@@ -42,7 +43,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                1,
+                CmdGroups_ZENDENIX.SEARCH_TXP,
                 null,
                 new byte[] { 
                     _rfStd
@@ -70,7 +71,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                23,
+                CmdGroups_ZENDENIX.SEARCH_TXP_2,
                 null,
                 new byte[] { 
                     _rfStd
@@ -106,7 +107,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                2,
+                CmdGroups_ZENDENIX.SELECT_TXP,
                 null,
                 byt_select_txp,
                 null);
@@ -140,7 +141,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                24,
+                CmdGroups_ZENDENIX.SELECT_TXP_2,
                 null,
                 byt_select_txp,
                 null);
@@ -177,7 +178,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                3,
+                CmdGroups_ZENDENIX.SEARCH_SEGMENT,
                 null,
                 byt_segmentinfo,
                 _stamps);
@@ -214,7 +215,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                25,
+                CmdGroups_ZENDENIX.SEARCH_SEGMENT_2,
                 null,
                 byt_segmentinfo,
                 _stamps);
@@ -240,7 +241,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                28,
+                CmdGroups_ZENDENIX.SELECT_USER_KEY,
                 null,
                 new byte[] { 
                     _index
@@ -268,7 +269,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                34,
+                CmdGroups_ZENDENIX.SWITCH_FS,
                 null,
                 new byte[] { 
                     _fileSystem
@@ -302,7 +303,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                5,
+                CmdGroups_ZENDENIX.READ,
                 null,
                 byt_read_block,
                 null);
@@ -334,7 +335,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                4,
+                CmdGroups_ZENDENIX.WRITE,
                 null,
                 byt_write_block,
                 _data);
@@ -369,7 +370,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                6,
+                CmdGroups_ZENDENIX.MAKE_CRC,
                 null,
                 byt_make_crc,
                 null);
@@ -404,7 +405,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                7,
+                CmdGroups_ZENDENIX.CHECK_CRC,
                 null,
                 byt_check_crc,
                 null);
@@ -430,7 +431,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                30,
+                CmdGroups_ZENDENIX.READ_DCF,
                 null,
                 null,
                 null);
@@ -461,7 +462,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                31,
+                CmdGroups_ZENDENIX.WRITE_DCF,
                 null,
                 byt_write_dcf,
                 null);
@@ -492,7 +493,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                9,
+                CmdGroups_ZENDENIX.SET_IDB,
                 null,
                 byt_set_id,
                 _toWrite);
@@ -518,7 +519,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                10,
+                CmdGroups_ZENDENIX.GET_IDB,
                 null,
                 new byte[] { 
                     _tagNum
@@ -546,7 +547,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                11,
+                CmdGroups_ZENDENIX.SET_PORT,
                 null,
                 new byte[] { 
                     _direction, 
@@ -575,7 +576,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                12,
+                CmdGroups_ZENDENIX.GET_PORT,
                 null,
                 null,
                 null);
@@ -608,7 +609,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                13,
+                CmdGroups_ZENDENIX.SET_BUZZER,
                 null,
                 byt_buzzer,
                 null);
@@ -641,7 +642,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                26,
+                CmdGroups_ZENDENIX.SET_USER_KEY,
                 null,
                 byt_user_key,
                 _key);
@@ -667,7 +668,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                27,
+                CmdGroups_ZENDENIX.GET_USER_KEY,
                 null,
                 new byte[] { 
                     _index
@@ -703,7 +704,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                50,
+                CmdGroups_ZENDENIX.SEND_NDEF_MESSAGE,
                 null,
                 byt_Send_Ndef_Message,
                 _data);
@@ -729,7 +730,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                51,
+                CmdGroups_ZENDENIX.POLL_NDEF_MESSAGE,
                 null,
                 null,
                 null);
@@ -755,7 +756,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                240,
+                CmdGroups_ZENDENIX.AUTH_A,
                 null,
                 null,
                 null);
@@ -781,7 +782,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                241,
+                CmdGroups_ZENDENIX.AUTH_B,
                 null,
                 null,
                 _encryptedData);
@@ -807,7 +808,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                242,
+                CmdGroups_ZENDENIX.ENCRYPTED,
                 null,
                 new byte[] { 
                     (byte)_encryptedData.Length
@@ -835,7 +836,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                32,
+                CmdGroups_ZENDENIX.AUTHENTICATE_TXP,
                 null,
                 null,
                 _tlvStream);
@@ -861,7 +862,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                35,
+                CmdGroups_ZENDENIX.MIFARE,
                 null,
                 null,
                 _tlvStream);
@@ -887,7 +888,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                8,
+                CmdGroups_ZENDENIX.ENVELOPE,
                 null,
                 new byte[] { 
                     (byte)_transparentCmd.Length
@@ -915,7 +916,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                33,
+                CmdGroups_ZENDENIX.ENVELOPE_2,
                 null,
                 null,
                 _tlvStream);
@@ -947,7 +948,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                20,
+                CmdGroups_ZENDENIX.GET_INFO,
                 null,
                 byt_segmentInfo,
                 null);
@@ -973,7 +974,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                14,
+                CmdGroups_ZENDENIX.SET_MASTER_DATA_TIMEOUT,
                 null,
                 new byte[] { 
                     _timeoutMinutes
@@ -1019,7 +1020,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                15,
+                CmdGroups_ZENDENIX.ADD_MASTER_DATA,
                 null,
                 byt_add_md,
                 null);
@@ -1057,7 +1058,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                16,
+                CmdGroups_ZENDENIX.GET_MASTER_DATA,
                 null,
                 byt_get_md,
                 null);
@@ -1083,7 +1084,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                17,
+                CmdGroups_ZENDENIX.CLEAR_MASTER_DATA,
                 null,
                 new byte[] { 
                     _place
@@ -1111,7 +1112,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                21,
+                CmdGroups_ZENDENIX.ADD_SEGMENT,
                 null,
                 new byte[] { 
                     _segmentNumber
@@ -1139,7 +1140,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                22,
+                CmdGroups_ZENDENIX.REMOVE_SEGMENT,
                 null,
                 new byte[] { 
                     _segmentNumber
@@ -1167,7 +1168,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                18,
+                CmdGroups_ZENDENIX.READ_AMp_DATA,
                 null,
                 null,
                 null);
@@ -1225,7 +1226,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                19,
+                CmdGroups_ZENDENIX.WRITE_AMp_DATA,
                 null,
                 byt_write_amp,
                 null);
@@ -1254,7 +1255,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                29,
+                CmdGroups_ZENDENIX.CONFIG_TXP,
                 null,
                 byt_config_txp,
                 null);
@@ -1285,7 +1286,7 @@ namespace quaviVan.Functions.SubFunctions
             
             // Build Command
             byte[] sendData = Protocols.Protocol_ZENDENIX.GetCommandToSend(
-                36,
+                CmdGroups_ZENDENIX.ZENDENIX_CASH,
                 null,
                 byt_zendenix_cash,
                 _cashParam);
