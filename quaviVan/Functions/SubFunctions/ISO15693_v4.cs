@@ -26,7 +26,7 @@ namespace quaviVan.Functions.SubFunctions
             _tagType = int.MinValue;
 
             byte[] sendingBytes = Protocol_v4.GetCommandToSend(
-                                    0x50,
+                                    CmdGroups_v4.HF,
                                     CmdList_v4.HF_ISO15693_UID,
                                     StdParams_v4.GET);
             try

@@ -14,7 +14,7 @@ namespace quaviVan.Functions.SubFunctions
         public static ReaderIDInfo GetReaderInformation(ICommunicationHandler _commHandler)
         {
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_GetReaderInformation,
                         StdParams_v4.GET
                         );
@@ -46,7 +46,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x00, _state };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_RFState,
                         paramsToSend
                         );
@@ -77,7 +77,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x00, _boost1, _boost2 };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Power,
                         paramsToSend
                         );
@@ -110,7 +110,7 @@ namespace quaviVan.Functions.SubFunctions
 
             byte[] paramsToSend = new byte[] { 0x00, _Qvalue };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Q,
                         paramsToSend
                         );
@@ -140,7 +140,7 @@ namespace quaviVan.Functions.SubFunctions
         {
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Q,
                         StdParams_v4.GET
                         );
@@ -173,7 +173,7 @@ namespace quaviVan.Functions.SubFunctions
             paramsToSend[1] += (byte)(_antennaMask & 0x7F);         //antennas 0-6
             paramsToSend[2] += (byte)((_antennaMask >> 7) & 0x7F);  //antennas 7-13
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Antenna,
                         paramsToSend
                         );
@@ -204,7 +204,7 @@ namespace quaviVan.Functions.SubFunctions
         public static SelectedAntennaInfo GetSelectedAntennaInfo(ICommunicationHandler _commHandler)
         {
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Antenna,
                         StdParams_v4.GET
                         );
@@ -249,7 +249,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] dataToSend = new byte[] { _toWrite };
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_ConfigEEPROM,
                         paramsToSend,
                         dataToSend
@@ -295,7 +295,7 @@ namespace quaviVan.Functions.SubFunctions
                     (byte)(_address & 0x0000FF) };
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_ConfigEEPROM,
                         paramsToSend,
                         _toWrite
@@ -423,7 +423,7 @@ namespace quaviVan.Functions.SubFunctions
                     0x01 };
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_ConfigEEPROM,
                         paramsToSend
                         );
@@ -469,7 +469,7 @@ namespace quaviVan.Functions.SubFunctions
                     _numToRead };
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_ConfigEEPROM,
                         paramsToSend
                         );
@@ -587,7 +587,7 @@ namespace quaviVan.Functions.SubFunctions
         public static bool SoftReset(ICommunicationHandler _commHandler)
         {
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_SoftReset,
                         StdParams_v4.SET
                         );
@@ -616,7 +616,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x01, 0x00 };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_GetHardwareInformation,
                         paramsToSend
                         );
@@ -648,7 +648,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x01, 0x10 };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_GetHardwareInformation,
                         paramsToSend
                         );
@@ -688,7 +688,7 @@ namespace quaviVan.Functions.SubFunctions
                 0x00};
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_DataMemory,
                         paramsToSend,
                         _toWrite
@@ -729,7 +729,7 @@ namespace quaviVan.Functions.SubFunctions
                 _param};
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_DataMemory,
                         paramsToSend
                         );
@@ -765,7 +765,7 @@ namespace quaviVan.Functions.SubFunctions
                 _numToRead};
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_DataMemory,
                         paramsToSend
                         );
@@ -811,7 +811,7 @@ namespace quaviVan.Functions.SubFunctions
             }
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Buzzer,
                         paramsToSend
                         );
@@ -846,7 +846,7 @@ namespace quaviVan.Functions.SubFunctions
             paramsToSend[0x02] = _timeOn;
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_LED,
                         paramsToSend
                         );
@@ -927,7 +927,7 @@ namespace quaviVan.Functions.SubFunctions
 
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_Display,
                         paramsToSend
                         );
@@ -958,7 +958,7 @@ namespace quaviVan.Functions.SubFunctions
             byte[] dateTimeToSet = BcdFunctions.DateTimeToArray(_currentDateTime, true);
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_TimeDate,
                         StdParams_v4.SET,
                         dateTimeToSet
@@ -1006,7 +1006,7 @@ namespace quaviVan.Functions.SubFunctions
             }
 
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_TimeDate,
                         StdParams_v4.SET,
                         dataToSend
@@ -1036,7 +1036,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x01 };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_TimeDate,
                         paramsToSend
                         );
@@ -1064,7 +1064,7 @@ namespace quaviVan.Functions.SubFunctions
         public static bool StopScript(ICommunicationHandler _commHandler)
         {
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_StopScript,
                         StdParams_v4.SET
                         );
@@ -1093,7 +1093,7 @@ namespace quaviVan.Functions.SubFunctions
         {
             byte[] paramsToSend = new byte[] { 0x01, _source };
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_GetTrigger,
                         paramsToSend
                         );
@@ -1121,7 +1121,7 @@ namespace quaviVan.Functions.SubFunctions
         public static bool SendSpcTrigger(ICommunicationHandler _commHandler, byte[] _scriptData)
         {
             byte[] dataSend = Protocol_v4.GetCommandToSend(
-                        0x10,
+                        CmdGroups_v4.Reader,
                         CmdList_v4.Reader_SpcTrigger,
                         StdParams_v4.SET,
                         _scriptData
