@@ -23,10 +23,10 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Reader ID info (length: 8 bytes) in case of success, null in case of error</returns>
         public static ReaderIDInfo ReadReaderID(ICommunicationHandler _commHandler) {
-            byte[] _2_rZendenix = GetIDB_DataBytes(_commHandler, 0x02);
-            byte[] _2_r = new byte[_2_rZendenix.Length - 2];
-            Array.Copy(_2_rZendenix, 2, _2_r, 0, _2_r.Length);
-            _commHandler.InternalReaderParams.ReaderIdInfo = new ReaderIDInfo(_2_r);
+            byte[] _idbData = GetIDB_DataBytes(_commHandler, 0x02);
+            byte[] _readerIdBytes = new byte[_idbData.Length - 2];
+            Array.Copy(_idbData, 2, _readerIdBytes, 0, _readerIdBytes.Length);
+            _commHandler.InternalReaderParams.ReaderIdInfo = new ReaderIDInfo(_readerIdBytes);
             return _commHandler.InternalReaderParams.ReaderIdInfo;
         }
 
@@ -37,15 +37,15 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Current application state</returns>
         public static byte GetApplState(ICommunicationHandler _commHandler) {
-            byte[] _1_r = ZENDENIX_DIRECT.ApplState(_commHandler, 0x00);
-            if (_1_r != null) {
-                if (Protocol_ZENDENIX.GetResultByte(_1_r) == 0) {
-                    byte[] _2_r = Protocol_ZENDENIX.GetDataBytes(_1_r);
-                    if (_2_r != null) {
-                        return _2_r[0];
+            byte[] _response = ZENDENIX_DIRECT.ApplState(_commHandler, 0x00);
+            if (_response != null) {
+                if (Protocol_ZENDENIX.GetResultByte(_response) == 0) {
+                    byte[] _data = Protocol_ZENDENIX.GetDataBytes(_response);
+                    if (_data != null) {
+                        return _data[0];
                     }
                 } else {
-                    throw new ReaderErrorCodeException(Protocol_ZENDENIX.GetResultByte(_1_r));
+                    throw new ReaderErrorCodeException(Protocol_ZENDENIX.GetResultByte(_response));
                 }
             }
             throw new ReaderErrorCodeException(63);
@@ -60,9 +60,9 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>true/false</returns>
         public static bool SetApplState(ICommunicationHandler _commHandler, byte _state) {
-            byte[] _1_r = ZENDENIX_DIRECT.ApplState(_commHandler, _state);
-            if (_1_r != null) {
-                return (Protocol_ZENDENIX.GetResultByte(_1_r) == 0);
+            byte[] _response = ZENDENIX_DIRECT.ApplState(_commHandler, _state);
+            if (_response != null) {
+                return (Protocol_ZENDENIX.GetResultByte(_response) == 0);
             }
             throw new ReaderErrorCodeException(63);
         }
@@ -76,9 +76,9 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>true/false</returns>
         public static bool SetIDB(ICommunicationHandler _commHandler, byte _tagNum, byte[] _toWrite) {
-            byte[] _1_r = ZENDENIX_DIRECT.SetIDB(_commHandler, _tagNum, _toWrite);
-            if (_1_r != null) {
-                return Protocol_ZENDENIX.GetResultByte(_1_r) == 0;
+            byte[] _response = ZENDENIX_DIRECT.SetIDB(_commHandler, _tagNum, _toWrite);
+            if (_response != null) {
+                return Protocol_ZENDENIX.GetResultByte(_response) == 0;
             }
             throw new ReaderErrorCodeException(63);
         }
@@ -91,15 +91,15 @@ namespace quaviVan.Functions.SubFunctions {
         /// <exception cref="ReaderErrorCodeException"/>
         /// <returns>Retrieved data on success, throws exception in case of error</returns>
         public static byte[] GetIDB_DataBytes(ICommunicationHandler _commHandler, byte _tagNum) {
-            byte[] _1_r = ZENDENIX_DIRECT.GetIDB(_commHandler, _tagNum);
-            if (_1_r != null) {
-                if (Protocol_ZENDENIX.GetResultByte(_1_r) == 0) {
-                    byte[] _2_r = Protocol_ZENDENIX.GetDataBytes(_1_r);
-                    if (_2_r != null) {
-                        return _2_r;
+            byte[] _response = ZENDENIX_DIRECT.GetIDB(_commHandler, _tagNum);
+            if (_response != null) {
+                if (Protocol_ZENDENIX.GetResultByte(_response) == 0) {
+                    byte[] _data = Protocol_ZENDENIX.GetDataBytes(_response);
+                    if (_data != null) {
+                        return _data;
                     }
                 } else {
-                    throw new ReaderErrorCodeException(Protocol_ZENDENIX.GetResultByte(_1_r));
+                    throw new ReaderErrorCodeException(Protocol_ZENDENIX.GetResultByte(_response));
                 }
             }
             throw new ReaderErrorCodeException(63);
