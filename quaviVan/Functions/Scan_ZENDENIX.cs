@@ -84,7 +84,7 @@ namespace quaviVan.Functions
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -100,7 +100,7 @@ namespace quaviVan.Functions
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -117,7 +117,7 @@ namespace quaviVan.Functions
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -133,7 +133,7 @@ namespace quaviVan.Functions
                 {
                     if (nfcPhoneMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         nfcPhoneMode = false;
                     }
                     rfTransponderMode = true;
@@ -150,7 +150,7 @@ namespace quaviVan.Functions
             //and set the reader back in HF transponder mode...
             try
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             }
             catch { }
 

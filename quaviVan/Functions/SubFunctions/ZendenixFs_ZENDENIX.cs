@@ -95,7 +95,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             if ((_systemMask & 0x00000040) != 0)
             {
-                if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, 2); }
+                if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }
                 _uids = ZendenixRf_ZENDENIX.ReadUIDs(_commHandler, out _);  // WithCheckBytes
                 if (_uids != null && _uids.Count > 0)
                 {
@@ -130,21 +130,21 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_UID != null && _foundTag.Index == -1)
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 throw new ArgumentException("Wrong UID");
             }
 
             // 2. SelectTxp with ReceivedIndex
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _foundTag.RfType, (byte)_foundTag.Index, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 3. SearchSegment Command -> Needs password for locks
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _page, 0, null); // No Password Needed, Get Read Access if free/none/public
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 4. Read bytes
             _resultPart = ZENDENIX_DIRECT.Read(_commHandler, _from, (byte)_length);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 byte[] _readBytes = new byte[Protocol_ZENDENIX.GetDataLength(_resultPart) - 1];  // Without first result byte                    
@@ -152,7 +152,7 @@ namespace quaviVan.Functions.SubFunctions
 
                 return _readBytes;
             }
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             return null;
         }
 
@@ -177,27 +177,27 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_UID != null && _foundTag.Index == -1)
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 throw new ArgumentException("Wrong UID");
             }
 
             // 2. SelectTxp with ReceivedIndex
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _foundTag.RfType, (byte)_foundTag.Index, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return false; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return false; }
 
             // 3. SearchSegment Command -> Needs password for locked pages
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _page, 0, null); // No Password Needed, Get Read Access if free/none/public
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return false; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return false; }
 
             // 4. Write bytes
             _resultPart = ZENDENIX_DIRECT.Write(_commHandler, _from, _data);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 return true;
             }
             
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             return false;
         }
 
@@ -326,7 +326,7 @@ namespace quaviVan.Functions.SubFunctions
                 }
                 if (_foundIndex == -1 && (_systemMask & 0x00000040) != 0)
                 {
-                    if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, 2); }  // Necessary before Zendenix -> back to idle
+                    if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }  // Necessary before Zendenix -> back to idle
                     _rfType = 0;
                     List<byte[]> _uids = ZendenixRf_ZENDENIX.ReadUIDs(_commHandler, out _);  // WithCheckBytes
                     if (_uids != null && _uids.Count > 0)
@@ -339,7 +339,7 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_foundIndex == -1 || _uidToUse == null)
             { 
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 if (_UID != null)
                 {
                     throw new ArgumentException("Wrong UID");
@@ -349,15 +349,15 @@ namespace quaviVan.Functions.SubFunctions
 
             // 2. SelectTxp
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _rfType, (byte)_foundIndex, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 3. SearchSegment(Header) Command
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _firstSegmentSearch, 0, _segmentStampBytes);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 4. Read Segment-Header
             _resultPart = ZENDENIX_DIRECT.Read(_commHandler, 0, 7);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 byte[] _readBytes = new byte[Protocol_ZENDENIX.GetDataLength(_resultPart) - 1];  // Without first result byte                    
@@ -375,7 +375,7 @@ namespace quaviVan.Functions.SubFunctions
                 return new PersonalBadgeResultInfo(_uidToUse, _zendenixIIDfake);
             }
 
-            Reader_ZENDENIX.SetApplState(_commHandler, 2); return null;
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null;
         }
     }
 }
