@@ -80,7 +80,7 @@ namespace quaviVan.Functions
             do
             {
                 //ISO15693 (SLE66)
-                if (((_systemMask & 0x00000001u) > 0) || ((_systemMask & 0x10000000u) > 0) || ((_systemMask & 0x20000000u) > 0))
+                if (((_systemMask & (uint)SystemMask.ISO15693) > 0) || ((_systemMask & (uint)SystemMask.ISO14443) > 0) || ((_systemMask & (uint)SystemMask.TYPE5) > 0))
                 {
                     if (rfTransponderMode)
                     {
@@ -96,7 +96,7 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-A
-                if ((_systemMask & 0x00000100u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443A) > 0)
                 {
                     if (rfTransponderMode)
                     {
@@ -113,7 +113,7 @@ namespace quaviVan.Functions
 
 
                 //NFC-B
-                if ((_systemMask & 0x00000800u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443B) > 0)
                 {
                     if (rfTransponderMode)
                     {
@@ -129,7 +129,7 @@ namespace quaviVan.Functions
                 }
 
                 //ZENDENIX RF Transponders
-                if ((_systemMask & 0x00000040u) > 0)
+                if ((_systemMask & (uint)SystemMask.LEGICLTM) > 0)
                 {
                     if (nfcPhoneMode)
                     {

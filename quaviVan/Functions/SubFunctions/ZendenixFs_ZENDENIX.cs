@@ -54,7 +54,7 @@ namespace quaviVan.Functions.SubFunctions
             bool _wasFindAnything = false;
             List<byte[]> _uids;
 
-            if ((_systemMask & 0x00000001) != 0 || (_systemMask & 0x10000000) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO15693_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -67,7 +67,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000100) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO14443A) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO14443A_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -80,7 +80,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000800) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO14443B) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO14443B_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -93,7 +93,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000040) != 0)
+            if ((_systemMask & (uint)SystemMask.LEGICLTM) != 0)
             {
                 if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }
                 _uids = ZendenixRf_ZENDENIX.ReadUIDs(_commHandler, out _);  // WithCheckBytes
@@ -291,7 +291,7 @@ namespace quaviVan.Functions.SubFunctions
             else
             {
                 bool _wasUidProtocol = false;
-                if ((_systemMask & 0x00000001) != 0 || (_systemMask & 0x10000000) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 1;
@@ -302,7 +302,7 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000100) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.ISO14443A) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 2;
@@ -313,7 +313,7 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000800) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.ISO14443B) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 3;
@@ -324,7 +324,7 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000040) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.LEGICLTM) != 0)
                 {
                     if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }  // Necessary before Zendenix -> back to idle
                     _rfType = 0;
