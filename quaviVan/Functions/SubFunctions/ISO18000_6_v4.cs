@@ -665,7 +665,7 @@ namespace quaviVan.Functions.SubFunctions
             if (_cmdData != null && _cmdData.Length > 31)
             {
                 throw new ArgumentException(
-                        string.Format("CMD Data cannot be longer than 31 bytes")
+                        "CMD Data cannot be longer than 31 bytes"
                     );
             }
 
@@ -965,23 +965,23 @@ namespace quaviVan.Functions.SubFunctions
 
             byte[] returnValue = new byte[_length];
 
-            byte[] test = ExecuteDirectCommand(_commHandler, 0x00, _EPC);
+            byte[] m_secureCommands = ExecuteDirectCommand(_commHandler, 0x00, _EPC);
 
-            if (test == null)
+            if (m_secureCommands == null)
             {
                 ExecuteDirectCommand(_commHandler, 0x01, null);
                 throw new ArgumentException(
-                        string.Format("Wrong EPC")
+                        "Wrong EPC"
                     );
             }
 
             if (_password != null)
             {
-                byte[] m_tempPW = { test[0], test[1], _password[0], _password[1], _password[2], _password[3] };
-                test = ExecuteDirectCommand(_commHandler, 0xA3, m_tempPW);
+                byte[] m_tempPW = { m_secureCommands[0], m_secureCommands[1], _password[0], _password[1], _password[2], _password[3] };
+                m_secureCommands = ExecuteDirectCommand(_commHandler, 0xA3, m_tempPW);
             }
 
-            if (test != null)
+            if (m_secureCommands != null)
             {
                 try
                 {
@@ -995,7 +995,7 @@ namespace quaviVan.Functions.SubFunctions
 
                     int currentOffset = 0;
 
-                    byte[] m_secureReadBytes = { test[0], test[1], (byte)(_memBank & 0xFF), 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+                    byte[] m_secureReadBytes = { m_secureCommands[0], m_secureCommands[1], (byte)(_memBank & 0xFF), 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
                     if (_length <= 64)
                     {
@@ -1011,7 +1011,7 @@ namespace quaviVan.Functions.SubFunctions
                         m_secureReadBytes[7] = (byte)((m_wordAmount & 0xFF00) >> 8);
                         m_secureReadBytes[8] = (byte)(m_wordAmount & 0x00FF);
 
-                        byte[] m_tempReturn = ExecuteDirectCommand(_commHandler, (byte)0xA1, m_secureReadBytes);
+                        byte[] m_tempReturn = ExecuteDirectCommand(_commHandler, 0xA1, m_secureReadBytes);
 
                         if (m_tempReturn != null)
                         {
@@ -1448,7 +1448,7 @@ namespace quaviVan.Functions.SubFunctions
                 catch { }
 
                 throw new ArgumentException(
-                                string.Format("Wrong EPC")
+                                "Wrong EPC"
                             );
             }
 
@@ -1460,9 +1460,9 @@ namespace quaviVan.Functions.SubFunctions
 
             if (m_secureCommands != null)
             {
-                byte[] m_secureWriteBytes = { m_secureCommands[0], m_secureCommands[1], _lockPayload[0], _lockPayload[1], _lockPayload[2] };
+                byte[] m_secureLockBytes = { m_secureCommands[0], m_secureCommands[1], _lockPayload[0], _lockPayload[1], _lockPayload[2] };
 
-                m_secureCommands = ExecuteDirectCommand(_commHandler, (byte)0xA4, m_secureWriteBytes);
+                m_secureCommands = ExecuteDirectCommand(_commHandler, 0xA4, m_secureLockBytes);
                 if (m_secureCommands != null)
                 {
                     try { ExecuteDirectCommand(_commHandler, 0x01, null); }
@@ -1501,7 +1501,7 @@ namespace quaviVan.Functions.SubFunctions
                 catch { }
 
                 throw new ArgumentException(
-                                string.Format("Wrong EPC")
+                                "Wrong EPC"
                             );
             }
 
