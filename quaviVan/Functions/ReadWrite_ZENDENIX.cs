@@ -52,7 +52,7 @@ namespace quaviVan.Functions
             DateTime start = DateTime.Now;
 
             // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxReadTimeMs + (100 * (int)(_length / 4));
+            int maxReadTimeMs = _maxReadTimeMs + (100 * (_length / 4));
             
             byte[] response;
             do
@@ -139,8 +139,8 @@ namespace quaviVan.Functions
 
             DateTime start = DateTime.Now;
 
-            // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxWriteTimeMs + (100 * (int)(_data.Length / 4));
+            // calculate maxwrite time: increase 100ms per 4 bytes to write
+            int maxWriteTimeMs = _maxWriteTimeMs + (100 * (_data.Length / 4));
             
             do
             {
@@ -165,7 +165,7 @@ namespace quaviVan.Functions
                 }
                 #endregion
 
-            } while ((DateTime.Now - start).TotalMilliseconds < maxReadTimeMs);
+            } while ((DateTime.Now - start).TotalMilliseconds < maxWriteTimeMs);
             return false;
         }
         #endregion 

@@ -52,7 +52,7 @@ namespace quaviVan.Functions
             DateTime start = DateTime.Now;
 
             // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxReadTimeMs + (100 * (int)(_length / 4));
+            int maxReadTimeMs = _maxReadTimeMs + (100 * (_length / 4));
 
             byte[] response;
             do
@@ -113,7 +113,7 @@ namespace quaviVan.Functions
             DateTime start = DateTime.Now;
 
             // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxReadTimeMs + (100 * (int)(_length / 4));
+            int maxReadTimeMs = _maxReadTimeMs + (100 * (_length / 4));
 
             byte[] response;
             do
@@ -181,15 +181,15 @@ namespace quaviVan.Functions
 
             DateTime start = DateTime.Now;
 
-            // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxWriteTimeMs + (100 * (int)(_data.Length / 4));
+            // calculate maxwrite time: increase 100ms per 4 bytes to write
+            int maxWriteTimeMs = _maxWriteTimeMs + (100 * (_data.Length / 4));
 
             do
             {
                 if (ISO18000_6_v4.WriteBytes(_commHandler, _ID, _memBank, _from, _data, _lock))
                     return true;
 
-            } while ((DateTime.Now - start).TotalMilliseconds < maxReadTimeMs);
+            } while ((DateTime.Now - start).TotalMilliseconds < maxWriteTimeMs);
             return false;
         }
 
@@ -264,15 +264,15 @@ namespace quaviVan.Functions
 
             DateTime start = DateTime.Now;
 
-            // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxWriteTimeMs + (100 * (int)(_data.Length / 4));
+            // calculate maxwrite time: increase 100ms per 4 bytes to write
+            int maxWriteTimeMs = _maxWriteTimeMs + (100 * (_data.Length / 4));
             
             do
             {
                 if (ISO18000_6_v4.WriteBytes_secure(_commHandler, _ID, _memBank, _from, _data, _accessPwd))
                     return true;
 
-            } while ((DateTime.Now - start).TotalMilliseconds < maxReadTimeMs);
+            } while ((DateTime.Now - start).TotalMilliseconds < maxWriteTimeMs);
             return false;
 
         }
