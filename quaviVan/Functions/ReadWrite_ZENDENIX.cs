@@ -60,7 +60,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693-3
 
                 // Zendenix ISO 15693-3 Standard Verschlüsselung
-                if((_systemMask & (int)SystemMask.LEGICLTM)!=0)
+                if((_systemMask & (uint)SystemMask.LEGICLTM)!=0)
                 {
                     response = ZendenixFs_ZENDENIX.ReadBytes(_commHandler, _ID, _page, _from, _length, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL);
                     if (response != null)
@@ -71,7 +71,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693
 
                 // ZENDENIX ISO 15693 (ausgenommen ISO15693-3 Standard Verschlüsselung)
-                if ((_systemMask & (int)SystemMask.ISO15693) != 0 || (_systemMask & (int)SystemMask.TYPE5) != 0 || (_systemMask & (int)SystemMask.ISO14443) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.TYPE5) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     response = ISO15693_ZENDENIX.ReadBytes(_commHandler, _ID, _from, _length);
                     if (response != null)
@@ -147,7 +147,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693-3
 
                 // Zendenix ISO 15693-3 Standard Verschlüsselung
-                if((_systemMask & (int)SystemMask.LEGICLTM) != 0)
+                if((_systemMask & (uint)SystemMask.LEGICLTM) != 0)
                 {
                     // no lock for its segments!!!
                     if (!_lock && ZendenixFs_ZENDENIX.WriteBytes(_commHandler, _ID, _page, _from, _data, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL))
@@ -158,7 +158,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693
 
                 // ZENDENIX Advant
-                if ((_systemMask & (int)SystemMask.ISO15693) != 0 || (_systemMask & (int)SystemMask.TYPE5) != 0 || (_systemMask & (int)SystemMask.ISO14443) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.TYPE5) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     if (ISO15693_ZENDENIX.WriteBytes(_commHandler, _ID, _from, _data, _lock))
                         return true;
