@@ -298,18 +298,18 @@ namespace quaviVan.Functions.SubFunctions
 
             //Get card number
             int tagNumber = -1;
-            int tagTyp = int.MinValue;
+            int tagType = int.MinValue;
             try
             {
-                var temp = ReadUIDs(_commHandler, out tagTyp);
+                var uids = ReadUIDs(_commHandler, out tagType);
 
-                if (temp == null || temp.Count == 0)
+                if (uids == null || uids.Count == 0)
                 {
                     return null;
                 }
-                for (byte i = 0; i < temp.Count; i++)
+                for (byte i = 0; i < uids.Count; i++)
                 {
-                    if (Compare.CompareByteArrays(_UID, temp[i]))
+                    if (Compare.CompareByteArrays(_UID, uids[i]))
                     {
                         tagNumber = i;
                     }
@@ -322,14 +322,14 @@ namespace quaviVan.Functions.SubFunctions
                 throw new ArgumentException("Wrong UID");
             }
 
-            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagTyp);
+            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
 
-            int offsett = 0;
+            int offset = 0;
 
             // If _from is not even divisor of tagInfo._iblocklength, skip difference at start of first block
             if (_from % tagInfo._iblocklength != 0)
             {
-                offsett = _from % tagInfo._iblocklength;
+                offset = _from % tagInfo._iblocklength;
             }
 
             _from = (_from / tagInfo._iblocklength) + tagInfo._offset;
@@ -346,16 +346,16 @@ namespace quaviVan.Functions.SubFunctions
             int returnDataPosition = 0;
             do
             {
-                byte[] blockData = ISO15693_ZENDENIX.ReadBlock(_commHandler, tagTyp, (byte)blockAddress, _UID);
+                byte[] blockData = ISO15693_ZENDENIX.ReadBlock(_commHandler, tagType, (byte)blockAddress, _UID);
 
                 if (blockData != null)
                 {
                     foreach (byte singleByte in blockData)
                     {
-                        if (offsett > 0)
+                        if (offset > 0)
                         {
                             //Skip not needed bytes at start
-                            offsett--;
+                            offset--;
                         }
                         else
                         {
@@ -402,18 +402,18 @@ namespace quaviVan.Functions.SubFunctions
 
             //Get tag type
             int tagNumber = -1;
-            int tagTyp = int.MinValue;
+            int tagType = int.MinValue;
             try
             {
-                var temp = ReadUIDs(_commHandler, out tagTyp);
+                var uids = ReadUIDs(_commHandler, out tagType);
 
-                if (temp == null || temp.Count == 0)
+                if (uids == null || uids.Count == 0)
                 {
                     return false;
                 }
-                for (byte i = 0; i < temp.Count; i++)
+                for (byte i = 0; i < uids.Count; i++)
                 {
-                    if (Compare.CompareByteArrays(_UID, temp[i]))
+                    if (Compare.CompareByteArrays(_UID, uids[i]))
                     {
                         tagNumber = i;
                     }
@@ -426,7 +426,7 @@ namespace quaviVan.Functions.SubFunctions
                 throw new ArgumentException("Wrong UID");
             }
 
-            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagTyp);
+            HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
 
             // Prepend data if _from is not even divisor of tagInfo._iblocklength
             if (_from % tagInfo._iblocklength != 0)
@@ -487,15 +487,15 @@ namespace quaviVan.Functions.SubFunctions
             //Get card number
             try
             {
-                var temp = ReadUIDs(_commHandler, out tagTyp);
+                var uids = ReadUIDs(_commHandler, out tagType);
 
-                if (temp == null || temp.Count == 0)
+                if (uids == null || uids.Count == 0)
                 {
                     return false;
                 }
-                for (byte i = 0; i < temp.Count; i++)
+                for (byte i = 0; i < uids.Count; i++)
                 {
-                    if (Compare.CompareByteArrays(_UID, temp[i]))
+                    if (Compare.CompareByteArrays(_UID, uids[i]))
                     {
                         tagNumber = i;
                     }
@@ -539,7 +539,7 @@ namespace quaviVan.Functions.SubFunctions
                     returnLoop++;
                 }
 
-                if (!WriteBlock(_commHandler, tagTyp, (byte)blockAddress, _UID, blockData)) 
+                if (!WriteBlock(_commHandler, tagType, (byte)blockAddress, _UID, blockData)) 
                 { 
                     return false; 
                 }
