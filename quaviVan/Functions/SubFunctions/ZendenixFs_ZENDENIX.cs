@@ -363,16 +363,16 @@ namespace quaviVan.Functions.SubFunctions
                 byte[] _readBytes = new byte[Protocol_ZENDENIX.GetDataLength(_resultPart) - 1];  // Without first result byte                    
                 Array.Copy(Protocol_ZENDENIX.GetDataBytes(_resultPart), 1, _readBytes, 0, _readBytes.Length);
 
-                byte[] _specialByteChip = new byte[4];  // <ID1 ID2 ID3 ID4>
-                byte[] _8bytesData = new byte[3];  // <3 bytes data following the ID>
-                Array.Copy(_readBytes, _specialByteChip, _specialByteChip.Length);
-                Array.Copy(_readBytes, 4, _8bytesData, 0, _8bytesData.Length);
+                byte[] _chipIdBytes = new byte[4];  // <ID1 ID2 ID3 ID4>
+                byte[] _dataAfterId = new byte[3];  // <3 bytes data following the ID>
+                Array.Copy(_readBytes, _chipIdBytes, _chipIdBytes.Length);
+                Array.Copy(_readBytes, 4, _dataAfterId, 0, _dataAfterId.Length);
 
                 // 5. Return string - Some sort of "SYDAREL"
-                uint _numIntFromChip = (uint)_specialByteChip[0] * 16777216 + (uint)_specialByteChip[1] * 65536 + (uint)_specialByteChip[2] * 256 + (uint)_specialByteChip[3];
-                string _zendenixIIDfake = _numIntFromChip + " | " + HexConverter.FromByteArray(_8bytesData);
+                uint _numIntFromChip = (uint)_chipIdBytes[0] * 16777216 + (uint)_chipIdBytes[1] * 65536 + (uint)_chipIdBytes[2] * 256 + (uint)_chipIdBytes[3];
+                string _badgeID = _numIntFromChip + " | " + HexConverter.FromByteArray(_dataAfterId);
 
-                return new PersonalBadgeResultInfo(_uidToUse, _zendenixIIDfake);
+                return new PersonalBadgeResultInfo(_uidToUse, _badgeID);
             }
 
             Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null;
