@@ -55,7 +55,7 @@ namespace quaviVan.Functions.SubFunctions
                 return null;
             }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR);
         }
     }
 }

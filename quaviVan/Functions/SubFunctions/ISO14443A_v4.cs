@@ -40,7 +40,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             catch { }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR);
         }
         #endregion
     }

@@ -54,7 +54,7 @@ namespace quaviVan.Functions.SubFunctions
                 return null;
             }
 
-            throw new ReaderErrorCodeException(63);
+            throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR);
         }
     }
 }

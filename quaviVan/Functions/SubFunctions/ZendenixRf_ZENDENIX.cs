@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using quaviVan.Exceptions;
 using quaviVan.Interfaces;
+using quaviVan.ProtocolDefinitions;
 using quaviVan.Protocols;
 
 namespace quaviVan.Functions.SubFunctions
@@ -68,7 +69,7 @@ namespace quaviVan.Functions.SubFunctions
             }
             else
             {
-                throw new ReaderErrorCodeException(0x3F);
+                throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR);
             }
         }
     }
