@@ -15,8 +15,8 @@ namespace quaviVan.Functions.SubFunctions
         /// <returns>The UID / Null if no tag found</returns>
         public static byte[] ReadUID(ICommunicationHandler _commHandler)
         {
-            int tempInt;
-            return ReadUID(_commHandler, out tempInt);
+            int tagType;
+            return ReadUID(_commHandler, out tagType);
         }
 
         /// <param name="_tagType">Type of found tag</param>
