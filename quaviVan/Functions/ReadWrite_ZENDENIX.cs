@@ -52,7 +52,7 @@ namespace quaviVan.Functions
             DateTime start = DateTime.Now;
 
             // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxReadTimeMs + (100 * (int)(_length / 4));
+            int maxReadTimeMs = _maxReadTimeMs + (100 * (_length / 4));
             
             byte[] response;
             do
@@ -60,7 +60,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693-3
 
                 // Zendenix ISO 15693-3 Standard Verschlüsselung
-                if((_systemMask & (int)SystemMask.LEGICLTM)!=0)
+                if((_systemMask & (uint)SystemMask.LEGICLTM)!=0)
                 {
                     response = ZendenixFs_ZENDENIX.ReadBytes(_commHandler, _ID, _page, _from, _length, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL);
                     if (response != null)
@@ -71,7 +71,7 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693
 
                 // ZENDENIX ISO 15693 (ausgenommen ISO15693-3 Standard Verschlüsselung)
-                if ((_systemMask & (int)SystemMask.ISO15693) != 0 || (_systemMask & (int)SystemMask.TYPE5) != 0 || (_systemMask & (int)SystemMask.ISO14443) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.TYPE5) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     response = ISO15693_ZENDENIX.ReadBytes(_commHandler, _ID, _from, _length);
                     if (response != null)
@@ -139,15 +139,15 @@ namespace quaviVan.Functions
 
             DateTime start = DateTime.Now;
 
-            // calculate maxread time: increase 100ms per 4 bytes to read
-            int maxReadTimeMs = _maxWriteTimeMs + (100 * (int)(_data.Length / 4));
+            // calculate maxwrite time: increase 100ms per 4 bytes to write
+            int maxWriteTimeMs = _maxWriteTimeMs + (100 * (_data.Length / 4));
             
             do
             {
                 #region ZENDENIX ISO 15693-3
 
                 // Zendenix ISO 15693-3 Standard Verschlüsselung
-                if((_systemMask & (int)SystemMask.LEGICLTM) != 0)
+                if((_systemMask & (uint)SystemMask.LEGICLTM) != 0)
                 {
                     // no lock for its segments!!!
                     if (!_lock && ZendenixFs_ZENDENIX.WriteBytes(_commHandler, _ID, _page, _from, _data, (uint)ZendenixTransponderFormat.ISO15693_3_STANDARD_NORMAL))
@@ -158,14 +158,14 @@ namespace quaviVan.Functions
                 #region ZENDENIX ISO 15693
 
                 // ZENDENIX Advant
-                if ((_systemMask & (int)SystemMask.ISO15693) != 0 || (_systemMask & (int)SystemMask.TYPE5) != 0 || (_systemMask & (int)SystemMask.ISO14443) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.TYPE5) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     if (ISO15693_ZENDENIX.WriteBytes(_commHandler, _ID, _from, _data, _lock))
                         return true;
                 }
                 #endregion
 
-            } while ((DateTime.Now - start).TotalMilliseconds < maxReadTimeMs);
+            } while ((DateTime.Now - start).TotalMilliseconds < maxWriteTimeMs);
             return false;
         }
         #endregion 

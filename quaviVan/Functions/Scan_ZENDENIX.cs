@@ -80,11 +80,11 @@ namespace quaviVan.Functions
             do
             {
                 //ISO15693 (SLE66)
-                if (((_systemMask & 0x00000001u) > 0) || ((_systemMask & 0x10000000u) > 0) || ((_systemMask & 0x20000000u) > 0))
+                if (((_systemMask & (uint)SystemMask.ISO15693) > 0) || ((_systemMask & (uint)SystemMask.ISO14443) > 0) || ((_systemMask & (uint)SystemMask.TYPE5) > 0))
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -96,11 +96,11 @@ namespace quaviVan.Functions
                 }
 
                 //NFC-A
-                if ((_systemMask & 0x00000100u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443A) > 0)
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -113,11 +113,11 @@ namespace quaviVan.Functions
 
 
                 //NFC-B
-                if ((_systemMask & 0x00000800u) > 0)
+                if ((_systemMask & (uint)SystemMask.ISO14443B) > 0)
                 {
                     if (rfTransponderMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         rfTransponderMode = false;
                     }
                     nfcPhoneMode = true;
@@ -129,11 +129,11 @@ namespace quaviVan.Functions
                 }
 
                 //ZENDENIX RF Transponders
-                if ((_systemMask & 0x00000040u) > 0)
+                if ((_systemMask & (uint)SystemMask.LEGICLTM) > 0)
                 {
                     if (nfcPhoneMode)
                     {
-                        Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                        Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                         nfcPhoneMode = false;
                     }
                     rfTransponderMode = true;
@@ -150,7 +150,7 @@ namespace quaviVan.Functions
             //and set the reader back in HF transponder mode...
             try
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             }
             catch { }
 

@@ -15,8 +15,8 @@ namespace quaviVan.Functions.SubFunctions
         /// <returns>The UID / Null if no tag found</returns>
         public static byte[] ReadUID(ICommunicationHandler _commHandler)
         {
-            int tempInt;
-            return ReadUID(_commHandler, out tempInt);
+            int tagType;
+            return ReadUID(_commHandler, out tagType);
         }
 
         /// <param name="_tagType">Type of found tag</param>
@@ -26,7 +26,7 @@ namespace quaviVan.Functions.SubFunctions
             _tagType = int.MinValue;
 
             byte[] sendingBytes = Protocol_v4.GetCommandToSend(
-                                    0x50,
+                                    CmdGroups_v4.HF,
                                     CmdList_v4.HF_ISO15693_UID,
                                     StdParams_v4.GET);
             try

@@ -54,7 +54,7 @@ namespace quaviVan.Functions.SubFunctions
             bool _wasFindAnything = false;
             List<byte[]> _uids;
 
-            if ((_systemMask & 0x00000001) != 0 || (_systemMask & 0x10000000) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO15693_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -67,7 +67,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000100) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO14443A) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO14443A_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -80,7 +80,7 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000800) != 0)
+            if ((_systemMask & (uint)SystemMask.ISO14443B) != 0)
             {
                 _wasUidProtocol = true;
                 _uids = ISO14443B_ZENDENIX.ReadUIDs(_commHandler, out _);
@@ -93,9 +93,9 @@ namespace quaviVan.Functions.SubFunctions
                     }
                 }
             }
-            if ((_systemMask & 0x00000040) != 0)
+            if ((_systemMask & (uint)SystemMask.LEGICLTM) != 0)
             {
-                if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, 2); }
+                if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }
                 _uids = ZendenixRf_ZENDENIX.ReadUIDs(_commHandler, out _);  // WithCheckBytes
                 if (_uids != null && _uids.Count > 0)
                 {
@@ -130,21 +130,21 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_UID != null && _foundTag.Index == -1)
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 throw new ArgumentException("Wrong UID");
             }
 
             // 2. SelectTxp with ReceivedIndex
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _foundTag.RfType, (byte)_foundTag.Index, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 3. SearchSegment Command -> Needs password for locks
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _page, 0, null); // No Password Needed, Get Read Access if free/none/public
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 4. Read bytes
             _resultPart = ZENDENIX_DIRECT.Read(_commHandler, _from, (byte)_length);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 byte[] _readBytes = new byte[Protocol_ZENDENIX.GetDataLength(_resultPart) - 1];  // Without first result byte                    
@@ -152,7 +152,7 @@ namespace quaviVan.Functions.SubFunctions
 
                 return _readBytes;
             }
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             return null;
         }
 
@@ -177,27 +177,27 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_UID != null && _foundTag.Index == -1)
             {
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 throw new ArgumentException("Wrong UID");
             }
 
             // 2. SelectTxp with ReceivedIndex
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _foundTag.RfType, (byte)_foundTag.Index, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return false; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return false; }
 
             // 3. SearchSegment Command -> Needs password for locked pages
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _page, 0, null); // No Password Needed, Get Read Access if free/none/public
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return false; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return false; }
 
             // 4. Write bytes
             _resultPart = ZENDENIX_DIRECT.Write(_commHandler, _from, _data);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 return true;
             }
             
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             return false;
         }
 
@@ -291,7 +291,7 @@ namespace quaviVan.Functions.SubFunctions
             else
             {
                 bool _wasUidProtocol = false;
-                if ((_systemMask & 0x00000001) != 0 || (_systemMask & 0x10000000) != 0)
+                if ((_systemMask & (uint)SystemMask.ISO15693) != 0 || (_systemMask & (uint)SystemMask.ISO14443) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 1;
@@ -302,7 +302,7 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000100) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.ISO14443A) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 2;
@@ -313,7 +313,7 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000800) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.ISO14443B) != 0)
                 {
                     _wasUidProtocol = true;
                     _rfType = 3;
@@ -324,9 +324,9 @@ namespace quaviVan.Functions.SubFunctions
                         _uidToUse = _uids[0];
                     }
                 }
-                if (_foundIndex == -1 && (_systemMask & 0x00000040) != 0)
+                if (_foundIndex == -1 && (_systemMask & (uint)SystemMask.LEGICLTM) != 0)
                 {
-                    if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, 2); }  // Necessary before Zendenix -> back to idle
+                    if (_wasUidProtocol) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); }  // Necessary before Zendenix -> back to idle
                     _rfType = 0;
                     List<byte[]> _uids = ZendenixRf_ZENDENIX.ReadUIDs(_commHandler, out _);  // WithCheckBytes
                     if (_uids != null && _uids.Count > 0)
@@ -339,7 +339,7 @@ namespace quaviVan.Functions.SubFunctions
 
             if (_foundIndex == -1 || _uidToUse == null)
             { 
-                Reader_ZENDENIX.SetApplState(_commHandler, 2);
+                Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
                 if (_UID != null)
                 {
                     throw new ArgumentException("Wrong UID");
@@ -349,33 +349,33 @@ namespace quaviVan.Functions.SubFunctions
 
             // 2. SelectTxp
             byte[] _resultPart = ZENDENIX_DIRECT.SelectTxp(_commHandler, _rfType, (byte)_foundIndex, 0, 0);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 3. SearchSegment(Header) Command
             _resultPart = ZENDENIX_DIRECT.SearchSegment(_commHandler, _firstSegmentSearch, 0, _segmentStampBytes);
-            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, 2); return null; }
+            if (_resultPart == null || Protocol_ZENDENIX.GetResultByte(_resultPart) != 0) { Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null; }
 
             // 4. Read Segment-Header
             _resultPart = ZENDENIX_DIRECT.Read(_commHandler, 0, 7);
-            Reader_ZENDENIX.SetApplState(_commHandler, 2);
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS);
             if (_resultPart != null && Protocol_ZENDENIX.GetResultByte(_resultPart) == 0)
             {
                 byte[] _readBytes = new byte[Protocol_ZENDENIX.GetDataLength(_resultPart) - 1];  // Without first result byte                    
                 Array.Copy(Protocol_ZENDENIX.GetDataBytes(_resultPart), 1, _readBytes, 0, _readBytes.Length);
 
-                byte[] _specialByteChip = new byte[4];  // <ID1 ID2 ID3 ID4>
-                byte[] _8bytesData = new byte[3];  // <3 bytes data following the ID>
-                Array.Copy(_readBytes, _specialByteChip, _specialByteChip.Length);
-                Array.Copy(_readBytes, 4, _8bytesData, 0, _8bytesData.Length);
+                byte[] _chipIdBytes = new byte[4];  // <ID1 ID2 ID3 ID4>
+                byte[] _dataAfterId = new byte[3];  // <3 bytes data following the ID>
+                Array.Copy(_readBytes, _chipIdBytes, _chipIdBytes.Length);
+                Array.Copy(_readBytes, 4, _dataAfterId, 0, _dataAfterId.Length);
 
                 // 5. Return string - Some sort of "SYDAREL"
-                uint _numIntFromChip = (uint)_specialByteChip[0] * 16777216 + (uint)_specialByteChip[1] * 65536 + (uint)_specialByteChip[2] * 256 + (uint)_specialByteChip[3];
-                string _zendenixIIDfake = _numIntFromChip + " | " + HexConverter.FromByteArray(_8bytesData);
+                uint _numIntFromChip = (uint)_chipIdBytes[0] * 16777216 + (uint)_chipIdBytes[1] * 65536 + (uint)_chipIdBytes[2] * 256 + (uint)_chipIdBytes[3];
+                string _badgeID = _numIntFromChip + " | " + HexConverter.FromByteArray(_dataAfterId);
 
-                return new PersonalBadgeResultInfo(_uidToUse, _zendenixIIDfake);
+                return new PersonalBadgeResultInfo(_uidToUse, _badgeID);
             }
 
-            Reader_ZENDENIX.SetApplState(_commHandler, 2); return null;
+            Reader_ZENDENIX.SetApplState(_commHandler, (byte)Reader_ZENDENIX.RECORD_START_TYPES.RST_MIS); return null;
         }
     }
 }
