@@ -21,7 +21,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void GetSensorResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event GetSensorResultEventHandler GetSensorResultChanged_DocResult;
 
-        private int mGS_RepeatCount = -2147483648;
+        private int mGS_RepeatCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -86,10 +86,10 @@ namespace quaviVan.DocInterfaceFunctions
                     TELIDSensorResultInfo _results;
                     switch (mGS_Parent.ProtocolType)
                     {
-                        case 3:
+                        case SystemFamilyConstants.Protocol_3000:
                             _results = ScanTELID_3000.GetSensorData(mGS_Parent.CommunicationHandler, mGS_SensorType, 0);
                             break;
-                        case 4:
+                        case SystemFamilyConstants.Protocol_v4:
                             _results = ScanTELID_v4.GetSensorData(mGS_Parent.CommunicationHandler, 0);
                             break;
                         default:

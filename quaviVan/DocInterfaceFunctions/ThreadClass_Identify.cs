@@ -21,7 +21,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void IdentifyResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event IdentifyResultEventHandler IdentifyResultChanged_DocResult;
 
-        private int mI_RepeatCount = -2147483648;
+        private int mI_RepeatCount = Int32.MinValue;
 
         #endregion "Class Fields"
 

@@ -22,7 +22,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void ReadResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event ReadResultEventHandler ReadBytesCompleted_DocResult;
 
-        private int mRB_TryCount = -2147483648;
+        private int mRB_TryCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -97,7 +97,7 @@ namespace quaviVan.DocInterfaceFunctions
             }
 
             // If there is an exception, the result is failed and the details are passed in the exception
-            ReadBytesCompleted_DocResult?.Invoke(this, new DocResultEventArgs(true, (object)new ReadBytesResultInfo(mRB_TagID, mRB_Page, mRB_From, null), exceptionResult));
+            ReadBytesCompleted_DocResult?.Invoke(this, new DocResultEventArgs(true, new ReadBytesResultInfo(mRB_TagID, mRB_Page, mRB_From, null), exceptionResult));
             ReadBytesCompleted_DocResult = null;
         }
 

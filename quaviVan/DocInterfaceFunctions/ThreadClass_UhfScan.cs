@@ -21,7 +21,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void UhfScanResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event UhfScanResultEventHandler UhfScanResultChanged_DocResult;
 
-        private int mUS_RepeatCount = -2147483648;
+        private int mUS_RepeatCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -86,8 +86,7 @@ namespace quaviVan.DocInterfaceFunctions
                     if (mUS_GetExtraInfo)
                     {
                         // Get UIDs with Antennas info and RSSi
-                        UhfScanResultInfo _readResult = null;
-                        _readResult = Scan_v4.IdentifyUIIsAntRssi_UHF(mUS_Parent.CommunicationHandler, 0);
+                        UhfScanResultInfo _readResult = Scan_v4.IdentifyUIIsAntRssi_UHF(mUS_Parent.CommunicationHandler, 0);
 
                         if (mUS_NotifySuccessOnly)
                         {
@@ -102,8 +101,7 @@ namespace quaviVan.DocInterfaceFunctions
                     else
                     {
                         // Get UIDs
-                        UhfScanResultInfo _readResult = null;
-                        _readResult = Scan_v4.IdentifyUIIsAnt_UHF(mUS_Parent.CommunicationHandler, 0);
+                        UhfScanResultInfo _readResult = Scan_v4.IdentifyUIIsAnt_UHF(mUS_Parent.CommunicationHandler, 0);
 
                         if (mUS_NotifySuccessOnly)
                         {

@@ -22,7 +22,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void WriteResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event WriteResultEventHandler WriteBytesCompleted_DocResult;
 
-        private int mWB_TryCount = -2147483648;
+        private int mWB_TryCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -96,7 +96,7 @@ namespace quaviVan.DocInterfaceFunctions
             }
 
             // If there is an exception, the result is failed and the details are passed in the exception
-            WriteBytesCompleted_DocResult?.Invoke(this, new DocResultEventArgs(true, (object)new WriteBytesResultInfo(mWB_TagID, mWB_Page, mWB_From, false, null), exceptionResult));
+            WriteBytesCompleted_DocResult?.Invoke(this, new DocResultEventArgs(true, new WriteBytesResultInfo(mWB_TagID, mWB_Page, mWB_From, false, null), exceptionResult));
             WriteBytesCompleted_DocResult = null;
         }
 

@@ -20,7 +20,7 @@ namespace quaviVan.DocInterfaceFunctions
         internal delegate void ZendenixReadBadgeResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event ZendenixReadBadgeResultEventHandler ZendenixReadBadgeResultChanged_DocResult;
 
-        private int mLRB_RepeatCount = -2147483648;
+        private int mLRB_RepeatCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -81,8 +81,7 @@ namespace quaviVan.DocInterfaceFunctions
 
                 try
                 {
-                    PersonalBadgeResultInfo _readResult = null;
-                    _readResult = Scan_ZENDENIX.IdentifyPersonalBadgeID(mLRB_Parent.CommunicationHandler, mLRB_Parent.SystemMask, 0);
+                    PersonalBadgeResultInfo _readResult = Scan_ZENDENIX.IdentifyPersonalBadgeID(mLRB_Parent.CommunicationHandler, mLRB_Parent.SystemMask, 0);
 
                     if (mLRB_NotifySuccessOnly)
                     {
