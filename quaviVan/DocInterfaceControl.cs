@@ -363,7 +363,7 @@ namespace quaviVan
 			DateTime startTime = DateTime.Now;
 
 			// Find reader ID
-			ReaderIDInfo readerID_HF = null;
+			ReaderIDInfo readerID = null;
 			do
 			{
 				// read ID
@@ -372,15 +372,15 @@ namespace quaviVan
 					switch (ProtocolType)
 					{
 						case SystemFamilyConstants.Protocol_3000:
-							readerID_HF = quaviVan.Functions.SubFunctions.Reader_3000.ReadReaderID(this.CommunicationHandler);
+							readerID = quaviVan.Functions.SubFunctions.Reader_3000.ReadReaderID(this.CommunicationHandler);
 							break;
 
 						case SystemFamilyConstants.Protocol_v4:
-							readerID_HF = quaviVan.Functions.SubFunctions.Reader_v4.GetReaderInformation(this.CommunicationHandler);
+							readerID = quaviVan.Functions.SubFunctions.Reader_v4.GetReaderInformation(this.CommunicationHandler);
 							break;
 
 						case SystemFamilyConstants.Protocol_ZENDENIX:
-							readerID_HF = quaviVan.Functions.SubFunctions.Reader_ZENDENIX.ReadReaderID(this.CommunicationHandler);
+							readerID = quaviVan.Functions.SubFunctions.Reader_ZENDENIX.ReadReaderID(this.CommunicationHandler);
 							break;
 
 						default:
@@ -390,7 +390,7 @@ namespace quaviVan
 				catch { /* Just try again */ }
 
 				// Read hardware info
-				if (readerID_HF != null)
+				if (readerID != null)
 				{
 					try
 					{
@@ -398,13 +398,13 @@ namespace quaviVan
 						{
 							case SystemFamilyConstants.Protocol_3000:
 							case SystemFamilyConstants.Protocol_v4:
-								readerID_HF.SetHwDetails(quaviVan.Functions.SubFunctions.Reader_v4.GetHardwareInformation(this.CommunicationHandler));
+								readerID.SetHwDetails(quaviVan.Functions.SubFunctions.Reader_v4.GetHardwareInformation(this.CommunicationHandler));
 								break;
 						}
 					}
 					catch { /* Just try again */ }
 
-					return readerID_HF;
+					return readerID;
 				}
 			}
 			while ((DateTime.Now - startTime).TotalMilliseconds < _maxScanTimeMs);
