@@ -11,16 +11,16 @@ namespace quaviVan.DocInterfaceFunctions
     {
         #region "Class Fields"
 
-        private volatile bool mLRB_Dispose;
-        private readonly DocInterfaceControl mLRB_Parent;
-        private readonly int mLRB_DelayBetweenSearch;
-        private readonly bool mLRB_NotifySuccessOnly;
-        private readonly Thread mLRB_ThreadObject;
+        private volatile bool mZRB_Dispose;
+        private readonly DocInterfaceControl mZRB_Parent;
+        private readonly int mZRB_DelayBetweenSearch;
+        private readonly bool mZRB_NotifySuccessOnly;
+        private readonly Thread mZRB_ThreadObject;
 
         internal delegate void ZendenixReadBadgeResultEventHandler(object sender, DocResultEventArgs _docResult);
         internal event ZendenixReadBadgeResultEventHandler ZendenixReadBadgeResultChanged_DocResult;
 
-        private int mLRB_RepeatCount = Int32.MinValue;
+        private int mZRB_RepeatCount = Int32.MinValue;
 
         #endregion "Class Fields"
 
@@ -28,19 +28,19 @@ namespace quaviVan.DocInterfaceFunctions
 
         internal ThreadClass_ZendenixReadBadge(DocInterfaceControl _parentInstance, int _repeatCount, int _delayBetweenSearchMs, bool _notifySucessOnly)
         {
-            mLRB_Dispose = false;
-            mLRB_Parent = _parentInstance;
+            mZRB_Dispose = false;
+            mZRB_Parent = _parentInstance;
 
-            if (_repeatCount > 0) mLRB_RepeatCount = _repeatCount;
+            if (_repeatCount > 0) mZRB_RepeatCount = _repeatCount;
 
             if (_delayBetweenSearchMs > 0)
-                mLRB_DelayBetweenSearch = _delayBetweenSearchMs;
+                mZRB_DelayBetweenSearch = _delayBetweenSearchMs;
             else
-                mLRB_DelayBetweenSearch = 0;
+                mZRB_DelayBetweenSearch = 0;
 
-            mLRB_NotifySuccessOnly = _notifySucessOnly;
+            mZRB_NotifySuccessOnly = _notifySucessOnly;
 
-            mLRB_ThreadObject = new Thread(() =>
+            mZRB_ThreadObject = new Thread(() =>
             {
                 ThreadFunction_ZendenixReadBadge();
             })
@@ -53,12 +53,12 @@ namespace quaviVan.DocInterfaceFunctions
 
         internal void Dispose()
         {
-            mLRB_Dispose = true;
+            mZRB_Dispose = true;
         }
 
         internal void Start()
         {
-            mLRB_ThreadObject.Start();
+            mZRB_ThreadObject.Start();
         }
 
         #endregion "Thread Control"
@@ -68,11 +68,11 @@ namespace quaviVan.DocInterfaceFunctions
         private void ThreadFunction_ZendenixReadBadge()
         {
             Exception exceptionResult = null;
-            while (!mLRB_Dispose)
+            while (!mZRB_Dispose)
             {
-                if (mLRB_RepeatCount > Int32.MinValue)
+                if (mZRB_RepeatCount > Int32.MinValue)
                 {
-                    if (mLRB_RepeatCount <= 0)
+                    if (mZRB_RepeatCount <= 0)
                     {
                         Dispose();
                         break;
@@ -81,9 +81,9 @@ namespace quaviVan.DocInterfaceFunctions
 
                 try
                 {
-                    PersonalBadgeResultInfo _readResult = Scan_ZENDENIX.IdentifyPersonalBadgeID(mLRB_Parent.CommunicationHandler, mLRB_Parent.SystemMask, 0);
+                    PersonalBadgeResultInfo _readResult = Scan_ZENDENIX.IdentifyPersonalBadgeID(mZRB_Parent.CommunicationHandler, mZRB_Parent.SystemMask, 0);
 
-                    if (mLRB_NotifySuccessOnly)
+                    if (mZRB_NotifySuccessOnly)
                     {
                         if (_readResult != null)
                             ZendenixReadBadgeResultChanged_DocResult?.Invoke(this, new DocResultEventArgs(false, _readResult));
@@ -98,14 +98,14 @@ namespace quaviVan.DocInterfaceFunctions
                 catch (Exception ex)
                 {
                     exceptionResult = ex;
-                    if (!mLRB_NotifySuccessOnly)
+                    if (!mZRB_NotifySuccessOnly)
                         ZendenixReadBadgeResultChanged_DocResult?.Invoke(this, new DocResultEventArgs(false, ex));
                 }
 
-                if (mLRB_RepeatCount > Int32.MinValue)
-                    mLRB_RepeatCount--;
+                if (mZRB_RepeatCount > Int32.MinValue)
+                    mZRB_RepeatCount--;
 
-                Thread.Sleep(mLRB_DelayBetweenSearch);
+                Thread.Sleep(mZRB_DelayBetweenSearch);
             }
 
             ZendenixReadBadgeResultChanged_DocResult?.Invoke(this, new DocResultEventArgs(true, exceptionResult));

@@ -4,14 +4,14 @@ namespace quaviVan.DocInterfaceFunctions
 
 	public class ZendenixSpecialFunctions
 	{
-		private readonly DocInterfaceControl mLSF_Parent;
+		private readonly DocInterfaceControl mZSF_Parent;
 
 		private ThreadClass_ZendenixReadBadge mReadBadgeThread;
 
 
 		internal ZendenixSpecialFunctions(DocInterfaceControl _parentInstance)
 		{
-			this.mLSF_Parent = _parentInstance;
+			this.mZSF_Parent = _parentInstance;
 		}
 
 
@@ -29,8 +29,8 @@ namespace quaviVan.DocInterfaceFunctions
 		public PersonalBadgeResultInfo ReadPersonalBadgeID(int _maxScanTimeMs = 1000)
 		{
 			return quaviVan.Functions.Scan_ZENDENIX.IdentifyPersonalBadgeID(
-									this.mLSF_Parent.CommunicationHandler,
-									this.mLSF_Parent.SystemMask,
+									this.mZSF_Parent.CommunicationHandler,
+									this.mZSF_Parent.SystemMask,
 									_maxScanTimeMs);
 		}
 
@@ -38,8 +38,8 @@ namespace quaviVan.DocInterfaceFunctions
 		public PersonalBadgeResultInfo ReadPersonalBadgeID(byte[] _UID, int _maxScanTimeMs = 1000)
 		{
 			return quaviVan.Functions.Scan_ZENDENIX.IdentifyPersonalBadgeID(
-									this.mLSF_Parent.CommunicationHandler,
-									this.mLSF_Parent.SystemMask,
+									this.mZSF_Parent.CommunicationHandler,
+									this.mZSF_Parent.SystemMask,
 									_UID,
 									_maxScanTimeMs);
 		}
@@ -65,16 +65,16 @@ namespace quaviVan.DocInterfaceFunctions
 		public void StartReadPersonalBadgeID(int _repeatCount, int _delayBetweenSearchMs, bool _notifySucessOnly)
 		{
 			// Dispose any threads which was running
-			this.mLSF_Parent.DisposeThreads();
+			this.mZSF_Parent.DisposeThreads();
 			DisposeThreads();
 
 			this.mReadBadgeThread = new ThreadClass_ZendenixReadBadge(
-									this.mLSF_Parent,
+									this.mZSF_Parent,
 									_repeatCount,
 									_delayBetweenSearchMs,
 									_notifySucessOnly);
 
-			this.mReadBadgeThread.ZendenixReadBadgeResultChanged_DocResult += this.mLSF_Parent.DocResultChanged_EventHandler;
+			this.mReadBadgeThread.ZendenixReadBadgeResultChanged_DocResult += this.mZSF_Parent.DocResultChanged_EventHandler;
 			this.mReadBadgeThread.Start();
 		}
 	}
