@@ -194,7 +194,7 @@ namespace quaviVan
 
             if (CommunicationHandler.ProtocolCheckDisable)
             {
-                if (_spcRequestBytes[0] == (char)0x7E)
+                if (_spcRequestBytes[0] == 0x7E)
                 {
                     //request was given with control header
                     CommunicationHandler.SendOnly(_spcRequestBytes);
@@ -614,11 +614,9 @@ namespace quaviVan
                     {
                         var readerHBAscii = _candidate.Substring(1);
                         var readerHBData = HexConverter.ToByteArray(readerHBAscii);
-                        var readerHB = new System.Collections.Generic.List<byte>();
-                        readerHB.AddRange(readerHBData);
                         try
                         {
-                            LastHeartbeat = new ReaderHeartbeat(readerHB.ToArray(), mScriptName);
+                            LastHeartbeat = new ReaderHeartbeat(readerHBData, mScriptName);
                             mReaderID = LastHeartbeat.ReaderID;
                             mLastHeartbeatTimestamp = DateTime.Now;
                             ThreadReaderHeartbeatReceived?.Invoke(this, LastHeartbeat);
@@ -641,11 +639,9 @@ namespace quaviVan
                     {
                         var readerHBAscii = _candidate.Substring(3);
                         var readerHBData = HexConverter.ToByteArray(readerHBAscii);
-                        var readerHB = new System.Collections.Generic.List<byte>();
-                        readerHB.AddRange(readerHBData);
                         try
                         {
-                            LastHeartbeat = new ReaderHeartbeat(readerHB.ToArray(), mScriptName);
+                            LastHeartbeat = new ReaderHeartbeat(readerHBData, mScriptName);
                             mReaderID = LastHeartbeat.ReaderID;
                             ThreadReaderHeartbeatReceived?.Invoke(this, LastHeartbeat);
                             mLastHeartbeatTimestamp = DateTime.Now;
