@@ -392,7 +392,7 @@ namespace quaviVan
 
             private void ThreadFunction_Receive()
             {
-                int retrieveScriptName = 10;
+                int scriptNameTriesLeft = 10;
                 while (!mR_Dispose)
                 {
                     //(better) continue with next thread cycle
@@ -414,7 +414,7 @@ namespace quaviVan
                         continue;
                     }
                     //retrieve script name if not already done
-                    if (string.IsNullOrEmpty(mScriptName) && retrieveScriptName > 0)
+                    if (string.IsNullOrEmpty(mScriptName) && scriptNameTriesLeft > 0)
                     {
                         try
                         {
@@ -428,12 +428,12 @@ namespace quaviVan
                             }
                             else
                             {
-                                retrieveScriptName--;
+                                scriptNameTriesLeft--;
                             }
                         }
                         catch
                         {
-                            retrieveScriptName--;
+                            scriptNameTriesLeft--;
                         }
                     }
                     //receive new radio packets
