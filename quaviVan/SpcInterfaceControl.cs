@@ -194,7 +194,7 @@ namespace quaviVan
 
             if (CommunicationHandler.ProtocolCheckDisable)
             {
-                if (_spcRequestBytes[0] == (char)0x7E)
+                if (_spcRequestBytes[0] == 0x7E)
                 {
                     //request was given with control header
                     CommunicationHandler.SendOnly(_spcRequestBytes);
@@ -392,7 +392,7 @@ namespace quaviVan
 
             private void ThreadFunction_Receive()
             {
-                int retrieveScriptName = 10;
+                int scriptNameTriesLeft = 10;
                 while (!mR_Dispose)
                 {
                     //(better) continue with next thread cycle
@@ -414,7 +414,7 @@ namespace quaviVan
                         continue;
                     }
                     //retrieve script name if not already done
-                    if (string.IsNullOrEmpty(mScriptName) && retrieveScriptName > 0)
+                    if (string.IsNullOrEmpty(mScriptName) && scriptNameTriesLeft > 0)
                     {
                         try
                         {
@@ -428,12 +428,12 @@ namespace quaviVan
                             }
                             else
                             {
-                                retrieveScriptName--;
+                                scriptNameTriesLeft--;
                             }
                         }
                         catch
                         {
-                            retrieveScriptName--;
+                            scriptNameTriesLeft--;
                         }
                     }
                     //receive new radio packets
@@ -614,11 +614,9 @@ namespace quaviVan
                     {
                         var readerHBAscii = _candidate.Substring(1);
                         var readerHBData = HexConverter.ToByteArray(readerHBAscii);
-                        var readerHB = new System.Collections.Generic.List<byte>();
-                        readerHB.AddRange(readerHBData);
                         try
                         {
-                            LastHeartbeat = new ReaderHeartbeat(readerHB.ToArray(), mScriptName);
+                            LastHeartbeat = new ReaderHeartbeat(readerHBData, mScriptName);
                             mReaderID = LastHeartbeat.ReaderID;
                             mLastHeartbeatTimestamp = DateTime.Now;
                             ThreadReaderHeartbeatReceived?.Invoke(this, LastHeartbeat);
@@ -641,11 +639,9 @@ namespace quaviVan
                     {
                         var readerHBAscii = _candidate.Substring(3);
                         var readerHBData = HexConverter.ToByteArray(readerHBAscii);
-                        var readerHB = new System.Collections.Generic.List<byte>();
-                        readerHB.AddRange(readerHBData);
                         try
                         {
-                            LastHeartbeat = new ReaderHeartbeat(readerHB.ToArray(), mScriptName);
+                            LastHeartbeat = new ReaderHeartbeat(readerHBData, mScriptName);
                             mReaderID = LastHeartbeat.ReaderID;
                             ThreadReaderHeartbeatReceived?.Invoke(this, LastHeartbeat);
                             mLastHeartbeatTimestamp = DateTime.Now;
