@@ -145,8 +145,7 @@ namespace quaviVan.Communication
             mCommThread = new ThreadClass_Communication(this);
             mComPort.OpenPort();
             mCommThread.OpenCompleted();
-            // wait until the thread runs (IsOpen), or has ended on a port that did not open
-            SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout);
+            WaitUntilCommThreadRuns();
         }
 
         /// <summary>
@@ -168,8 +167,7 @@ namespace quaviVan.Communication
 
             await mComPort.OpenPortAsync();
             mCommThread.OpenCompleted();
-            // wait until the thread runs (IsOpen), or has ended on a port that did not open
-            await Task.Run(() => SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout));
+            await Task.Run(WaitUntilCommThreadRuns);
         }
 
         /// <summary>
@@ -192,6 +190,14 @@ namespace quaviVan.Communication
         }
 
         /// <summary>
+        /// Waits until the communication thread runs (IsOpen), or has ended on a port that did not open
+        /// </summary>
+        private void WaitUntilCommThreadRuns()
+        {
+            SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout);
+        }
+
+        /// <summary>
         /// Handles the Open Port complete event
         /// </summary>
         private void ComPort_OpenPortThreadFinished(object sender, EventArgs e)
@@ -203,8 +209,7 @@ namespace quaviVan.Communication
 
                 if (mCommThread != null)
                     mCommThread.OpenCompleted();
-                // wait until the thread runs (IsOpen), or has ended on a port that did not open
-                SpinWait.SpinUntil(() => mCommThreadRunning || !mComPort.IsOpen, Timeout);
+                WaitUntilCommThreadRuns();
 
                 OpenPortThreadFinished?.Invoke(this, e);
             }
