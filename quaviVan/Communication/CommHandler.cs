@@ -370,10 +370,12 @@ namespace quaviVan.Communication
                             mC_SkipSeqNumCheck = false;
                             mC_AnswerBytes = null;
                             mC_Receive = true;
+                            mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                             mC_StartSendLock.Release();
                             try
                             {
-                                mC_WaitAnswerLock.Wait(_maxWaitTimeMs);
+                                if (!mC_WaitAnswerLock.Wait(_maxWaitTimeMs))
+                                    return null; // no answer in time
                             }
                             catch
                             {
@@ -420,6 +422,7 @@ namespace quaviVan.Communication
                             mC_SkipSeqNumCheck = false;
                             mC_AnswerBytes = null;
                             mC_Receive = false;
+                            mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                             mC_StartSendLock.Release();
 
                             // wait until the thread has sent the command, so that a following command does not overwrite it
@@ -458,10 +461,12 @@ namespace quaviVan.Communication
                             mC_SkipSeqNumCheck = true;
                             mC_AnswerBytes = null;
                             mC_Receive = true;
+                            mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                             mC_StartSendLock.Release();
                             try
                             {
-                                mC_WaitAnswerLock.Wait(_maxWaitTimeMs);
+                                if (!mC_WaitAnswerLock.Wait(_maxWaitTimeMs))
+                                    return null; // no answer in time
                             }
                             catch
                             {
@@ -484,7 +489,7 @@ namespace quaviVan.Communication
 
             private SemaphoreSlim mC_OpeningLock = new SemaphoreSlim(0, 1);
             private SemaphoreSlim mC_StartSendLock = new SemaphoreSlim(0, 1);
-            private SemaphoreSlim mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
+            private SemaphoreSlim mC_WaitAnswerLock = new SemaphoreSlim(0, 1); // a new one for each request, so that a late answer to an earlier request ends no later wait
             private readonly object mC_PublicMethodLock = new object();
             private byte[] mC_CmdToSend;
             private bool mC_IsZendenixProtocol;
@@ -529,6 +534,7 @@ namespace quaviVan.Communication
                     try
                     {
                         mC_StartSendLock.Wait();
+                        SemaphoreSlim waitAnswerLock = mC_WaitAnswerLock;
 
                         if (mC_Dispose) // Object disposed?
                             break;
@@ -550,7 +556,7 @@ namespace quaviVan.Communication
                             // the command has been sent, the waiting caller may go on
                             try
                             {
-                                mC_WaitAnswerLock.Release();
+                                waitAnswerLock.Release();
                             }
                             catch
                             {
@@ -576,7 +582,7 @@ namespace quaviVan.Communication
                                 if (dataList.Count > 0)
                                 {
                                     mC_AnswerBytes = dataList.ToArray();
-                                    mC_WaitAnswerLock.Release();
+                                    waitAnswerLock.Release();
                                     break;
                                 }
                                 else
@@ -623,7 +629,7 @@ namespace quaviVan.Communication
                                         if (mC_AnswerBytes == null) // Protocol error?
                                             break;
 
-                                        mC_WaitAnswerLock.Release();
+                                        waitAnswerLock.Release();
                                         break;
                                     }
                                     else
@@ -642,7 +648,7 @@ namespace quaviVan.Communication
 
                 try
                 {
-                    if (mC_Parent != null && mC_Parent.mComPort != null && mC_Parent.mComPort.IsOpen)
+                    if (mC_Parent != null && mC_Parent.mComPort != null && mC_Parent.mComPort.IsOpen && (mC_Parent.mCommThread == null || mC_Parent.mCommThread == this))
                     {
                         mC_Parent.mComPort.ClosePort();
                     }
@@ -651,7 +657,9 @@ namespace quaviVan.Communication
                 {
                 }
 
-                mC_Parent.mCommThreadRunning = false;
+                // a thread replaced by a newer one (the port reopened) leaves the port (closed above only by this thread) and the running flag to it
+                if (mC_Parent.mCommThread == null || mC_Parent.mCommThread == this)
+                    mC_Parent.mCommThreadRunning = false;
             }
 
             /// <summary>

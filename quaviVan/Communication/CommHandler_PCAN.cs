@@ -307,7 +307,7 @@ namespace quaviVan.Communication
 
             private SemaphoreSlim mC_OpeningLock = new SemaphoreSlim(0, 1);
             private SemaphoreSlim mC_StartSendLock = new SemaphoreSlim(0, 1);
-            private SemaphoreSlim mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
+            private SemaphoreSlim mC_WaitAnswerLock = new SemaphoreSlim(0, 1); // a new one for each request, so that a late answer to an earlier request ends no later wait
             private readonly object mC_PublicMethodLock = new object();
 
             public ThreadClass_Communication(CommHandler_PCAN _parentInstance)
@@ -383,11 +383,13 @@ namespace quaviVan.Communication
                                 mC_SkipSeqNumCheck = false;
                                 mC_AnswerBytes = null;
                                 mC_Receive = true;
+                                mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                                 mC_StartSendLock.Release();
 
                                 try
                                 {
-                                    mC_WaitAnswerLock.Wait(_maxWaitTimeMs);
+                                    if (!mC_WaitAnswerLock.Wait(_maxWaitTimeMs))
+                                        return null; // no answer in time
                                 }
                                 catch { }
                                 return mC_AnswerBytes;
@@ -428,6 +430,7 @@ namespace quaviVan.Communication
                                 mC_SkipSeqNumCheck = false;
                                 mC_AnswerBytes = null;
                                 mC_Receive = false;
+                                mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                                 mC_StartSendLock.Release();
 
                                 // wait until the thread has sent the command, so that a following command does not overwrite it
@@ -459,11 +462,13 @@ namespace quaviVan.Communication
                                 mC_SkipSeqNumCheck = true;
                                 mC_AnswerBytes = null;
                                 mC_Receive = true;
+                                mC_WaitAnswerLock = new SemaphoreSlim(0, 1);
                                 mC_StartSendLock.Release();
 
                                 try
                                 {
-                                    mC_WaitAnswerLock.Wait(_maxWaitTimeMs);
+                                    if (!mC_WaitAnswerLock.Wait(_maxWaitTimeMs))
+                                        return null; // no answer in time
                                 }
                                 catch { }
                                 return mC_AnswerBytes;
@@ -509,6 +514,7 @@ namespace quaviVan.Communication
                     try
                     {
                         mC_StartSendLock.Wait();
+                        SemaphoreSlim waitAnswerLock = mC_WaitAnswerLock;
                         if (mC_Dispose)
                             break;
                         if (mC_Parent.mComPort.IsClosing)
@@ -548,7 +554,7 @@ namespace quaviVan.Communication
                                     if (waitingBytes.Count > 0)
                                     {
                                         mC_AnswerBytes = waitingBytes.ToArray();
-                                        mC_WaitAnswerLock.Release();
+                                        waitAnswerLock.Release();
                                         break;
                                     }
 
@@ -592,7 +598,7 @@ namespace quaviVan.Communication
                                                 {
                                                     break;
                                                 }
-                                                mC_WaitAnswerLock.Release();
+                                                waitAnswerLock.Release();
                                                 break;
                                             }
                                         }
@@ -610,7 +616,7 @@ namespace quaviVan.Communication
                             // send only: the command has been sent, the waiting caller may go on
                             try
                             {
-                                mC_WaitAnswerLock.Release();
+                                waitAnswerLock.Release();
                             }
                             catch { }
                         }
@@ -624,12 +630,14 @@ namespace quaviVan.Communication
                 // close port
                 try
                 {
-                    if (mC_Parent != null && mC_Parent.mComPort != null && mC_Parent.mComPort.IsOpen)
+                    if (mC_Parent != null && mC_Parent.mComPort != null && mC_Parent.mComPort.IsOpen && (mC_Parent.mCommThread == null || mC_Parent.mCommThread == this))
                         mC_Parent.mComPort.ClosePort();
                 }
                 catch { }
 
-                mC_Parent.mCommThreadRunning = false;
+                // a thread replaced by a newer one (the port reopened) leaves the port (closed above only by this thread) and the running flag to it
+                if (mC_Parent.mCommThread == null || mC_Parent.mCommThread == this)
+                    mC_Parent.mCommThreadRunning = false;
             }
 
             private void ClearReceiveData()

@@ -122,7 +122,8 @@ namespace quaviVan.Communication
                 {
                     mOP_Parent.OpenPort();
 
-                    if (mOP_Dispose)
+                    // Close the port if disposed, unless a newer opening thread has replaced this one (the port is then its own).
+                    if (mOP_Dispose && mOP_Parent.mOpeningThread == this)
                         mOP_Parent.ClosePort();
                 }
                 catch { /* Ignore Exceptions */ }

@@ -175,28 +175,136 @@ namespace iIDservice.Tests
         [Fact]
         public void Serial_SendOnlyInQuickSuccession_SendsEveryCommand()
         {
-            string name = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "iid-" + Environment.ProcessId + "-send");
-            using var socat = System.Diagnostics.Process.Start("socat", "pty,raw,echo=0,link=" + name + "-a pty,raw,echo=0,link=" + name + "-b");
-            SpinWait.SpinUntil(() => System.IO.File.Exists(name + "-a") && System.IO.File.Exists(name + "-b"), WAIT_MS);
-            using var receiver = new System.IO.Ports.SerialPort(name + "-b", 57600) { ReadTimeout = 500 };
-            receiver.Open();
-            var control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForSerialDevice(0, name + "-a", 57600), 1356);
-            OpenAndSendFiveCommands(control);
+            using var peer = new Peer("serial");
+            peer.Serial.ReadTimeout = 500;
+            OpenAndSendFiveCommands(peer.Control);
 
             int received = 0;
             try
             {
                 for (; received < 10; received++)
-                    receiver.ReadByte();
+                    peer.Serial.ReadByte();
             }
             catch (TimeoutException) { }
-            control.Terminate();
-            socat.Kill();
-            socat.WaitForExit();
-            System.IO.File.Delete(name + "-a");
-            System.IO.File.Delete(name + "-b");
 
             Assert.Equal(10, received);
+        }
+
+        /// <summary>
+        /// A control of the given kind ("lan": UDP on loopback, "serial" or "pcan": one end of a socat pty pair) and the reader's end of it
+        /// </summary>
+        private sealed class Peer : IDisposable
+        {
+            private static int mCount;
+            private readonly string mName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "iid-" + Environment.ProcessId + "-peer" + Interlocked.Increment(ref mCount));
+            private readonly System.Diagnostics.Process mSocat;
+            private readonly UdpClient mUdp;
+            private readonly IPEndPoint mControlEndPoint = FreeUdpEndPoint();
+
+            public DocInterfaceControl Control { get; }
+            public System.IO.Ports.SerialPort Serial { get; }
+
+            public Peer(string _kind)
+            {
+                if (_kind == "lan")
+                {
+                    mUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                    Control = new DocInterfaceControl(InterfaceCommunicationSettings.GetForLanDevice(10, mControlEndPoint, (IPEndPoint)mUdp.Client.LocalEndPoint, 1, 2), 1356);
+                    return;
+                }
+                mSocat = System.Diagnostics.Process.Start("socat", "pty,raw,echo=0,link=" + mName + "-a pty,raw,echo=0,link=" + mName + "-b");
+                SpinWait.SpinUntil(() => System.IO.File.Exists(mName + "-a") && System.IO.File.Exists(mName + "-b"), WAIT_MS);
+                Serial = new System.IO.Ports.SerialPort(mName + "-b", 57600);
+                Serial.Open();
+                Control = new DocInterfaceControl(_kind == "pcan" ? InterfaceCommunicationSettings.GetForPcanDevice(0, mName + "-a", 1, 2)
+                    : InterfaceCommunicationSettings.GetForSerialDevice(0, mName + "-a", 57600), 1356);
+            }
+
+            /// <summary>
+            /// Sends bytes to the control, as its reader would
+            /// </summary>
+            public void Send(params byte[] _data)
+            {
+                if (mUdp != null)
+                    mUdp.Send(_data, _data.Length, mControlEndPoint);
+                else
+                    Serial.Write(_data, 0, _data.Length);
+            }
+
+            public void Dispose()
+            {
+                Control.Terminate();
+                mUdp?.Dispose();
+                Serial?.Dispose();
+                if (mSocat == null)
+                    return;
+                mSocat.Kill();
+                mSocat.WaitForExit();
+                System.IO.File.Delete(mName + "-a");
+                System.IO.File.Delete(mName + "-b");
+            }
+        }
+
+        [Theory]
+        [InlineData("lan")]
+        [InlineData("serial")]
+        [InlineData("pcan")]
+        public void ReceiveOnly_AnswerReadAfterTheWaitEnded_NextReceiveWaitsForItsOwn(string _kind)
+        {
+            using var peer = new Peer(_kind);
+            ICommunicationHandler handler = peer.Control.CommunicationHandler;
+            handler.OpenPort();
+            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
+            handler.ProtocolCheckDisable = true;
+
+            peer.Send(1);
+            Thread.Sleep(100);
+            handler.ReceiveOnly(false, 0); // the wait ends before the thread reads the byte
+            Thread.Sleep(100);
+            _ = System.Threading.Tasks.Task.Run(() => { Thread.Sleep(200); peer.Send(2); });
+
+            Assert.Equal(new byte[] { 2 }, handler.ReceiveOnly(false, WAIT_MS));
+        }
+
+        [Theory]
+        [InlineData("lan")]
+        [InlineData("serial")]
+        [InlineData("pcan")]
+        public void OpenPort_AgainAfterThePortDropped_StaysOpen(string _kind)
+        {
+            using var peer = new Peer(_kind);
+            ICommunicationHandler handler = peer.Control.CommunicationHandler;
+            handler.OpenPort();
+            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
+            object port = Field(handler, "mComPort");
+            var oldThread = (Thread)Field(Field(handler, "mCommThread"), "mC_ThreadObject");
+
+            Call(port, "ClosePort"); // the port drops
+            lock (PortLock(port))
+            {
+                handler.OpenPort(); // the old communication thread ends while the port opens again
+            }
+
+            Assert.True(oldThread.Join(WAIT_MS));
+            Assert.True(SpinWait.SpinUntil(() => handler.IsOpen, WAIT_MS));
+        }
+
+        [Fact]
+        public void Udp_OpenPortStartTwice_PortStaysOpen()
+        {
+            object port = NewPort("UdpComPort", FreeUdpEndPoint(), null);
+            Thread first;
+            lock (PortLock(port))
+            {
+                Call(port, "OpenPortStart");
+                first = (Thread)Field(Field(port, "mOpeningThread"), "mOP_ThreadObject");
+                Call(port, "OpenPortStart");
+            }
+            Assert.True(first.Join(WAIT_MS));
+            Assert.True(((Thread)Field(Field(port, "mOpeningThread"), "mOP_ThreadObject")).Join(WAIT_MS));
+
+            Assert.True((bool)Call(port, "IsOpen"));
+            Call(port, "ClosePort");
         }
     }
 }
