@@ -148,17 +148,20 @@ namespace quaviVan.Communication
                     {
                         try
                         {
-                            FT_Close(mFtdiHandle);
+                            if (IsOpen)
+                            {
+                                FT_Close(mFtdiHandle);
+                            }
                         }
                         catch
                         { }
+
+                        mFtdiHandle = null;
                     }
                 }
             }
             catch
             { }
-
-            mFtdiHandle = null;
         }
 
         public unsafe void OpenPort()

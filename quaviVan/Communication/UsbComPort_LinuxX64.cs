@@ -246,13 +246,12 @@ namespace quaviVan.Communication
 
                     lock (mFtdiLibLock)
                     {
-                        try { FT_Close(mFtdiHandle); } catch { }
+                        try { if (IsOpen) { FT_Close(mFtdiHandle); } } catch { }
+                        mFtdiHandle = null;
                     }
                 }
             }
             catch { }
-
-            mFtdiHandle = null;
         }
 
         public unsafe void OpenPort()

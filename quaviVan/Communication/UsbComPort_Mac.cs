@@ -271,12 +271,12 @@ namespace quaviVan.Communication
 
                     lock (mFtdiLibLock)
                     {
-                        try { FT_Close(mFtdiHandle); }
+                        try { if (IsOpen) FT_Close(mFtdiHandle); }
                         catch { }
+                        mFtdiHandle = null;
                     }
                 }
             } catch { }
-            mFtdiHandle = null;
         }
 
         /// <summary>

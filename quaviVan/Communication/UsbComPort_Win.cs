@@ -233,11 +233,10 @@ namespace quaviVan.Communication
                     }
                     catch { }
 
-                    lock (mFtdiLibLock) { try { if (IsOpen) FT_Close(mFtdiHandle); } catch { } }
+                    lock (mFtdiLibLock) { try { if (IsOpen) FT_Close(mFtdiHandle); } catch { } mFtdiHandle = INVALID_HANDLE_VALUE; }
                 }
             }
             catch { }
-            mFtdiHandle = INVALID_HANDLE_VALUE;
         }
 
         /// <summary>
