@@ -353,45 +353,32 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
+                            if (IsOpen)
                             {
-                                try
+                                if (FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK)
                                 {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error setting DTR");
-                                        }
-                                    }
+                                    throw new Exception("Error setting DTR");
                                 }
-                                catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try
-                                {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error clearing DTR");
-                                        }
-                                    }
-                                }
-                                catch { }
                             }
                         }
                     }
-                    catch
-                    { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen)
+                            {
+                                if (FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK)
+                                {
+                                    throw new Exception("Error clearing DTR");
+                                }
+                            }
+                        }
+                    }
                 }
                 else
                 {
@@ -410,45 +397,32 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
+                            if (IsOpen)
                             {
-                                try
+                                if (FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK)
                                 {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error setting RTS");
-                                        }
-                                    }
+                                    throw new Exception("Error setting RTS");
                                 }
-                                catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try
-                                {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error clearing RTS");
-                                        }
-                                    }
-                                }
-                                catch { }
                             }
                         }
                     }
-                    catch
-                    { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen)
+                            {
+                                if (FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK)
+                                {
+                                    throw new Exception("Error clearing RTS");
+                                }
+                            }
+                        }
+                    }
                 }
                 else
                 {

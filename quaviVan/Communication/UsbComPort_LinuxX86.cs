@@ -128,24 +128,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (!value)
                     {
-                        if (!value)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting DTR"); } } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing DTR"); } } catch { }
-                            }
+                            if (IsOpen && FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting DTR"); }
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen && FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing DTR"); }
+                        }
+                    }
                 }
                 else
                 {
@@ -161,24 +157,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (!value)
                     {
-                        if (!value)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting RTS"); } } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing RTS"); } } catch { }
-                            }
+                            if (IsOpen && FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting RTS"); }
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen && FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing RTS"); }
+                        }
+                    }
                 }
                 else
                 {

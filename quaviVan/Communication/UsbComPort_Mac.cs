@@ -130,24 +130,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR"); } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR"); } catch { }
-                            }
+                            if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR");
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR");
+                        }
+                    }
                 }
                 else throw new InvalidOperationException("USB Port not initialized!");
             }
@@ -162,24 +158,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS"); } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS"); } catch { }
-                            }
+                            if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS");
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS");
+                        }
+                    }
                 }
                 else throw new InvalidOperationException("USB Port not initialized!");
             }

@@ -126,17 +126,14 @@ namespace quaviVan.Communication
             get => throw new InvalidOperationException("Cannot get DTR status for USB port");
             set
             {
-                try
+                if (value == false)
                 {
-                    if (value == false)
-                    {
-                        lock (mFtdiLibLock) { try { if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR"); } catch { } }
-                    }
-                    else
-                    {
-                        lock (mFtdiLibLock) { try { if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR"); } catch { } }
-                    }
-                } catch { }
+                    lock (mFtdiLibLock) { if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR"); }
+                }
+                else
+                {
+                    lock (mFtdiLibLock) { if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR"); }
+                }
             }
         }
         /// <summary>Sets Ready To Send state to the specified enable state.</summary>
@@ -147,17 +144,14 @@ namespace quaviVan.Communication
             get => throw new InvalidOperationException("Cannot get RTS status for USB port");
             set
             {
-                try
+                if (value == false)
                 {
-                    if (value == false)
-                    {
-                        lock (mFtdiLibLock) { try { if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS"); } catch { } }
-                    }
-                    else
-                    {
-                        lock (mFtdiLibLock) { try { if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS"); } catch { } }
-                    }
-                } catch { }
+                    lock (mFtdiLibLock) { if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS"); }
+                }
+                else
+                {
+                    lock (mFtdiLibLock) { if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS"); }
+                }
             }
         }
         /// <summary>Sets the baud rate (bits per second) for communications.</summary>
