@@ -223,9 +223,7 @@ namespace quaviVan.Communication
                         if (mFtdiHandle != null)
                         {
                             // now set the parameters on the initialized device such as the baud rate, etc.
-                            BaudRate = mBaudRate;
-
-                            if (FT_SetDataCharacteristics(mFtdiHandle, 0x08, 0x00, 0x00) == FT_STATUS.FT_OK)
+                            if ((FT_SetBaudRate(mFtdiHandle, (UInt32)mBaudRate) == FT_STATUS.FT_OK) && (FT_SetDataCharacteristics(mFtdiHandle, 0x08, 0x00, 0x00) == FT_STATUS.FT_OK))
                             {
                                 if (FT_SetTimeouts(mFtdiHandle, 10, 50) == FT_STATUS.FT_OK)
                                 {

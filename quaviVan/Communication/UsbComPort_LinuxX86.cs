@@ -298,7 +298,7 @@ namespace quaviVan.Communication
                         if (FT_Open(deviceIndex, &pFtdiHandle) == FT_STATUS.FT_OK) { mFtdiHandle = pFtdiHandle; } else { mFtdiHandle = null; }
 
                         // Set Baudrate
-                        if (mFtdiHandle != null) { BaudRate = mBaudRate; }
+                        if (mFtdiHandle != null && FT_SetBaudRate(mFtdiHandle, (uint)mBaudRate) != FT_STATUS.FT_OK) { ClosePort(); }
 
                         // Set Data Config
                         if (mFtdiHandle != null && FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != FT_STATUS.FT_OK) { ClosePort(); }

@@ -326,8 +326,8 @@ namespace quaviVan.Communication
                             mFtdiHandle = ftHandleTemp;
                             if (IsOpen)
                             {
-                                BaudRate = mBaudRate;
-                                if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
+                                if ((int)FT_SetBaudRate(mFtdiHandle, (uint)mBaudRate) != 0) ClosePort();
+                                else if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
                                 else if ((int)FT_SetTimeouts(mFtdiHandle, 10, 50) != 0) ClosePort();
                                 else
                                 {

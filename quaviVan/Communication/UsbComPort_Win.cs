@@ -270,8 +270,8 @@ namespace quaviVan.Communication
                         if ((int)FT_Open(deviceIndex, ref mFtdiHandle) != 0) mFtdiHandle = INVALID_HANDLE_VALUE;	// In case of error (e.g. no FTDI device is connected), return directly, nothing to close
                         if (mFtdiHandle != INVALID_HANDLE_VALUE)
                         {
-                            BaudRate = mBaudRate;
-                            if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
+                            if ((int)FT_SetBaudRate(mFtdiHandle, (uint)mBaudRate) != 0) ClosePort();
+                            else if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
                             else if ((int)FT_SetTimeouts(mFtdiHandle, 10, 50) != 0) ClosePort();
                             else
                                 try
