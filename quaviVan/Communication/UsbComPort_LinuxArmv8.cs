@@ -148,17 +148,20 @@ namespace quaviVan.Communication
                     {
                         try
                         {
-                            FT_Close(mFtdiHandle);
+                            if (IsOpen)
+                            {
+                                FT_Close(mFtdiHandle);
+                            }
                         }
                         catch
                         { }
+
+                        mFtdiHandle = null;
                     }
                 }
             }
             catch
             { }
-
-            mFtdiHandle = null;
         }
 
         public unsafe void OpenPort()
@@ -220,9 +223,7 @@ namespace quaviVan.Communication
                         if (mFtdiHandle != null)
                         {
                             // now set the parameters on the initialized device such as the baud rate, etc.
-                            BaudRate = mBaudRate;
-
-                            if (FT_SetDataCharacteristics(mFtdiHandle, 0x08, 0x00, 0x00) == FT_STATUS.FT_OK)
+                            if ((FT_SetBaudRate(mFtdiHandle, (UInt32)mBaudRate) == FT_STATUS.FT_OK) && (FT_SetDataCharacteristics(mFtdiHandle, 0x08, 0x00, 0x00) == FT_STATUS.FT_OK))
                             {
                                 if (FT_SetTimeouts(mFtdiHandle, 10, 50) == FT_STATUS.FT_OK)
                                 {
@@ -350,45 +351,32 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
+                            if (IsOpen)
                             {
-                                try
+                                if (FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK)
                                 {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error setting DTR");
-                                        }
-                                    }
+                                    throw new Exception("Error setting DTR");
                                 }
-                                catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try
-                                {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error clearing DTR");
-                                        }
-                                    }
-                                }
-                                catch { }
                             }
                         }
                     }
-                    catch
-                    { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen)
+                            {
+                                if (FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK)
+                                {
+                                    throw new Exception("Error clearing DTR");
+                                }
+                            }
+                        }
+                    }
                 }
                 else
                 {
@@ -407,45 +395,32 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
+                            if (IsOpen)
                             {
-                                try
+                                if (FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK)
                                 {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error setting RTS");
-                                        }
-                                    }
+                                    throw new Exception("Error setting RTS");
                                 }
-                                catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try
-                                {
-                                    if (IsOpen)
-                                    {
-                                        if (FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK)
-                                        {
-                                            throw new Exception("Error clearing RTS");
-                                        }
-                                    }
-                                }
-                                catch { }
                             }
                         }
                     }
-                    catch
-                    { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen)
+                            {
+                                if (FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK)
+                                {
+                                    throw new Exception("Error clearing RTS");
+                                }
+                            }
+                        }
+                    }
                 }
                 else
                 {

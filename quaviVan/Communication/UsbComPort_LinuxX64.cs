@@ -128,24 +128,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (!value)
                     {
-                        if (!value)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting DTR"); } } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing DTR"); } } catch { }
-                            }
+                            if (IsOpen && FT_SetDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting DTR"); }
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen && FT_ClrDtr(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing DTR"); }
+                        }
+                    }
                 }
                 else
                 {
@@ -161,24 +157,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (!value)
                     {
-                        if (!value)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting RTS"); } } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if (IsOpen && FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing RTS"); } } catch { }
-                            }
+                            if (IsOpen && FT_SetRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error setting RTS"); }
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if (IsOpen && FT_ClrRts(mFtdiHandle) != FT_STATUS.FT_OK) { throw new Exception("Error clearing RTS"); }
+                        }
+                    }
                 }
                 else
                 {
@@ -246,13 +238,12 @@ namespace quaviVan.Communication
 
                     lock (mFtdiLibLock)
                     {
-                        try { FT_Close(mFtdiHandle); } catch { }
+                        try { if (IsOpen) { FT_Close(mFtdiHandle); } } catch { }
+                        mFtdiHandle = null;
                     }
                 }
             }
             catch { }
-
-            mFtdiHandle = null;
         }
 
         public unsafe void OpenPort()
@@ -307,7 +298,7 @@ namespace quaviVan.Communication
                         if (FT_Open(deviceIndex, &pFtdiHandle) == FT_STATUS.FT_OK) { mFtdiHandle = pFtdiHandle; } else { mFtdiHandle = null; }
 
                         // Set Baudrate
-                        if (mFtdiHandle != null) { BaudRate = mBaudRate; }
+                        if (mFtdiHandle != null && FT_SetBaudRate(mFtdiHandle, (uint)mBaudRate) != FT_STATUS.FT_OK) { ClosePort(); }
 
                         // Set Data Config
                         if (mFtdiHandle != null && FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != FT_STATUS.FT_OK) { ClosePort(); }

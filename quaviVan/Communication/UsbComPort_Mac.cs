@@ -130,24 +130,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR"); } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR"); } catch { }
-                            }
+                            if ((IsOpen) && ((int)FT_SetDtr(mFtdiHandle) != 0)) throw new Exception("Error setting DTR");
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if ((IsOpen) && ((int)FT_ClrDtr(mFtdiHandle) != 0)) throw new Exception("Error clearing DTR");
+                        }
+                    }
                 }
                 else throw new InvalidOperationException("USB Port not initialized!");
             }
@@ -162,24 +158,20 @@ namespace quaviVan.Communication
             {
                 if (IsOpen)
                 {
-                    try
+                    if (value == false)
                     {
-                        if (value == false)
+                        lock (mFtdiLibLock)
                         {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS"); } catch { }
-                            }
-                        }
-                        else
-                        {
-                            lock (mFtdiLibLock)
-                            {
-                                try { if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS"); } catch { }
-                            }
+                            if ((IsOpen) && ((int)FT_SetRts(mFtdiHandle) != 0)) throw new Exception("Error setting RTS");
                         }
                     }
-                    catch { }
+                    else
+                    {
+                        lock (mFtdiLibLock)
+                        {
+                            if ((IsOpen) && ((int)FT_ClrRts(mFtdiHandle) != 0)) throw new Exception("Error clearing RTS");
+                        }
+                    }
                 }
                 else throw new InvalidOperationException("USB Port not initialized!");
             }
@@ -271,12 +263,12 @@ namespace quaviVan.Communication
 
                     lock (mFtdiLibLock)
                     {
-                        try { FT_Close(mFtdiHandle); }
+                        try { if (IsOpen) FT_Close(mFtdiHandle); }
                         catch { }
+                        mFtdiHandle = null;
                     }
                 }
             } catch { }
-            mFtdiHandle = null;
         }
 
         /// <summary>
@@ -334,8 +326,8 @@ namespace quaviVan.Communication
                             mFtdiHandle = ftHandleTemp;
                             if (IsOpen)
                             {
-                                BaudRate = mBaudRate;
-                                if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
+                                if ((int)FT_SetBaudRate(mFtdiHandle, (uint)mBaudRate) != 0) ClosePort();
+                                else if ((int)FT_SetDataCharacteristics(mFtdiHandle, 8, 0, 0) != 0) ClosePort();
                                 else if ((int)FT_SetTimeouts(mFtdiHandle, 10, 50) != 0) ClosePort();
                                 else
                                 {
