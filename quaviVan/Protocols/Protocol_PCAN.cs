@@ -49,8 +49,8 @@ namespace quaviVan.Protocols
             if (_pcanReceivedBytes == null) throw new ArgumentNullException();
             if (_pcanReceivedBytes.Length < 8) throw new ArgumentException("Not enough bytes");
 
-            if (Convert.ToUInt32(_pcanReceivedBytes[0] * 16777216 + _pcanReceivedBytes[1] * 65536 + _pcanReceivedBytes[2] * 256 + _pcanReceivedBytes[3]) != _localPcanCheck) { return null; }
-            if (Convert.ToUInt32(_pcanReceivedBytes[4] * 16777216 + _pcanReceivedBytes[5] * 65536 + _pcanReceivedBytes[6] * 256 + _pcanReceivedBytes[7]) != _remotePcanCheck) { return null; }
+            if (Convert.ToUInt32((uint)_pcanReceivedBytes[0] * 16777216 + _pcanReceivedBytes[1] * 65536 + _pcanReceivedBytes[2] * 256 + _pcanReceivedBytes[3]) != _localPcanCheck) { return null; }
+            if (Convert.ToUInt32((uint)_pcanReceivedBytes[4] * 16777216 + _pcanReceivedBytes[5] * 65536 + _pcanReceivedBytes[6] * 256 + _pcanReceivedBytes[7]) != _remotePcanCheck) { return null; }
 
             byte[] pcanCmdBytes = new byte[_pcanReceivedBytes.Length - 8];
             Array.Copy(_pcanReceivedBytes, 8, pcanCmdBytes, 0, pcanCmdBytes.Length);
