@@ -961,7 +961,7 @@ namespace quaviVan.Utils
                 if (ret.Count > 1)
                 {
                     int subtractMillis = 10;
-                    for (int i = ret.Count - 1; i > 0; i--)
+                    for (int i = ret.Count - 2; i >= 0; i--)
                     {
                         ret[i].Timestamp = ret[i].Timestamp.AddMilliseconds(-subtractMillis);
                         subtractMillis += 10;

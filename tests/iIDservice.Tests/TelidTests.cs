@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -71,6 +72,20 @@ namespace iIDservice.Tests
         {
             // digital port, version 0x05: input 1 low (bit 0), input 2 high (bit 1)
             Assert.Equal(new[] { 0.0, 1.0 }, ParseHfMeasurement(0x05, 0x00, 0x00, 0x02));
+        }
+
+        [Fact]
+        public void T200RawMeasurement_TwoSets_TimestampsInOrder()
+        {
+            // 'Q', 2 words per set, 'Y' (timestamp correct), 1 sensor; each set: type "1Y" (°C) and the value as float
+            byte[] raw = new byte[] { 0x51, 2, 0x59, 1 }
+                .Concat(new byte[] { 0x31, 0x59, 0, 0 }).Concat(BitConverter.GetBytes(20.5f))
+                .Concat(new byte[] { 0x31, 0x59, 0, 0 }).Concat(BitConverter.GetBytes(21.0f)).ToArray();
+            MethodInfo parse = typeof(SensorMeasurement).GetMethod("ParseFrom_Telid200Raw", BindingFlags.Static | BindingFlags.NonPublic);
+
+            SensorMeasurement[] measurements = (SensorMeasurement[])parse.Invoke(null, new object[] { raw });
+
+            Assert.True(measurements[0].Timestamp < measurements[1].Timestamp);
         }
 
         [Fact]
