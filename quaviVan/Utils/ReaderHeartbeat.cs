@@ -53,7 +53,11 @@ namespace quaviVan.Utils
                     batPercent = 100;
                 }
 
-                if (batPercent > 95)
+                if (measDone == 0)
+                {
+                    BatteryStatus = BatStatus.UNKNOWN;
+                }
+                else if (batPercent > 95)
                 {
                     BatteryStatus = BatStatus.PERFECT;
                 }

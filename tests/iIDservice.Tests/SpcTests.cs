@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -242,6 +243,17 @@ namespace iIDservice.Tests
             {
                 spc.Terminate();
             }
+        }
+
+        [Fact]
+        public void Heartbeat_NoMeasurementDoneYet_BatteryUnknown()
+        {
+            // reader ID 345678, 5 bytes not evaluated, battery counters active 0 and done 0 (a freshly started reader)
+            byte[] bytes = { 0x4E, 0x46, 0x05, 0, 0, 0, 0, 0, 0x00, 0x00, 0x00, 0x00 };
+            ReaderHeartbeat heartbeat = (ReaderHeartbeat)Activator.CreateInstance(typeof(ReaderHeartbeat),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { bytes, null }, null);
+
+            Assert.Equal(BatStatus.UNKNOWN, heartbeat.BatteryStatus);
         }
 
         /// <summary>
