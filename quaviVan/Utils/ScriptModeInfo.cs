@@ -112,7 +112,7 @@ namespace quaviVan.Utils
             try
             {
                 XmlSerializer xmlFormat = new XmlSerializer(typeof(ScriptSave));
-                _stream = new FileStream(_xmlFilePath, FileMode.OpenOrCreate);
+                _stream = new FileStream(_xmlFilePath, FileMode.Open);
                 _textReader = new XmlTextReader(_stream);
                 _textReader.XmlResolver = null;
                 _return = (ScriptSave)xmlFormat.Deserialize(_textReader);

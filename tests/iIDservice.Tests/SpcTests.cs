@@ -256,6 +256,15 @@ namespace iIDservice.Tests
             Assert.Equal(BatStatus.UNKNOWN, heartbeat.BatteryStatus);
         }
 
+        [Fact]
+        public void ScriptModeInfo_FileMissing_NotCreated()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+
+            Assert.Throws<ArgumentException>(() => new ScriptModeInfo(path));
+            Assert.False(File.Exists(path));
+        }
+
         /// <summary>
         /// Starts the stand-in in the given mode, points the SPC side at it and initializes it
         /// </summary>
