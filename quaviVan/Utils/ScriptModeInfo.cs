@@ -119,7 +119,7 @@ namespace quaviVan.Utils
             }
             catch (Exception e)
             {
-                string error = e.Message;
+                throw new ArgumentException("Error loading file", e);
             }
             finally
             {
