@@ -19,7 +19,7 @@ namespace quaviVan.Utils
             {
                 throw new ArgumentNullException();
             }
-            if (_getHwInfoAnswerBytes.Length < 8)
+            if (_getHwInfoAnswerBytes.Length < 9)
             {
                 throw new ArgumentException("Not enough bytes");
             }

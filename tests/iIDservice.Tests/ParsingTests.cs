@@ -28,6 +28,16 @@ namespace iIDservice.Tests
             return Activator.CreateInstance(_type, BindingFlags.Instance | BindingFlags.NonPublic, null, _args, null);
         }
 
+        /// <summary>
+        /// Hardware information answer of a UHF reader: device type, HW config/index, FW config/index/build, protocol mask,
+        /// one ASIC (length, index, frequencies 0x84 0x01, ASIC type, chip version)
+        /// </summary>
+        private static byte[] HwInfoAnswer(params byte[] _chipVersion)
+        {
+            byte[] asic = new byte[] { 0x00, 0x84, 0x01, 0x01 }.Concat(_chipVersion).ToArray();
+            return new byte[] { 0x41, 0x01, 0x41, 0x01, 0x04, 0x12, 0x03, 0x04, 0x01, (byte)asic.Length }.Concat(asic).ToArray();
+        }
+
         [Fact]
         public void PcanAnswer_LocalAddressFrom0x80000000_GivesFrame()
         {
@@ -36,6 +46,14 @@ namespace iIDservice.Tests
                 .Concat(Encoding.ASCII.GetBytes(Convert.ToHexString(frame))).ToArray();
 
             Assert.Equal(frame, CallStatic("quaviVan.Protocols.Protocol_PCAN", "GetAnswerBytes", answer, 0x80000001u, 0x00000002u, true));
+        }
+
+        [Fact]
+        public void HardwareInfo_AsicCountMissing_ArgumentError()
+        {
+            TargetInvocationException error = Assert.Throws<TargetInvocationException>(() => NewInternal(typeof(HardwareInfo), HwInfoAnswer().Take(8).ToArray()));
+
+            Assert.IsType<ArgumentException>(error.InnerException);
         }
     }
 }
