@@ -26,6 +26,10 @@ namespace quaviVan.Utils
                 {
                     numFreqBytes++;
                 }
+                else
+                {
+                    break;
+                }
             }
             mFreq = new byte[numFreqBytes];
             Array.Copy(_asicInfoBytes, 1, mFreq, 0, mFreq.Length);

@@ -55,5 +55,14 @@ namespace iIDservice.Tests
 
             Assert.IsType<ArgumentException>(error.InnerException);
         }
+
+        [Fact]
+        public void HardwareInfo_ChipVersionWithHighBit_AsicAndChipVersion()
+        {
+            string text = NewInternal(typeof(HardwareInfo), HwInfoAnswer(0x90, 0x02)).ToString();
+
+            Assert.Contains("ASIC: UHF", text);
+            Assert.Contains("ChipVersion: 9002", text);
+        }
     }
 }
