@@ -64,5 +64,11 @@ namespace iIDservice.Tests
             Assert.Contains("ASIC: UHF", text);
             Assert.Contains("ChipVersion: 9002", text);
         }
+
+        [Fact]
+        public void TlvTotalLength_NullTlv_OneByte()
+        {
+            Assert.Equal(1, NfcTLV.GetTlvTotalLength(new byte[] { NfcTLV.T_NullTLV }));
+        }
     }
 }

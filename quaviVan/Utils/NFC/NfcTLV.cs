@@ -311,7 +311,7 @@ namespace quaviVan.Utils.NFC
                 default: return -1;
                 case T_NullTLV:
                 case T_TerminatorTLV:
-                    return 2;
+                    return 1;
 
                 case T_LockControlTLV:
                 case T_MemoryControlTLV:
