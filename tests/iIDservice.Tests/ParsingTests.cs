@@ -70,5 +70,14 @@ namespace iIDservice.Tests
         {
             Assert.Equal(1, NfcTLV.GetTlvTotalLength(new byte[] { NfcTLV.T_NullTLV }));
         }
+
+        [Fact]
+        public void BytesStillToRead_NdefTlvPartlyRead_RestOfIt()
+        {
+            object ccBlock = NewInternal(LIBRARY.GetType("quaviVan.Utils.NFC.CCBlocks.CCblock_NfcType5"), new byte[] { 0xE1, 0x40, 0x40, 0x00 });
+
+            // NDEF message TLV of 2 + 10 bytes, 4 of them read
+            Assert.Equal(8, CallStatic("quaviVan.Utils.NFC.NfcTlvFunctions", "GetNumBytesStillToRead", ccBlock, new byte[] { 0x03, 0x0A, 0xD1, 0x01 }));
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace quaviVan.Utils.NFC
 
                     var remainingBytes = new byte[_readBytes.Length - numBytesRead];
                     Array.ConstrainedCopy(_readBytes, numBytesRead, remainingBytes, 0, remainingBytes.Length);
-                    return NfcTLV.GetTlvTotalLength(remainingBytes);
+                    return NfcTLV.GetTlvTotalLength(remainingBytes) - remainingBytes.Length;
                 }
                 else
                 {
