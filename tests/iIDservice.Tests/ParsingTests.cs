@@ -79,5 +79,12 @@ namespace iIDservice.Tests
             // NDEF message TLV of 2 + 10 bytes, 4 of them read
             Assert.Equal(8, CallStatic("quaviVan.Utils.NFC.NfcTlvFunctions", "GetNumBytesStillToRead", ccBlock, new byte[] { 0x03, 0x0A, 0xD1, 0x01 }));
         }
+
+        [Fact]
+        public void NdefMessage_OneByteShort_ArgumentError()
+        {
+            // declared 5 data bytes, 4 given
+            Assert.Throws<ArgumentException>(() => new NdefMessageTlv(new byte[] { 0x03, 0x05, 0xD1, 0x01, 0x01, 0x54 }));
+        }
     }
 }

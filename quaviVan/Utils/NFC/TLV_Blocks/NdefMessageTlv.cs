@@ -43,7 +43,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 			else
 				length = _messageBytes[1];
 
-			if ((_messageBytes.Length - 1) < length)
+			if ((_messageBytes.Length - (_messageBytes[1] == 0xff ? 4 : 2)) < length)
 				throw new ArgumentException("Not enough bytes to complete NDEF MEssage! Expected >= " + length);
 
 			List<byte> recordByteList = new List<byte>();
