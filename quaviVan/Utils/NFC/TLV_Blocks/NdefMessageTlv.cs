@@ -554,7 +554,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 				string result = "";
 
 				List<byte> payloadBytes = new List<byte>();
-				payloadBytes.AddRange(PayloadBytes);
+				if (PayloadBytes != null) payloadBytes.AddRange(PayloadBytes);
 
 				switch (Header.Tnf) {
 					case 0x0001:
