@@ -86,5 +86,15 @@ namespace iIDservice.Tests
             // declared 5 data bytes, 4 given
             Assert.Throws<ArgumentException>(() => new NdefMessageTlv(new byte[] { 0x03, 0x05, 0xD1, 0x01, 0x01, 0x54 }));
         }
+
+        [Fact]
+        public void NdefMessageOf254Bytes_AsTlv_KeepsRecord()
+        {
+            // media record: 3 header bytes, type "text/plain", 241 payload bytes
+            NdefMessageTlv message = new NdefMessageTlv();
+            message.AddRecord(NdefMessageTlv.NDEF_Record.GetMimeTypeRecord("text/plain", new byte[241]));
+
+            Assert.Equal(message.GetRecords()[0].ToByteArray(), new NfcTLV(message).V);
+        }
     }
 }

@@ -175,7 +175,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 				result.AddRange(r.ToByteArray());
 			}
 
-			if (result.Count < 0xfe)
+			if (result.Count < 0xff)
 			{
 				//Short version
 				result.Insert(0, (byte)result.Count);
