@@ -43,7 +43,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 			else
 				length = _messageBytes[1];
 
-			if ((_messageBytes.Length - 1) < length)
+			if ((_messageBytes.Length - (_messageBytes[1] == 0xff ? 4 : 2)) < length)
 				throw new ArgumentException("Not enough bytes to complete NDEF MEssage! Expected >= " + length);
 
 			List<byte> recordByteList = new List<byte>();
@@ -175,7 +175,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 				result.AddRange(r.ToByteArray());
 			}
 
-			if (result.Count < 0xfe)
+			if (result.Count < 0xff)
 			{
 				//Short version
 				result.Insert(0, (byte)result.Count);
@@ -554,7 +554,7 @@ namespace quaviVan.Utils.NFC.TLV_Blocks
 				string result = "";
 
 				List<byte> payloadBytes = new List<byte>();
-				payloadBytes.AddRange(PayloadBytes);
+				if (PayloadBytes != null) payloadBytes.AddRange(PayloadBytes);
 
 				switch (Header.Tnf) {
 					case 0x0001:
