@@ -320,7 +320,7 @@ namespace quaviVan.Communication
                 {
                     mOP_Parent.OpenPort();
 
-                    if (mOP_Dispose)
+                    if (mOP_Dispose && mOP_Parent.mOpeningThread == this) // unless a newer opening thread has replaced this one: the port is then its own
                     {
                         mOP_Parent.ClosePort();
                     }

@@ -365,7 +365,7 @@ namespace quaviVan.Communication
                 {
                     mOP_Parent.OpenPort();
 
-                    if (mOP_Dispose) { mOP_Parent.ClosePort(); }
+                    if (mOP_Dispose && mOP_Parent.mOpeningThread == this) { mOP_Parent.ClosePort(); }    // unless a newer opening thread has replaced this one: the port is then its own
                 }
                 catch { }
 

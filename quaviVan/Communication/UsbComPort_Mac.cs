@@ -499,7 +499,7 @@ namespace quaviVan.Communication
                 try
                 {
                     mOP_Parent.OpenPort();
-                    if (mOP_Dispose) mOP_Parent.ClosePort();	// Dispose during OpenPort() is done now
+                    if (mOP_Dispose && mOP_Parent.mOpeningThread == this) mOP_Parent.ClosePort();	// Dispose during OpenPort() is done now (unless a newer opening thread has replaced this one: the port is then its own)
                 }
                 catch { }
 
