@@ -65,15 +65,18 @@ namespace iIDservice.Helpers
         {
             string filename = BaseDirectory + Path.Combine("config", "iIDserviceLogging.log"); //Get the filename and base path of the current assembly
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + log_Type.ToString() + " - " + _toLog;
-            if (!File.Exists(filename))
+            lock (s_padlock)
             {
-                using StreamWriter sw = File.CreateText(filename);
-                sw.WriteLine(line);
-            }
-            else
-            {
-                using StreamWriter sw = File.AppendText(filename);
-                sw.WriteLine(line);
+                if (!File.Exists(filename))
+                {
+                    using StreamWriter sw = File.CreateText(filename);
+                    sw.WriteLine(line);
+                }
+                else
+                {
+                    using StreamWriter sw = File.AppendText(filename);
+                    sw.WriteLine(line);
+                }
             }
         }
     }

@@ -1,7 +1,11 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
+using iIDservice.Helpers;
 using Xunit;
 
 namespace iIDservice.Tests
@@ -38,6 +42,16 @@ namespace iIDservice.Tests
             client.DefaultRequestHeaders.Add("ApiKey", "wrong-key");
             HttpResponseMessage wrongKey = await client.GetAsync("/api/iidservice/doc/IsConnected");
             Assert.Equal(HttpStatusCode.Unauthorized, wrongKey.StatusCode);
+        }
+
+        [Fact]
+        public void Tracer_LinesLoggedAtOnce_AllKept()
+        {
+            string marker = "logged at once " + Guid.NewGuid().ToString("N");
+            Parallel.For(0, 200, _i => Tracer.Instance.LogMessage(Tracer.Log_Type.INFORMATION, marker));
+
+            string log = Path.Combine(AppContext.BaseDirectory, "config", "iIDserviceLogging.log");
+            Assert.Equal(200, File.ReadLines(log).Count(_line => _line.EndsWith(marker)));
         }
 
         [Fact]
