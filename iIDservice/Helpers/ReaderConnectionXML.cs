@@ -164,11 +164,12 @@ namespace iIDservice.Helpers
                     return doc;
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Tracer.Instance.LogMessage(Tracer.Log_Type.WARNING, "Exception reading " + _filePathAndName + ": " + e.Message);
             }
 
-            return null;
+            return doc;
         }
 
         private static XmlNode GetNode(XmlNodeList _xmlNodes, string _nodeName)

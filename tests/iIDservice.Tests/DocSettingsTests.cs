@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
+using iIDservice.Helpers;
 using Xunit;
 
 namespace iIDservice.Tests
@@ -50,6 +53,23 @@ namespace iIDservice.Tests
             Assert.Equal(HttpStatusCode.BadRequest, post.StatusCode);
             Assert.Equal("ERROR", result.RootElement.GetProperty("PortName").GetString());
             Assert.Equal("OK", result.RootElement.GetProperty("InterfaceType").GetString());
+        }
+
+        [Fact]
+        public async Task CurrentSettings_MalformedReaderConnectionFile_StillAnswered()
+        {
+            string file = Path.Combine(ServiceFixture.ConfigHome, "CALTATRA", "ReaderConnection.xml");
+            MethodInfo load = typeof(ReaderConnectionXML).GetMethod("LoadXmlContents", BindingFlags.Static | BindingFlags.NonPublic);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<ReaderConnectionSettings><PortType>0</PortType>");
+
+            Exception error = Record.Exception(() => load.Invoke(null, null));
+            HttpResponseMessage current = await mService.Client.GetAsync("/api/iidservice/doc/interface/CurrentSettings");
+            File.Delete(file);
+            load.Invoke(null, null);
+
+            Assert.Null(error);
+            Assert.Equal(HttpStatusCode.OK, current.StatusCode);
         }
 
         [Fact]
