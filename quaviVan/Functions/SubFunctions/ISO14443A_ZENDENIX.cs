@@ -27,7 +27,7 @@ namespace quaviVan.Functions.SubFunctions
                         pos += resultBytes[pos] + 1;
                     }
                 }
-                catch { }
+                catch { throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR); }
             }
 
             if (uidList.Count > 0)

@@ -49,7 +49,7 @@ namespace quaviVan.Functions.SubFunctions
                         }
                     }
                 }
-                catch { }
+                catch { throw new Exceptions.ReaderErrorCodeException(READER_RESULTS.OK_ERROR); }
             }
             if (resultList.Count > 0)
             {

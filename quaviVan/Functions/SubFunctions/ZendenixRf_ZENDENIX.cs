@@ -37,7 +37,7 @@ namespace quaviVan.Functions.SubFunctions
                         _pos += _oneRead[_pos] + 1;
                     }
                 }
-                catch { }
+                catch { throw new ReaderErrorCodeException(READER_RESULTS.OK_ERROR); }
             }
 
             if (_ret.Count > 0) { return _ret; }
