@@ -30,6 +30,7 @@ namespace ReaderSimulator
         private const byte CMD_READER_ANTENNA = 0x22;
         private const byte CMD_READER_HARDWARE_INFORMATION = 0x28;
         private const byte CMD_READER_TIME_DATE = 0x36;
+        private const byte CMD_READER_DATA_MEMORY = 0x2C;
 
         private const byte CMD_UHF_READ_EPC = 0x10;
         private const byte CMD_UHF_READ_WORDS = 0x12;
@@ -108,6 +109,11 @@ namespace ReaderSimulator
         private byte[] mTimeDate;
 
         /// <summary>
+        /// The reader's data memory (Reader_v4.WriteMPCMemory, ReadMPCMemory), addresses 0x00 to 0x7F
+        /// </summary>
+        private readonly byte[] mDataMemory = new byte[0x80];
+
+        /// <summary>
         /// Creates the reader
         /// </summary>
         /// <param name="_tags">Tags in the field (may be empty)</param>
@@ -179,6 +185,8 @@ namespace ReaderSimulator
                         return payload[2] == PARAM_GET ? Frames.AnswerV4(_request, STATUS_OK, ANTENNA_INFO) : null;
                     case CMD_READER_TIME_DATE:
                         return AnswerTimeDate(_request, payload);
+                    case CMD_READER_DATA_MEMORY:
+                        return AnswerDataMemory(_request, payload);
                 }
             }
             else if (_request[4] == GROUP_UHF)
@@ -312,6 +320,31 @@ namespace ReaderSimulator
             }
             mTimeDate = new byte[_payload.Length - 3];
             Array.Copy(_payload, 3, mTimeDate, 0, mTimeDate.Length);
+            return Frames.AnswerV4(_request, STATUS_OK, null);
+        }
+
+        /// <summary>
+        /// Data memory (Reader_v4.WriteMPCMemory, ReadMPCMemory). Parameters: 0x00 write or 0x01 read, address (3 bytes, high first),
+        /// number of bytes to read; data: the bytes to write. Answer data of a read: the bytes.
+        /// </summary>
+        /// <param name="_request">Request telegram</param>
+        /// <param name="_payload">Request payload</param>
+        /// <returns>Answer telegram, null for other operations or bytes beyond the memory</returns>
+        private byte[] AnswerDataMemory(byte[] _request, byte[] _payload)
+        {
+            int address = (_payload[3] << 16) + (_payload[4] << 8) + _payload[5];
+            int length = _payload[2] == PARAM_SET ? _payload.Length - 7 : _payload[6];
+            if (_payload[2] > PARAM_GET || address + length > mDataMemory.Length)
+            {
+                return null;
+            }
+            if (_payload[2] == PARAM_GET)
+            {
+                byte[] read = new byte[length];
+                Array.Copy(mDataMemory, address, read, 0, length);
+                return Frames.AnswerV4(_request, STATUS_OK, read);
+            }
+            Array.Copy(_payload, 7, mDataMemory, address, length);
             return Frames.AnswerV4(_request, STATUS_OK, null);
         }
 

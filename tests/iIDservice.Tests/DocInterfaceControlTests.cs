@@ -15,7 +15,7 @@ namespace iIDservice.Tests
     /// <summary>
     /// Calls of DocInterfaceControl that no route of the service makes, directly against the reader stand-in:
     /// identify with tag details, the ReaderFunctions (reader mode, script, custom memory, general and Bluetooth parameters),
-    /// the HF multiple blocks write and, over its communication handler, the UHF secure read/write and the reader's date and time
+    /// the HF multiple blocks write and, over its communication handler, the UHF secure read/write, the reader's date and time and its data memory
     /// </summary>
     [Collection("service")]
     public class DocInterfaceControlTests
@@ -231,6 +231,19 @@ namespace iIDservice.Tests
             control.Terminate();
 
             Assert.Equal(time, read);
+        }
+
+        [Fact]
+        public void WriteMPCMemory_UpToLastAddress_ThenReadMPCMemory_ReturnsBytes()
+        {
+            using var standIn = new ReaderStandIn("--reader", "uhf");
+            DocInterfaceControl control = Connect(standIn, 868);
+
+            Assert.True(Reader_v4.WriteMPCMemory(control.CommunicationHandler, 0x7E, new byte[] { 0xCA, 0xFE }));
+            byte[] read = Reader_v4.ReadMPCMemory(control.CommunicationHandler, 0x7E, 2);
+            control.Terminate();
+
+            Assert.Equal(new byte[] { 0xCA, 0xFE }, read);
         }
     }
 }

@@ -678,7 +678,7 @@ namespace quaviVan.Functions.SubFunctions
             Int32 _address,
             byte[] _toWrite)
         {
-            if (_address + _toWrite.Length > 0x07F)
+            if (_address + _toWrite.Length - 1 > 0x07F)
                 throw new ArgumentException("Address > 0x7F not allowed");
 
             byte[] paramsToSend = new byte[] { 0x00,
