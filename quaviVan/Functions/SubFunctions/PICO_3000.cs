@@ -291,7 +291,7 @@ namespace quaviVan.Functions.SubFunctions
              */
             if (_from % _tagInfo._iblocklength != 0) {
                 int _tmpAlignedStart = _from / _tagInfo._iblocklength * _tagInfo._iblocklength;
-                byte[] _tmpData = ReadBytes(_commHandler, _UID, _tmpAlignedStart, _from - _tmpAlignedStart);
+                byte[] _tmpData = ReadBytes(_commHandler, _UID, _tmpAlignedStart, _from - _tmpAlignedStart, _systemMask);
                 if (_tmpData != null) {
                     _dataToWrite = new byte[_tmpData.Length + _data.Length];
                     Array.Copy(_tmpData, 0, _dataToWrite, 0, _tmpData.Length);
@@ -312,7 +312,7 @@ namespace quaviVan.Functions.SubFunctions
             if (totalLength % _tagInfo._iblocklength != 0) {
                 int _tmpDataToRead = (totalLength / _tagInfo._iblocklength + 1) * _tagInfo._iblocklength;
                 int _actualDataToRead = _tmpDataToRead - totalLength;
-                byte[] _tmpData = ReadBytes(_commHandler, _UID, _from + totalLength, _actualDataToRead);
+                byte[] _tmpData = ReadBytes(_commHandler, _UID, _from + totalLength, _actualDataToRead, _systemMask);
                 if (_tmpData != null) {
                     byte[] _padded = new byte[_tmpDataToRead];
                     Array.Copy(_dataToWrite, 0, _padded, 0, _dataToWrite.Length);
