@@ -555,12 +555,15 @@ namespace quaviVan.Functions.SubFunctions
             tagUid = ReadROC(_commHandler, out tagType);
             if (tagUid == null) return (false);
 
-            if (_UID.Length != tagUid.Length)
-                throw (new ArgumentException("Wrong UID"));
-            for (int i = 0; i < _UID.Length; ++i)
+            if ((_UID != null) && (_UID.Length > 0))
             {
-                if (_UID[i] != tagUid[i])
+                if (_UID.Length != tagUid.Length)
                     throw (new ArgumentException("Wrong UID"));
+                for (int i = 0; i < _UID.Length; ++i)
+                {
+                    if (_UID[i] != tagUid[i])
+                        throw (new ArgumentException("Wrong UID"));
+                }
             }
             HF_TagInfo tagInfo = new HF_TagInfo(_UID, tagType);
             if (_from % tagInfo._iblocklength != 0)
